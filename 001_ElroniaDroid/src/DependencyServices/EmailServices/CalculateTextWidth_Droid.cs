@@ -1,0 +1,19 @@
+using Android.Content.Res;
+using Android.Graphics;
+using Xamarin.Forms;
+using Elronia.Interfaces.EmailInterfaces;
+
+namespace Elronia.Droid.DependencyServices.EmailServices
+{
+    public class CalculateTextWidth_Droid : ICalculateTextWidth
+    {
+        public double CalculateWidth(string text)
+        {
+            Rect bounds = new Rect();
+            var label = new Android.Widget.TextView(Forms.Context);
+            label.Paint.GetTextBounds(text, 0, text.Length, bounds);
+
+            return bounds.Width() / Resources.System.DisplayMetrics.ScaledDensity;
+        }
+    }
+}

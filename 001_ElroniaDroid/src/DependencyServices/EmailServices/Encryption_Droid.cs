@@ -1,0 +1,19 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Android.Graphics;
+using Elronia.Interfaces.EmailInterfaces;
+
+namespace Elronia.Droid.DependencyServices.EmailServices
+{
+    public class Encryption_Droid : IEncryptionService
+    {
+        public string EncryptHashingPassword(string password)
+        {
+            using (var sha512 = SHA512.Create())
+            {
+                return Convert.ToBase64String(sha512.ComputeHash(Encoding.UTF8.GetBytes(password)));
+            }
+        }
+    }
+}

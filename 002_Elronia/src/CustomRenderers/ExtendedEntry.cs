@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Elronia.CustomRenderers
+{
+    /// <summary>
+    /// Adds no members; a distinct type for Entry.
+    /// </summary>
+    public class ExtendedEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Elronia.CustomRenderers
+{
+    /// <summary>
+    /// Direction of a fling gesture.
+    /// </summary>
+    public enum FlingDirection
+    {
+        LeftToRight,
+        RightToLeft,
+        TopToBottom,
+        BottomToTop
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Elronia.CustomRenderers
+{
+    public class NoTapListView : Xamarin.Forms.ListView
+    {
+    }
+}

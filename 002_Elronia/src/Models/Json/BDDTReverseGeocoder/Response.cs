@@ -1,0 +1,11 @@
+namespace Elronia.Models.Json.BDDTReverseGeocoder
+{
+    /// <summary>
+    /// Reverse geocoder reply with a status and one result.
+    /// </summary>
+    public class Response
+    {
+        public int status { get; set; }
+        public Result result { get; set; }
+    }
+}
