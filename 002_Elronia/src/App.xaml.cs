@@ -23,6 +23,9 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using Rectangle = Xamarin.Forms.Rectangle;
+using Application = Xamarin.Forms.Application;
+using Button = Xamarin.Forms.Button;
+using VisualElement = Xamarin.Forms.VisualElement;
 
 namespace Elronia
 {
@@ -53,6 +56,14 @@ namespace Elronia
 
         // SESSION variables.
         public static bool XmppHasBeenConnected = false;
+        /// <summary>
+        /// True while the app runs a long task; the shared templates bind this name on their pages' view models.
+        /// </summary>
+        public static bool IsBusy { get; set; }
+        /// <summary>
+        /// True while there is no XMPP connection.
+        /// </summary>
+        public static bool IsXmppDisconnected { get { return XmppHelper == null || XmppHelper.GetXMPPState() != XMPPState.Connected; } }
         public static bool ShouldRejoinPreviousGroupChats = false;
         public static bool IsInAnotherActivity = false; // Needed to prevent timer code that can disconnect XMPP when leaving for another activity within this app.
         public static bool IsAppInForeground = true;

@@ -13,6 +13,7 @@ using EvriRiaAppServer;
 using Elronia.Models;
 using Elronia.Models.Json;
 using Elronia.Models.Json.BingMaps;
+using BingMaps = Elronia.Models.Json.BingMaps;
 using Elronia.Managers;
 using System.Linq;
 

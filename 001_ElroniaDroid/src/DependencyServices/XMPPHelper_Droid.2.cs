@@ -26,7 +26,6 @@ using Elronia.Models.Json;
 using Elronia.Resx;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
-using EventArgs = Elronia.Models.EventArgs.EventArgs;
 
 namespace Elronia.Droid.DependencyServices
 {

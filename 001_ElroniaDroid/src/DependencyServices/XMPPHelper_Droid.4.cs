@@ -13,13 +13,10 @@ using Elronia.Models;
 using Elronia.Models.EventArgs;
 using Xamarin.Forms;
 using Plugin.Geolocator.Abstractions;
-using Elronia.Models.Contact;
 using System.Linq;
 using Xamarin.Essentials;
 using System.Net.Http;
 using ZXing.Mobile;
-using Elronia.Pages;
-using Elronia.Models.PageParam;
 using Matrix.Xmpp.VCard;
 using Elronia.Droid.DependencyServices;
 using Acr.UserDialogs;
@@ -29,10 +26,7 @@ using ZXing.Net.Mobile.Forms;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.CurrentActivity;
-using Elronia.Models.Baidu;
-using static Elronia.Models.Polygon;
 using static Android.Content.ClipData;
-using Elronia.Models.WCQzoneContract;
 using ContentPage = Xamarin.Forms.ContentPage;
 using Environment = System.Environment;
 
@@ -135,7 +129,7 @@ namespace Elronia.Droid.DependencyServices
                                             {
                                                 // The distance is stored as the plain ToString of
                                                 // the value returned by Utils.DistanceBetweenPoints.
-                                                recommendedUserLocation = Utils.DistanceBetweenPoints(postionForDistanceCalc.Latitude, postionForDistanceCalc.Longitude, Double.Parse(latitude), Double.Parse(longitude)).ToString();
+                                                recommendedUserLocation = Elronia.Utils.DistanceBetweenPoints(postionForDistanceCalc.Latitude, postionForDistanceCalc.Longitude, Double.Parse(latitude), Double.Parse(longitude)).ToString();
                                             }
 
                                             recommendedUserList.Add(new RecommendedUserEventArgs()
@@ -673,7 +667,7 @@ namespace Elronia.Droid.DependencyServices
                 // message id generator rather than the timestamp used by the other requests.
                 var iq = new Iq();
                 iq.SetAttribute("type", "get");
-                iq.SetAttribute("id", Utils.GenerateChatMessageID());
+                iq.SetAttribute("id", Elronia.Utils.GenerateChatMessageID());
 
 
                 XmppXElement retrieveElement = new XmppXElement(Strings.Instance.XmppElroNiaIqRetrieveXMLNS, Strings.Instance.XmppElroniaIqRetrieveElement);

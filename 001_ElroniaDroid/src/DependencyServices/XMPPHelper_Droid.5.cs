@@ -17,7 +17,6 @@ using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
 using Elronia.Resx;
-using Elronia.Services;
 using Xamarin.Auth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -40,7 +39,7 @@ namespace Elronia.Droid.DependencyServices
             {
                 Iq getMessageArchiveManualIq = new Iq(new Matrix.Jid($"mucarchive@{Strings.Instance.ElroniaDomainName}"));
                 getMessageArchiveManualIq.SetAttribute("type", "get");
-                getMessageArchiveManualIq.SetAttribute("id", Utils.GenerateChatMessageID());
+                getMessageArchiveManualIq.SetAttribute("id", Elronia.Utils.GenerateChatMessageID());
 
                 XmppXElement since = new XmppXElement(XName.Get("time"));
                 since.Value = latestMessageTimestamp;
@@ -231,7 +230,7 @@ namespace Elronia.Droid.DependencyServices
             {
                 Iq getMessageArchiveManualIq = new Iq();
                 getMessageArchiveManualIq.SetAttribute("type", "get");
-                getMessageArchiveManualIq.SetAttribute("id", Utils.GenerateChatMessageID());
+                getMessageArchiveManualIq.SetAttribute("id", Elronia.Utils.GenerateChatMessageID());
 
                 XmppXElement retrieveManual = new XmppXElement(Strings.Instance.XmppElroNiaIqRetrieveXMLNS, Strings.Instance.XmppElroniaIqRetrieveElement);
 

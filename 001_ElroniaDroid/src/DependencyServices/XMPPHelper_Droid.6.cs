@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using Elronia.Droid.Renderers.EXM_Master;
 using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Resx;
@@ -23,7 +22,6 @@ using Application = Xamarin.Forms.Application;
 using Command = Xamarin.Forms.Command;
 using Device = Xamarin.Forms.Device;
 using Environment = System.Environment;
-using JobStatus = Elronia.Models.JobStatus;
 using MailKit.Net.Imap;
 using MailKit;
 using MimeKit.Text;
@@ -35,6 +33,8 @@ using Android.App;
 
 namespace Elronia.Droid.DependencyServices
 {
+    using Data = Matrix.Xmpp.XData.Data;
+
     public partial class XMPPHelper_Droid : Interfaces.IXMPPHelper
     {
         #region MUC (Multi-User Chat)

@@ -12,7 +12,6 @@ using Matrix.Xmpp.PubSub;
 using Matrix.Xmpp.Roster;
 using Matrix.Xmpp.XData;
 using MimeKit;
-using Elronia.DataServices;
 using Elronia.Droid.DependencyServices;
 using Elronia.Helpers;
 using Elronia.Interfaces;
@@ -26,6 +25,8 @@ using Subscription = Matrix.Xmpp.Roster.Subscription;
 
 namespace Elronia.Droid.DependencyServices
 {
+    using Data = Matrix.Xmpp.XData.Data;
+
     public class RosterUserOnlineStatus
     {
         public Jid Jid { get; set; }

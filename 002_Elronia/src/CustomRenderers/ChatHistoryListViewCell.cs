@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Elronia.Resources;
 using Elronia.Templates;
 using Elronia.ValueConverters;
 using Elronia.CustomRenderers;
@@ -134,7 +133,7 @@ namespace Elronia.CustomRenderers
             latestMessageLabelLayout.Children.Add(latestMessageTextLabel);
             latestMessageLabelLayout.Children.Add(lastMessageUnreadLabel);
 
-            var avatarImage = CommonTemplates.GetAvatarImage(avatarSize, LayoutOptions.Start, LayoutOptions.CenterAndExpand, gridMargin, nameof(RoomItem.RoomImageSource));
+            var avatarImage = CommonTemplates.GetAvatarImage(avatarSize, LayoutOptions.Start, LayoutOptions.CenterAndExpand, gridMargin, nameof(Elronia.Models.ChatRoom.RoomImageSource));
 
             switch (Device.RuntimePlatform)
             {
@@ -202,7 +201,7 @@ namespace Elronia.CustomRenderers
                         Elevation = 1
                     };
 
-                    lastMessageUnreadLabel.SetBinding(IsVisibleProperty, "HasUnreadMessages");
+                    lastMessageUnreadLabel.SetBinding(VisualElement.IsVisibleProperty, "HasUnreadMessages");
                     lastMessageUnreadLabel.SetBinding(Button.TextProperty, "UnreadMessageCount");
 
                     return lastMessageUnreadLabel;
@@ -225,7 +224,7 @@ namespace Elronia.CustomRenderers
                         FontSize = 11
                     };
 
-                    lastMessageUnreadLabel.SetBinding(IsVisibleProperty, "HasUnreadMessages");
+                    lastMessageUnreadLabel.SetBinding(VisualElement.IsVisibleProperty, "HasUnreadMessages");
                     lastMessageUnreadLabel.SetBinding(Button.TextProperty, "UnreadMessageCount");
 
                     return lastMessageUnreadLabel;
@@ -247,7 +246,7 @@ namespace Elronia.CustomRenderers
                         IgnoreCustomEvents=true
                     };
 
-                    lastMessageUnreadLabel.SetBinding(IsVisibleProperty, "HasUnreadMessages");
+                    lastMessageUnreadLabel.SetBinding(VisualElement.IsVisibleProperty, "HasUnreadMessages");
 
                     var lastMessageUnreadCount = new ExtendedLabel
                     {
@@ -261,7 +260,7 @@ namespace Elronia.CustomRenderers
                         IgnoreCustomEvents=true
                     };
 
-                    lastMessageUnreadCount.SetBinding(IsVisibleProperty, "HasUnreadMessages");
+                    lastMessageUnreadCount.SetBinding(VisualElement.IsVisibleProperty, "HasUnreadMessages");
                     lastMessageUnreadCount.SetBinding(Label.TextProperty, "UnreadMessageCount");
 
                     lastMessageUnreadLabel.Content = lastMessageUnreadCount;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Elronia.Constants;
 using Elronia.Models;
 using Elronia.Models.Enums;
 

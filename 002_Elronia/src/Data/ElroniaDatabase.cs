@@ -19,6 +19,7 @@ using System.Collections.ObjectModel;
 using Elronia.Helpers.EmailHelpers;
 
 namespace Elronia.Data {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public class ElroniaDatabase {
 
         SQLiteConnection database;
@@ -59,6 +60,7 @@ namespace Elronia.Data {
             database.CreateTable<Models.ChatFile> (CreateFlags.None);
             database.CreateTable<Models.ChatVideo> (CreateFlags.None);
             database.CreateTable<Models.ChatAudio> (CreateFlags.None);
+            database.CreateTable<Models.ChatPdf> (CreateFlags.None);
             database.CreateTable<Models.ElroniaContact2> (CreateFlags.None);
 
             DatabasePath = database.DatabasePath;                       // for my debugging only
@@ -1108,6 +1110,20 @@ namespace Elronia.Data {
         #endregion
 
         #region ChatPdf
+        public int AddChatPdf (ChatPdf chatPdf) {
+            lock (locker) {
+                if (chatPdf.id != 0) {
+                    database.Update (chatPdf);
+
+                    return chatPdf.id;
+                } else {
+                    database.Insert (chatPdf);
+
+                    return chatPdf.id;
+                }
+            }
+        }
+
         public int AddChatFile (ChatFile chatPdf) {
             lock (locker) {
                 if (chatPdf.id != 0) {

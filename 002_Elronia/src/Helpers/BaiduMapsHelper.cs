@@ -5,6 +5,10 @@ using Newtonsoft.Json;
 using System.Linq;
 using Xamarin.Essentials;
 using Elronia.Models.Json;
+using BDDTPlaceSearch = Elronia.Models.Json.BDDTPlaceSearch;
+using BDDTPlaceSuggestion = Elronia.Models.Json.BDDTPlaceSuggestion;
+using BDDTReverseGeocoder = Elronia.Models.Json.BDDTReverseGeocoder;
+using BDDTReverseGeocoding = Elronia.Models.Json.BDDTReverseGeocoding;
 using Elronia.Managers;
 
 namespace Elronia.Helpers
@@ -61,9 +65,9 @@ namespace Elronia.Helpers
             return placemarks;
         }
 
-        public static async Task<BDDTReverseGeocoder.Result> QueryByGPS(double lat, double lon)
+        public static async Task<BDDTReverseGeocoding.Result> QueryByGPS(double lat, double lon)
         {
-            BDDTReverseGeocoder.Result baiduMapsResult = null;
+            BDDTReverseGeocoding.Result baiduMapsResult = null;
             try
             {
                 if (_httpClient == null)

@@ -12,6 +12,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using MapType = Elronia.Models.MapType;
+using Location = Xamarin.Essentials.Location;
 
 namespace Elronia.Helpers
 {

@@ -32,5 +32,6 @@ namespace Elronia.Models
         Docx,
 
         Txt,
+        Document,
     }
 }

@@ -9,5 +9,6 @@ namespace Elronia.Models
         Time,
         TextAlert,
         NotFriend,
+        MessageTemplate = Message,
     }
 }

@@ -36,5 +36,10 @@ namespace Elronia.Models
         Google,
 
         OpenStreetMap,
+
+        /// <summary>
+        /// Baidu through the embedded web page instead of the native map.
+        /// </summary>
+        BaiduWeb,
     }
 }

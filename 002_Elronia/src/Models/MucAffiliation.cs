@@ -14,5 +14,6 @@ namespace Elronia.Models
         Outcast,
 
         None,
+        Moderator,
     }
 }

@@ -11,6 +11,9 @@ namespace Elronia.Models
         SentToServer,    //Not used until the server is ready 
         ReceivedByServer,//Not used until the server is ready 
         ReceivedByUser,  //Not used until the server is ready ,also means this message has been resent successfully 
-        NetworkError     //Not used until the server is ready 
+        NetworkError,    //Not used until the server is ready 
+        // A sent message read back from the server's archive: the server has it.
+        Delivered = ReceivedByServer,
+        Online = ReceivedByServer
     }
 }

@@ -9,6 +9,11 @@ namespace Elronia.Models
 
         Connecting,
 
-        Connected
+        Connected,
+
+        // The connected state under the names that the XMPP helper uses.
+        Online = Connected,
+        Success = Connected,
+        Active = Connected
     }
 }

@@ -107,7 +107,7 @@ namespace Elronia.ViewModels
 
                 // Bail out before showing the loading dialog, so a missing network never leaves a
                 // spinner with no timer to hide it.
-                if (!CrossConnectivity.Current.IsConnected || App.XmppHelper.GetXMPPState() == XMPPHelper.XMPPState.Disconnected)
+                if (!CrossConnectivity.Current.IsConnected || App.XmppHelper.GetXMPPState() == XMPPState.Disconnected)
                 {
                     NetworkNotAvailable?.Invoke(this, null);
                     return;

@@ -70,7 +70,7 @@ namespace Elronia.ViewModels
             _didTimeout = false;
             _didReceiveResponse = false;
 
-            if (!CrossConnectivity.Current.IsConnected || App.XmppHelper.GetXMPPState() == XMPPHelper.XMPPState.Disconnected)
+            if (!CrossConnectivity.Current.IsConnected || App.XmppHelper.GetXMPPState() == XMPPState.Disconnected)
             {
                 NetworkNotAvailable?.Invoke(this, null);
                 return;

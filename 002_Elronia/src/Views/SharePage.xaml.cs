@@ -11,6 +11,8 @@ using FFImageLoading.Forms;
 using FFImageLoading.Cache;
 using FFImageLoading.Work;
 using FFImageLoading.Transformations;
+using User = Elronia.Models.Json.NSUserDefaults.User;
+using ChatRoom = Elronia.Models.Json.NSUserDefaults.ChatRoom;
 
 namespace Elronia.Views {
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -282,7 +284,7 @@ namespace Elronia.Views {
                     ShareableEndpointItemTemplate itemTemplate = e.Item as ShareableEndpointItemTemplate;
                     // Only chat room entries are passed to the view model. The selected item is
                     // cleared after every handled tap so no row stays highlighted.
-                    if (itemTemplate.Type == EndpointType.ChatRoom) {
+                    if (itemTemplate.Type == ShareableEndpointType.Normal) {
                         _viewModel.HandleListItemClicked(itemTemplate.Item);
                     }
                     ((ListView)sender).SelectedItem = null;

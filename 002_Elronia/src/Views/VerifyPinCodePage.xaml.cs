@@ -306,7 +306,7 @@ namespace Elronia.Views
                 {
                     // After a successful check, the profile page becomes the new root, so going
                     // back cannot return to code entry.
-                    var mp = new NavigationPage(new MyProfilePage(true));
+                    var mp = new NavigationPage(new MyProfilePage(true, false));
                     switch (Device.RuntimePlatform)
                     {
                         case Device.Android:

@@ -19,7 +19,6 @@ using Elronia.Templates;
 
 namespace Elronia.Views
 {
-    [XamlFilePath("Views\\WebViewTestPage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebViewTestPage : ContentPage
     {

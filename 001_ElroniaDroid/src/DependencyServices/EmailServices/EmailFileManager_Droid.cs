@@ -105,6 +105,35 @@ namespace Elronia.Droid.DependencyServices.EmailServices
             return finalLocalPath;
         }
 
+        /// <summary>
+        /// Writes the decoded bytes to a new time-named file of the given type in the app's temporary folder; an
+        /// empty path on failure.
+        /// </summary>
+        public string SaveBase64FileToTempStorage(string base64string, string fileType)
+        {
+            string finalTempPath = "";
+            try
+            {
+                string tempStorage = Path.GetTempPath();
+                finalTempPath = Path.Combine(tempStorage, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "." + fileType.ToLower());
+                if (!IsInsideFolder(tempStorage, finalTempPath))
+                {
+                    LogManager.Instance.Log("EmailFileManager_Droid - SaveBase64FileToTempStorage ERROR: file type resolves outside the temporary folder");
+                    return "";
+                }
+
+                System.IO.File.WriteAllBytes(finalTempPath, Convert.FromBase64String(base64string));
+            }
+            catch (Exception e)
+            {
+                finalTempPath = string.Empty;
+
+                LogManager.Instance.Log($"EmailFileManager_Droid - SaveBase64FileToTempStorage ERROR: {e.Message}");
+            }
+
+            return finalTempPath;
+        }
+
         private string GenerateLocalStorageFilePath(string fileType)
         {
             try

@@ -18,6 +18,7 @@ using Elronia.Managers;
 
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public class GetEmailMessage_Droid : IGetEmailMessage
     {
         /// <summary>

@@ -927,7 +927,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                     if (isJunkEmail)
                     {
                         var mainBody = ParseEmail.Instance.ParseEmailBodyISumMessage(spamFolder, summary.UniqueId, summary.Body);
-                        List<Models.EmailModels.Attachment> attachs = new List<Models.EmailModels.Attachment>();
+                        List<Attachment> attachs = new List<Attachment>();
                         if (summary.Attachments.Count() > 0)
                         {
                             attachs = ParseEmail.Instance.ParseEmailAttachmentISumMessage(summary.Attachments);
@@ -968,7 +968,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                     | MessageSummaryItems.References | MessageSummaryItems.Size))
                 {
 
-                    List<Models.EmailModels.Attachment> atts = new List<Models.EmailModels.Attachment>();
+                    List<Attachment> atts = new List<Attachment>();
                     if (summary.Attachments.Count() > 0)
                     {
                         atts = ParseEmail.Instance.ParseEmailAttachmentISumMessage(summary.Attachments);

@@ -15,6 +15,7 @@ using Elronia.Interfaces.EmailInterfaces;
 
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public class ParseEmail
     {
         /// <summary>

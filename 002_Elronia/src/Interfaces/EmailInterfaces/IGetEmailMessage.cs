@@ -41,6 +41,31 @@ namespace Elronia.Interfaces.EmailInterfaces
         NoFolders,
 
         NoSpamFolder,
+
+        // The same codes under the names that the mail services use.
+        Successful = Success,
+        ConnectEmailServerSuccessfully = Success,
+        Failed = CodeError,
+        Fail = CodeError,
+        ConnectEmailSeverError = ConnectFailed,
+        ConnectEmailServerError = ConnectFailed,
+        FailedToConnectServer = ConnectFailed,
+        IsNotConnected = ConnectFailed,
+        AuthenticationFailed = AuthenFailed,
+        FailedToAuthenticateServer = AuthenFailed,
+        ConnectEmailServerAuthenticationFailed = AuthenFailed,
+        FailedToOpenBoxFolder = OpenFolderFailed,
+        Empty = NoEmail,
+        FolderIsEmpty = NoEmail,
+        EmailFolderEmpty = NoEmail,
+        NoNewEmailMessage = NoNewEmails,
+        TimeOut = ConnectedTimedOut,
+        Timeouts = ConnectedTimedOut,
+        TaskTimeOutCanceled = ConnectedTimedOut,
+        ConnectEmailServerTimeOut = ConnectedTimedOut,
+        NoFolderFound = NoFolders,
+        NoBoxFolderFound = NoFolders,
+        NoJunkOrSpamFolder = NoSpamFolder,
     }
 
     public interface IGetEmailMessage

@@ -17,6 +17,7 @@ using Xamarin.Forms;
 
 namespace Elronia.Managers.EmailManagers
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     /// <summary>
     /// Singleton handling mail account sign-in, login failure guidance and background new-mail
     /// checks.

@@ -6,7 +6,7 @@ namespace Elronia.Models.ShareAPI
 	/// <summary>
 	/// Event data for a share: endpoints, sharing user, content and file type.
 	/// </summary>
-	public class ShareMessageEventArgs : EventArgs
+	public class ShareMessageEventArgs : System.EventArgs
 	{
 		public ShareMessageEventArgs()
 		{

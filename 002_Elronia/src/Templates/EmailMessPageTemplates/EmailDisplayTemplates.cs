@@ -14,6 +14,7 @@ using PlatformLanguage = Elronia.Services.PlatformLanguage;
 
 namespace Elronia.Templates.EmailMessPageTemplates
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     /// <summary>
     /// Builds the email list screen and handles taps on its rows.
     /// </summary>

@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace Elronia.ViewModels.EmailViewModels
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public class LoginViewModel : BaseViewModel
     {
         string username = string.Empty;

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 
 namespace Elronia.ViewModels.EmailViewModels
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     /// <summary>
     /// Lists stored attachments whose file still exists and collects the user's picks. Done is
     /// enabled only while at least one attachment is picked.

@@ -12,6 +12,7 @@ using Xamarin.Forms;
 
 namespace Elronia.ViewModels.EmailViewModels
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     /// <summary>
     /// Shows locally stored mail filtered by the current search text. The search can cover all
     /// fields or only one, picked by the title.

@@ -19,6 +19,7 @@ using Elronia.Resx;
 
 namespace Elronia.ViewModels.EmailViewModels
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public class SendEmailViewModel : BaseViewModel
     {
         private INavigation _navigation;

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 
 namespace Elronia.ViewModels.EmailViewModels
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     /// <summary>
     /// Detail view model for one received e-mail: copies its header fields and body, and builds the
     /// attachment list with icons, sizes and open or download labels.

@@ -10,7 +10,6 @@ namespace Elronia.Views.EmailViews
     using Xamarin.Forms.Xaml;
     using Resx;
 
-    [XamlFilePath("Views\\EmailViews\\AttachmentViewPage.xaml")]
     public partial class AttachmentViewPage : ContentPage
     {
         private EmailAttachments _attachment;

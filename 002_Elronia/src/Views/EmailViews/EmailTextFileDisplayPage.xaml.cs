@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Elronia.Interfaces;
+using EmailMessage = Elronia.Models.EmailModels.EmailMessage;
 
 namespace Elronia.Views.EmailViews
 {

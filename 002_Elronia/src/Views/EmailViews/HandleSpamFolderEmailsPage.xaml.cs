@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Elronia.Views.EmailViews
 {
+    using EmailHelpers = Elronia.Helpers.EmailHelpers;
     public partial class HandleSpamFolderEmailsPage : ContentPage
     {
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using FFImageLoading.Forms;
 using Elronia.Managers;
-using Elronia.Resources;
 using Elronia.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

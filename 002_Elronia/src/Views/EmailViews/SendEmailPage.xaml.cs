@@ -20,6 +20,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Elronia.Views.EmailViews
 {
+    using Utils = Elronia.Helpers.EmailHelpers.Utils;
     public partial class SendEmailPage : ExtendedContentPage
     {
         private CredentialViewModel.OperationSendEmail _operation;
@@ -227,7 +228,7 @@ namespace Elronia.Views.EmailViews
                 Label originalContentMark = new Label()
                 {
                     Text = AppResources.DowloadAllEmail,
-                    TextColor = Color.FromHex(Elronia.Models.Settings.Strings.Instance.ConfirmationColor),
+                    TextColor = Color.FromHex(Elronia.Strings.Instance.ConfirmationColor),
                     IsVisible = true,
                     Margin = new Thickness(5, 10, 0, 0)
                 };

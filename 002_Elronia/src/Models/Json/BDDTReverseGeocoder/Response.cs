@@ -1,3 +1,5 @@
+using Elronia.Models.Json.BDDTReverseGeocoding;
+
 namespace Elronia.Models.Json.BDDTReverseGeocoder
 {
     /// <summary>

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Elronia.Views.EmailViews
 {
-    [XamlFilePath("Views\\EmailViews\\ShowUserGuidePage.xaml")]
     public partial class ShowUserGuiderPage : ContentPage
     {
         private double xOffset;

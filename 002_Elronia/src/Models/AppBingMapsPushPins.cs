@@ -1,0 +1,10 @@
+namespace Elronia.Models
+{
+    /// <summary>
+    /// Pushpin styles the app API's GetBingMapsImage call can draw on the map.
+    /// </summary>
+    public enum AppBingMapsPushPins
+    {
+        ActivistsRedFlag = 0,
+    }
+}
