@@ -29,6 +29,11 @@ modules_enabled = {
 modules_disabled = { "s2s" }
 
 VirtualHost "chat-server.example"
+	-- The app's own services (verifyemail@, recommendedfriends@, addresses@, archives, elroNia:* queries,
+	-- <serverreceipt/>, ...): modules/mod_elronia.lua. Verification codes go out through the SMTP server here.
+	modules_enabled = { "elronia" }
+	elronia_smtp_server = "127.0.0.1"
+	elronia_smtp_port = 25
 
 Component "muc.chat-server.example" "muc"
 	restrict_room_creation = false
