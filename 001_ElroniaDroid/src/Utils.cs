@@ -15,7 +15,6 @@ using Android.Views;
 using Android.Widget;
 using Interfaces;
 using Plugin.CurrentActivity;
-using Elronia.Enums;
 using Elronia.Helpers;
 using Elronia.Managers;
 using Xamarin.Forms;

@@ -306,7 +306,7 @@ namespace Elronia
                     {
                         new Setter
                         {
-                            Property = HorizontalOptionsProperty,
+                            Property = StackLayout.HorizontalOptionsProperty,
                             Value = LayoutOptions.FillAndExpand
                         },
                         new Setter
@@ -316,12 +316,12 @@ namespace Elronia
                         },
                         new Setter
                         {
-                            Property = MarginProperty,
+                            Property = StackLayout.MarginProperty,
                             Value = 0
                         },
                         new Setter
                         {
-                            Property = PaddingProperty,
+                            Property = StackLayout.PaddingProperty,
                             Value = 16
                         }
                     }
@@ -1356,7 +1356,7 @@ namespace Elronia
                                 // Aliases from the device contact book are copied onto stored
                                 // contacts with the same bare JID. Device entries with no stored
                                 // match are ignored.
-                                var contactsWithAliasFromContactBook = await DeviceControlManager.Instance.ReadContactsFromDevice();
+                                var contactsWithAliasFromContactBook = await DeviceControlManager.Instance.ReadContactsFromDevice(false);
 
                                 foreach (var aliasForContact in contactsWithAliasFromContactBook)
                                 {
@@ -1393,7 +1393,7 @@ namespace Elronia
                                 // Only device contacts with a non-blank email are used. The device
                                 // contact book is read again here rather than reused from the
                                 // alias step.
-                                var contacsWithEmailFromContactBook = (await DeviceControlManager.Instance.ReadContactsFromDevice()).Where(x => !string.IsNullOrWhiteSpace(x.ContactBookEmail));
+                                var contacsWithEmailFromContactBook = (await DeviceControlManager.Instance.ReadContactsFromDevice(false)).Where(x => !string.IsNullOrWhiteSpace(x.ContactBookEmail));
 
                                 foreach (var contactWithEmail in contacsWithEmailFromContactBook)
                                 {

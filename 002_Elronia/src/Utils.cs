@@ -12,7 +12,6 @@ using Elronia.Models;
 using Elronia.Managers;
 using Elronia.Resx;
 using Elronia.Interfaces;
-using Elronia.Effects;
 
 namespace Elronia
 {

@@ -17,6 +17,7 @@ namespace Android.Content
         public const string TelephonyService = "phone";
         public const string ConnectivityService = "connectivity";
         public const string PowerService = "power";
+        public const string ClipboardService = "clipboard";
 
         public virtual Context ApplicationContext => App.Application.Context;
 
@@ -46,6 +47,14 @@ namespace Android.Content
         /// dialler, any other activity is shown as started.</summary>
         public virtual void StartActivity(Intent intent)
         {
+            if (intent.Component != null && typeof(App.Activity).IsAssignableFrom(intent.Component))
+            {
+                var activity = (App.Activity)Activator.CreateInstance(intent.Component);
+                activity.Intent = intent;
+                activity.PerformCreate(null);
+                activity.PerformResume();
+                return;
+            }
             var uri = intent.Data?.ToString();
             if (intent.Action == Intent.ActionView && uri != null && (uri.StartsWith("http:") || uri.StartsWith("https:")))
                 Phone.Notify("url", uri);
@@ -64,6 +73,7 @@ namespace Android.Content
                 case TelephonyService: return new Telephony.TelephonyManager();
                 case ConnectivityService: return new Net.ConnectivityManager();
                 case PowerService: return new OS.PowerManager();
+                case ClipboardService: return ClipboardManager.Instance;
                 default: return null;
             }
         }
@@ -75,6 +85,11 @@ namespace Android.Content
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string CategoryOpenable = "android.intent.category.OPENABLE";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
+
+        public Intent() { }
 
         readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
@@ -109,6 +124,12 @@ namespace Android.Content
 
         public Intent SetDataAndType(Net.Uri data, string type) { Data = data; Type = type; return this; }
 
+        public Intent SetType(string type) { Data = null; Type = type; return this; }
+
+        public Intent PutExtra(string name, bool value) { _extras[name] = value; return this; }
+
+        public bool GetBooleanExtra(string name, bool defaultValue) => _extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
+
         public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
 
         public Intent PutExtra(string name, int value) { _extras[name] = value; return this; }
@@ -137,6 +158,12 @@ namespace Android.Content
 
         public ClipData(IEnumerable<Item> items) { _items.AddRange(items); }
 
+        public string Label { get; private set; }
+
+        public static ClipData NewPlainText(string label, string text) => new ClipData(new[] { new Item(text) }) { Label = label };
+
+        public static ClipData NewUri(ContentResolver resolver, string label, Net.Uri uri) => new ClipData(new[] { new Item(uri) }) { Label = label };
+
         public int ItemCount => _items.Count;
 
         public Item GetItemAt(int index) => _items[index];
@@ -145,8 +172,22 @@ namespace Android.Content
         {
             public Item(Net.Uri uri) { Uri = uri; }
 
+            public Item(string text) { Text = text; }
+
             public Net.Uri Uri { get; }
+
+            public string Text { get; }
         }
+    }
+
+    /// <summary>The phone's clipboard.</summary>
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal static readonly ClipboardManager Instance = new ClipboardManager();
+
+        public ClipData PrimaryClip { get; set; }
+
+        public bool HasPrimaryClip => PrimaryClip != null;
     }
 
     /// <summary>A receiver of broadcasts; the ones the manifest declares get the intents sent for their action.</summary>
@@ -185,13 +226,42 @@ namespace Android.Content
         public int Which { get; }
     }
 
-    /// <summary>The content providers of the phone: the phone book (from Android.Phone.Contacts).</summary>
+    /// <summary>The content providers of the phone: the phone book (from Android.Phone.Contacts), and the media
+    /// documents that the phone's picker hands out (content://…/document/image:ID) with their files in MediaStore.</summary>
     public class ContentResolver : Java.Lang.Object
     {
+        const string MediaDocuments = "content://com.android.providers.media.documents/document/";
+
+        static readonly List<string> Media = new List<string>();
+
+        /// <summary>The document URI of a picked media file.</summary>
+        internal static Net.Uri MediaDocument(string path, string kind)
+        {
+            lock (Media)
+            {
+                var i = Media.IndexOf(path);
+                if (i < 0) { Media.Add(path); i = Media.Count - 1; }
+                return Net.Uri.Parse(MediaDocuments + kind + "%3A" + (i + 1));
+            }
+        }
+
         public Database.ICursor Query(Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
             var rows = new List<Dictionary<string, string>>();
             var key = uri?.ToString();
+            if (key != null && key.StartsWith(MediaDocuments))
+            {
+                rows.Add(new Dictionary<string, string> { ["document_id"] = global::System.Uri.UnescapeDataString(key.Substring(MediaDocuments.Length)) });
+                return new Database.Cursor(projection ?? new[] { "document_id" }, rows);
+            }
+            if (key == Provider.MediaStore.Images.Media.ExternalContentUri.ToString())
+            {
+                lock (Media)
+                    for (int i = 0; i < Media.Count; i++)
+                        if (selection == null || selectionArgs?[0] == (i + 1).ToString())
+                            rows.Add(new Dictionary<string, string> { ["_id"] = (i + 1).ToString(), ["_data"] = Media[i] });
+                return new Database.Cursor(projection ?? new[] { "_id", "_data" }, rows);
+            }
             var contacts = Phone.Contacts;
             for (int i = 0; i < contacts.Count; i++)
             {
@@ -258,8 +328,12 @@ namespace Android.Content.PM
 
         public ApplicationInfo GetApplicationInfo(string packageName, int flags) => GetApplicationInfo(packageName, (PackageInfoFlags)flags);
 
-        /// <summary>The app was not installed from a store here.</summary>
-        public string GetInstallerPackageName(string packageName) => Check(packageName, App()) == null ? null : null;
+        /// <summary>No store installed the app here: it has no installer.</summary>
+        public string GetInstallerPackageName(string packageName)
+        {
+            Check(packageName, App());
+            return null;
+        }
 
         static PackageInfo Check(string packageName, PackageInfo info) =>
             info.ApplicationInfo.PackageName == packageName ? info : throw new NameNotFoundException(packageName);
@@ -272,7 +346,7 @@ namespace Android.Content.PM
                 if (r.Descendants("action").Any(a => a.Attribute(A + "name")?.Value == action))
                 {
                     var cls = r.Attribute(A + "name")?.Value;
-                    var type = AppAssembly.GetTypes().FirstOrDefault(t => t.FullName == cls || t.Name == cls?.Split('.').Last());
+                    var type = AppAssembly.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, cls, StringComparison.OrdinalIgnoreCase));
                     if (type != null) yield return type;
                 }
         }
@@ -472,6 +546,36 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Runtime.GeneratedEnum] Content.PM.Permission[] grantResults) { }
 
+        /// <summary>Asks the phone for content (a picked photo, video or file, which the user gives as a path);
+        /// the answer comes back to OnActivityResult on the UI thread.</summary>
+        public void StartActivityForResult(Content.Intent intent, int requestCode)
+        {
+            if (intent.Action != Content.Intent.ActionGetContent)
+            {
+                StartActivity(intent);
+                return;
+            }
+            var type = intent.Type ?? "*/*";
+            var kind = type.StartsWith("image/") ? "image" : type.StartsWith("video/") ? "video" : null;
+            var request = Elronia.Stubs.PhoneHost.Ask(kind == "image" ? "pick photo" : kind == "video" ? "pick video" : "pick file", null, null);
+            request.GetAwaiter().OnCompleted(() =>
+            {
+                var path = request.GetAwaiter().GetResult();
+                Phone.Post(() =>
+                {
+                    if (string.IsNullOrEmpty(path) || !global::System.IO.File.Exists(path))
+                    {
+                        OnActivityResult(requestCode, Result.Canceled, null);
+                        return;
+                    }
+                    var data = new Content.Intent().SetData(kind == null ? Net.Uri.FromFile(new Java.IO.File(path)) : Content.ContentResolver.MediaDocument(path, kind));
+                    OnActivityResult(requestCode, Result.Ok, data);
+                });
+            });
+        }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Content.Intent data) { }
+
         public void SetContentView(int layoutResId) => ContentView = LayoutInflater.Inflate(layoutResId, null);
 
         public T FindViewById<T>(int id) where T : Views.View => ContentView?.FindViewById<T>(id);
@@ -662,7 +766,7 @@ namespace Android.OS
         public static string ExternalStorageState => MediaMounted;
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
-            new Java.IO.File(Path.Combine(ExternalStorageDirectory.Path, type));
+            new Java.IO.File(Directory.CreateDirectory(Path.Combine(ExternalStorageDirectory.Path, type)).FullName);
     }
 
     /// <summary>Posts work to the thread it was made on (the UI thread).</summary>

@@ -206,14 +206,19 @@ namespace Xamarin.Forms.Platform.Android
             application.SendStart();
         }
 
+        bool _paused;
+
+        /// <summary>Coming back after a pause resumes the app (the first OnResume follows its start).</summary>
         protected override void OnResume()
         {
             base.OnResume();
-            Application?.SendResume();
+            if (_paused) Application?.SendResume();
+            _paused = false;
         }
 
         protected override void OnPause()
         {
+            _paused = true;
             Application?.SendSleep();
             base.OnPause();
         }

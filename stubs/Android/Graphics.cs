@@ -62,6 +62,9 @@ namespace Android.Graphics
             return new Bitmap(dst.Copy());
         }
 
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
+            new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKSamplingOptions.Default : new SKSamplingOptions(SKFilterMode.Nearest)));
+
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             using (var data = Sk.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))

@@ -39,6 +39,8 @@ namespace Java.Lang
     {
         public Integer(int value) : base(value) { }
 
+        public int IntValue() => (int)Value;
+
         public static int ParseInt(string s)
         {
             if (!int.TryParse(s, System.Globalization.NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out var v))

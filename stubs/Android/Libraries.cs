@@ -3,6 +3,7 @@
 // Android parts of Plugin.CurrentActivity and Plugin.Permissions. Called members only, written from the callers.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Android;
 using Android.Content;
 using Android.Graphics;
@@ -129,6 +130,54 @@ namespace Net.Ypresto.Androidtranscoder.Format
     public class OutputFormatUnavailableException : Java.Lang.RuntimeException
     {
         public OutputFormatUnavailableException(string detailMessage) : base(detailMessage) { }
+    }
+}
+
+namespace Net.Ypresto.Androidtranscoder
+{
+    /// <summary>Transcodes a video to the formats a strategy asks for (done by the machine's ffmpeg): H.264 video
+    /// at the strategy's size, bit rate and frame rate, and AAC audio as it asks, or tracks kept as they are
+    /// where it asks for none.</summary>
+    public class MediaTranscoder : Java.Lang.Object
+    {
+        public static MediaTranscoder Instance { get; } = new MediaTranscoder();
+
+        public Task TranscodeVideo(Java.IO.FileDescriptor inFileDescriptor, string outPath, Format.IMediaFormatStrategy outFormatStrategy, IListener listener) =>
+            Task.Run(() =>
+            {
+                try
+                {
+                    var retriever = new Android.Media.MediaMetadataRetriever();
+                    retriever.SetDataSource(inFileDescriptor.Path);
+                    var input = Android.Media.MediaFormat.CreateVideoFormat("video/avc",
+                        int.Parse(retriever.ExtractMetadata(Android.Media.MetadataKey.VideoWidth)), int.Parse(retriever.ExtractMetadata(Android.Media.MetadataKey.VideoHeight)));
+                    var video = outFormatStrategy.CreateVideoOutputFormat(input);
+                    var args = "-v error -y -i \"" + inFileDescriptor.Path + "\" ";
+                    args += video == null ? "-c:v copy " : "-c:v libx264 -pix_fmt yuv420p -vf scale=" + video.GetInteger(Android.Media.MediaFormat.KeyWidth) + ":" +
+                        video.GetInteger(Android.Media.MediaFormat.KeyHeight) + " -b:v " + video.GetInteger(Android.Media.MediaFormat.KeyBitRate) +
+                        " -r " + video.GetInteger(Android.Media.MediaFormat.KeyFrameRate) + " ";
+                    var audioTrack = Android.Media.Ffmpeg.Run("ffprobe", "-v error -select_streams a:0 -show_entries stream=sample_rate,channels -of csv=p=0 \"" + inFileDescriptor.Path + "\"").Trim().Split(',');
+                    if (audioTrack.Length < 2) args += "-an ";
+                    else
+                    {
+                        var audio = outFormatStrategy.CreateAudioOutputFormat(Android.Media.MediaFormat.CreateAudioFormat("audio/mp4a-latm", int.Parse(audioTrack[0]), int.Parse(audioTrack[1])));
+                        args += audio == null ? "-c:a copy " : "-c:a aac -b:a " + audio.GetInteger(Android.Media.MediaFormat.KeyBitRate) +
+                            " -ac " + audio.GetInteger(Android.Media.MediaFormat.KeyChannelCount) + " ";
+                    }
+                    Android.Media.Ffmpeg.Run("ffmpeg", args + "-f mp4 \"" + outPath + "\"");
+                    listener.OnTranscodeCompleted();
+                }
+                catch (Exception e)
+                {
+                    listener.OnTranscodeFailed(e as Java.Lang.Exception ?? new Java.Lang.Exception(e.Message));
+                }
+            });
+
+        public interface IListener
+        {
+            void OnTranscodeCompleted();
+            void OnTranscodeFailed(Java.Lang.Exception exception);
+        }
     }
 }
 

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Diagnostics;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace Android.Media
@@ -151,4 +153,71 @@ namespace Android.Media
     public enum MediaCodecCapabilities { Formatsurface = 0x7f000789 }
 
     public class Image : Java.Lang.Object { }
+
+    public enum MetadataKey { Duration = 9, VideoWidth = 18, VideoHeight = 19 }
+
+    /// <summary>Reads a video file's length, size and frames (with the machine's ffprobe and ffmpeg).</summary>
+    public class MediaMetadataRetriever : Java.Lang.Object
+    {
+        string _path;
+
+        public void SetDataSource(string path)
+        {
+            if (!File.Exists(path)) throw new Java.Lang.RuntimeException("setDataSource failed: " + path);
+            _path = path;
+        }
+
+        public string ExtractMetadata(MetadataKey key)
+        {
+            var probe = Ffmpeg.Run("ffprobe", "-v error -select_streams v:0 -show_entries format=duration:stream=width,height -of default=nw=1 \"" + _path + "\"");
+            string Value(string name)
+            {
+                foreach (var line in probe.Split('\n'))
+                    if (line.StartsWith(name + "=")) return line.Substring(name.Length + 1).Trim();
+                return null;
+            }
+            switch (key)
+            {
+                case MetadataKey.Duration:
+                    var d = Value("duration");
+                    return d == null ? null : ((long)(double.Parse(d, CultureInfo.InvariantCulture) * 1000)).ToString();
+                case MetadataKey.VideoWidth: return Value("width");
+                default: return Value("height");
+            }
+        }
+
+        /// <summary>The frame at a time (microseconds).</summary>
+        public Graphics.Bitmap GetFrameAtTime(long timeUs)
+        {
+            var frame = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            try
+            {
+                Ffmpeg.Run("ffmpeg", "-v error -y -ss " + (timeUs / 1e6).ToString(CultureInfo.InvariantCulture) + " -i \"" + _path + "\" -frames:v 1 \"" + frame + "\"");
+                return Graphics.BitmapFactory.DecodeFile(frame, null);
+            }
+            finally { File.Delete(frame); }
+        }
+
+        public void Release() => _path = null;
+    }
+
+    static class Ffmpeg
+    {
+        /// <summary>Runs ffmpeg or ffprobe and gives its output; a failure (or a machine without it) throws.</summary>
+        internal static string Run(string tool, string arguments)
+        {
+            var psi = new ProcessStartInfo(tool, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            Process p;
+            try { p = Process.Start(psi); }
+            catch (Exception e) { throw new Java.IO.IOException(tool + " is not available: " + e.Message); }
+            using (p)
+            {
+                var err = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Java.IO.IOException(tool + " failed: " + err.Result);
+                return output;
+            }
+        }
+    }
 }

@@ -59,6 +59,18 @@ namespace Android.Views
 
         public ViewGroup Parent { get; internal set; }
 
+        internal Window Window { get; set; }
+
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+
+        /// <summary>The part of the window not covered by the soft keyboard.</summary>
+        public void GetWindowVisibleDisplayFrame(Rect outRect)
+        {
+            var root = this;
+            while (root.Parent != null) root = root.Parent;
+            outRect.Set(0, 0, root.Width, root.Height - (root.Window?.SoftInputHeight ?? 0));
+        }
+
         public void SetBackgroundColor(Color color) => BackgroundColor = color;
 
         public void SetBackgroundResource(int resid) => BackgroundResource = resid;
@@ -87,43 +99,7 @@ namespace Android.Views
         public event EventHandler<GenericMotionEventArgs> GenericMotion;
         public event EventHandler Click;
 
-        /// <summary>A touch on the view, as the phone delivers it: the touch listeners, then OnTouchEvent.</summary>
-        public bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (_touchListener != null && _touchListener.OnTouch(this, e)) return true;
-            if (Touch != null)
-            {
-                var args = new TouchEventArgs(true, e);
-                Touch(this, args);
-                if (args.Handled) return true;
-            }
-            var handled = OnTouchEvent(e);
-            if (e.Action == MotionEventActions.Up)
-            {
-                if (Click != null) { Click(this, EventArgs.Empty); handled = true; }
-            }
-            return handled;
-        }
-
-        public bool PerformLongClick()
-        {
-            if (LongClick == null) return false;
-            var args = new LongClickEventArgs(true);
-            LongClick(this, args);
-            return args.Handled;
-        }
-
-        public bool DispatchGenericMotionEvent(MotionEvent e)
-        {
-            GenericMotion?.Invoke(this, new GenericMotionEventArgs(true, e));
-            return GenericMotion != null;
-        }
-
         public virtual bool OnTouchEvent(MotionEvent e) => false;
-
-        IOnTouchListener _touchListener;
-
-        public void SetOnTouchListener(IOnTouchListener listener) => _touchListener = listener;
 
         public interface IOnTouchListener
         {
@@ -319,6 +295,12 @@ namespace Android.Views
             return view;
         }
 
+        /// <summary>The view class a layout names in full (the app's own, or AndroidX's), found without case.</summary>
+        static Type ViewClass(string name) =>
+            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; } })
+                .FirstOrDefault(t => typeof(View).IsAssignableFrom(t) && string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
+            ?? throw new Java.Lang.ClassNotFoundException(name);
+
         View Make(XElement e)
         {
             var name = e.Name.LocalName;
@@ -330,10 +312,8 @@ namespace Android.Views
                 "LinearLayout" => new Widget.LinearLayout(_context),
                 "RelativeLayout" => new Widget.RelativeLayout(_context),
                 "Button" => new Widget.Button(_context),
-                "androidx.viewpager.widget.ViewPager" => new AndroidX.ViewPager.Widget.ViewPager(_context),
-                _ => Type.GetType(name) is Type t ? (View)Activator.CreateInstance(t, _context)
-                    : Content.PM.PackageManager.AppAssembly?.GetType(name) is Type at ? (View)Activator.CreateInstance(at, _context)
-                    : new ViewGroup(_context),
+                "Spinner" => new Widget.Spinner(_context),
+                _ => (View)Activator.CreateInstance(ViewClass(name), _context),
             };
             var id = (string)e.Attribute(A + "id");
             if (id != null) view.Id = Content.Res.AppResources.Id(id.Substring(id.IndexOf('/') + 1), "id");
@@ -418,15 +398,48 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
+        public Window()
+        {
+            var m = Content.Res.Resources.System.DisplayMetrics;
+            DecorView = new ViewGroup(null) { Width = m.WidthPixels, Height = m.HeightPixels, Window = this };
+        }
+
         public WindowManagerFlags Flags { get; private set; }
 
         public int BackgroundDrawableResource { get; private set; }
 
-        public View DecorView { get; } = new ViewGroup(null);
+        public View DecorView { get; }
+
+        /// <summary>The height of the soft keyboard over the window, in pixels (0 when it is closed).</summary>
+        public int SoftInputHeight { get; private set; }
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 
         public void SetBackgroundDrawableResource(int resId) => BackgroundDrawableResource = resId;
+
+        /// <summary>The phone's keyboard opened (a height) or closed (0): the window is laid out again.</summary>
+        public void SetSoftInputHeight(int px)
+        {
+            SoftInputHeight = px;
+            DecorView.ViewTreeObserver.DispatchOnGlobalLayout();
+        }
+    }
+
+    public class ViewTreeObserver : Java.Lang.Object
+    {
+        readonly List<IOnGlobalLayoutListener> _listeners = new List<IOnGlobalLayoutListener>();
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => _listeners.Add(listener);
+
+        public void DispatchOnGlobalLayout()
+        {
+            foreach (var l in _listeners.ToArray()) l.OnGlobalLayout();
+        }
+
+        public interface IOnGlobalLayoutListener
+        {
+            void OnGlobalLayout();
+        }
     }
 
     [Flags]
@@ -490,23 +503,6 @@ namespace Android.Widget
         public event EventHandler<Text.AfterTextChangedEventArgs> AfterTextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
-        /// <summary>Text typed on the phone's keyboard: the text changes, then the listeners are told.</summary>
-        public void Type(string text)
-        {
-            var editable = new Text.Editable(text);
-            AfterTextChanged?.Invoke(this, new Text.AfterTextChangedEventArgs(editable));
-            Text = editable.ToString();
-        }
-
-        /// <summary>The keyboard's action key.</summary>
-        public bool OnEditorAction(Views.InputMethods.ImeAction action)
-        {
-            if (EditorAction == null) return false;
-            var args = new EditorActionEventArgs(true, action);
-            EditorAction(this, args);
-            return args.Handled;
-        }
-
         public class EditorActionEventArgs : EventArgs
         {
             public EditorActionEventArgs(bool handled, Views.InputMethods.ImeAction actionId) { Handled = handled; ActionId = actionId; }
@@ -540,6 +536,15 @@ namespace Android.Widget
         public ScaleType Scale { get; private set; } = ScaleType.FitCenter;
 
         public void SetScaleType(ScaleType scaleType) => Scale = scaleType;
+
+        public int ImageResource { get; private set; }
+
+        public void SetImageResource(int resId)
+        {
+            ImageResource = resId;
+            Bitmap = null;
+            Drawable = new Drawable();
+        }
 
         public void SetImageBitmap(Bitmap bitmap)
         {
@@ -595,25 +600,9 @@ namespace Android.Widget
     {
         public Spinner(Context context) : base(context) { }
 
-        BaseAdapter _adapter;
-
-        public BaseAdapter Adapter
-        {
-            get => _adapter;
-            set { _adapter = value; SelectedItemPosition = value != null && value.Count > 0 ? 0 : -1; }
-        }
-
-        public int SelectedItemPosition { get; private set; } = -1;
+        public BaseAdapter Adapter { get; set; }
 
         public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
-
-        /// <summary>A row picked from the drop-down.</summary>
-        public void SetSelection(int position)
-        {
-            if (_adapter == null || position < 0 || position >= _adapter.Count) return;
-            SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new AdapterView.ItemSelectedEventArgs(this, position, _adapter.GetItemId(position)));
-        }
     }
 
     public static class AdapterView

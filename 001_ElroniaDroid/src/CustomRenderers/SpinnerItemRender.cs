@@ -1,7 +1,6 @@
 using System;
 using Android.Widget;
 using Elronia.Models.EmailModels;
-using Elronia.Utils;
 
 namespace Elronia.Droid.CustomRenderers
 {

@@ -12,6 +12,7 @@ using Elronia.Droid.CustomRenderers;
 
 namespace Elronia.Droid.CustomRenderers
 {
+    using Matrix = Android.Graphics.Matrix;
     internal class GestureListener : GestureDetector.SimpleOnGestureListener
     {
         public GestureListener()

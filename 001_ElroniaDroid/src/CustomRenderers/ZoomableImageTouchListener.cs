@@ -8,6 +8,7 @@ using PointF = Android.Graphics.PointF;
 
 namespace Elronia.Droid.CustomRenderers
 {
+    using Matrix = Android.Graphics.Matrix;
     /// <summary>
     /// Lets one finger drag and two fingers pinch-zoom an ImageView by rewriting its image matrix.
     /// </summary>

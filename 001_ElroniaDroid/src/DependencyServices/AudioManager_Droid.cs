@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Elronia.Interfaces;
 using Elronia.Managers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.AudioManager_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     /// <summary>

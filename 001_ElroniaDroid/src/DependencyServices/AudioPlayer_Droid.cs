@@ -9,6 +9,7 @@ using Elronia.Models;
 using Elronia.Managers;
 using AndroidURI = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.AudioPlayer_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class AudioPlayer_Droid : IAudioPlayer

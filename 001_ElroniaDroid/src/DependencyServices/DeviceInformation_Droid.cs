@@ -12,6 +12,7 @@ using Elronia.Models;
 using Elronia.Resx;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.DeviceInformation_Droid))]
 namespace Elronia.Droid.DependencyServices {
 	public class DeviceInformation_Droid : IDeviceInformation {
 		public int GetAndroidApiVersion() {

@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using Environment = Android.OS.Environment;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.FileIO_Droid))]
 namespace Elronia.Droid.DependencyServices {
 	public class FileIO_Droid : IFileIO {
 		/// <summary>

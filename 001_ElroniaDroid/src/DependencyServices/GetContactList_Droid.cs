@@ -9,6 +9,7 @@ using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.GetContactList_Droid))]
 namespace Elronia.Droid.DependencyServices {
 	public class GetContactList_Droid : IGetContactList {
 		public async Task<List<ElroniaContact>> GetContacts() {

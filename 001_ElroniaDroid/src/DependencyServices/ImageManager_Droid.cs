@@ -30,6 +30,7 @@ using Xamarin.Auth;
 using Xamarin.Forms;
 using IOException = System.IO.IOException;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.ImageManager_Droid))]
 namespace Elronia.Droid.DependencyServices {
 	public class ImageManager_Droid : IImageManager {
 		readonly string LOCAL_STORAGE = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);

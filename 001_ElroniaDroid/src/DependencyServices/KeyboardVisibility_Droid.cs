@@ -1,6 +1,7 @@
 using System;
 using Elronia.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.KeyboardVisibility_Droid))]
 namespace Elronia.Droid.DependencyServices {
 	public class KeyboardVisibility_Droid : IKeyboardVisibility {
 		/// <summary>

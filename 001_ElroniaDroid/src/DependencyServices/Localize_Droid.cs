@@ -5,6 +5,7 @@ using Elronia.Interfaces;
 using Elronia.Resx;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.Localize_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
 	public class Localize_Droid : ILocalize

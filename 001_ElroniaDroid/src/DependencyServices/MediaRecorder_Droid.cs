@@ -7,6 +7,7 @@ using Elronia.Managers;
 using Elronia.Models.Json;
 using ADevice = Xamarin.Forms.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.MediaRecorder_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     /// <summary>

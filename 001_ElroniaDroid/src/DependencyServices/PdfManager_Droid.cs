@@ -11,6 +11,7 @@ using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Resx;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.PdfManager_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class PdfManager_Droid : IPdfManager

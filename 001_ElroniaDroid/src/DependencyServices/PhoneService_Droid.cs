@@ -4,6 +4,7 @@ using Android.Net;
 using Android.Telephony;
 using Elronia.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.PhoneService_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class PhoneService_Droid : IPhoneService

@@ -3,6 +3,7 @@ using System.IO;
 using Elronia.Interfaces;
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.SQLite_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class SQLite_Droid : ISQLite

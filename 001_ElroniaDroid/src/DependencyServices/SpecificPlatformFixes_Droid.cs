@@ -14,7 +14,9 @@ using Color = Xamarin.Forms.Color;
 using Point = Xamarin.Forms.Point;
 using Environment = System.Environment;
 using Path = System.IO.Path;
+using Rect = Android.Graphics.Rect;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.SpecificPlatformFixes_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class SpecificPlatformFixes_Droid : ISpecificPlatformFunctions

@@ -5,6 +5,7 @@ using Elronia.Managers;
 using Elronia.Resx;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.TapAgainToExit_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class TapAgainToExit_Droid : ITapAgainToExit

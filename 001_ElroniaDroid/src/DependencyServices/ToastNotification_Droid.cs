@@ -4,6 +4,7 @@ using Plugin.CurrentActivity;
 using Elronia.Interfaces;
 using Elronia.Managers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.ToastNotification_Droid))]
 namespace Elronia.Droid.DependencyServices
 {
     public class ToastNotification_Droid : IToastNotification

@@ -8,8 +8,6 @@ using Android.Provider;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using ZXing.Net.Mobile.Forms;
-using Elronia.Common;
-using Elronia.CustomControls;
 using Elronia.Droid.Helpers;
 using Elronia.Managers;
 using Elronia.Models;

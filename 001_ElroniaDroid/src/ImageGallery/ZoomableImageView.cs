@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace Elronia.Droid.ImageGallery
 {
+    using Matrix = Android.Graphics.Matrix;
     /// <summary>
     /// An ImageView that pans and pinch-zooms by rewriting its image matrix. Tap gestures are
     /// raised even when CanPanAndPinch is false.

@@ -9,6 +9,7 @@ using Android.App;
 using Android.Content;
 using ME.Leolin.Shortcutbadger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.PushNotification.PushNotification_Droid))]
 namespace Elronia.Droid.PushNotification
 {
     public class BaiduResponse

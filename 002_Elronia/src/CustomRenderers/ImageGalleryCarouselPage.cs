@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Elronia.Models;
-using Elronia.Models.Enums;
 
 namespace Elronia.CustomRenderers
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Elronia.Models;
 using Elronia.Interfaces;
 using Elronia.Models.Json;
-using Elronia.Controllers;
 
 namespace Elronia.Managers
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Elronia.Delegates.XMPP;
 using Elronia.Resx;
 using Elronia.ViewModels;
 using Xamarin.Forms;

@@ -444,13 +444,10 @@ namespace Elronia.Managers
                     };
                     string response = await new ElroniaAPI().CallFunction("SendInvitationSMS", "{\"invitation\":" + JsonConvert.SerializeObject(invitation) + "}");
 
-                    smsinvitationresult result = null;
-                    if (response != ElroniaAPI.ERROR)
-                    {
-                        var sendResult = JsonConvert.DeserializeObject<SendInvitationSMS_Result>(response);
-                        result = sendResult?.SendInvitationSMSResult == null ? null
-                            : JsonConvert.DeserializeObject<smsinvitationresult>(sendResult.SendInvitationSMSResult.ToString());
-                    }
+                    // A failed call gives no JSON, and the parse error ends in the catch below.
+                    var sendResult = JsonConvert.DeserializeObject<SendInvitationSMS_Result>(response);
+                    smsinvitationresult result = sendResult?.SendInvitationSMSResult == null ? null
+                        : JsonConvert.DeserializeObject<smsinvitationresult>(sendResult.SendInvitationSMSResult.ToString());
 
                     if (result == null || result.responsecode != 1)
                     {

@@ -56,11 +56,38 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to © {0} {1}.
+        /// </summary>
+        public static string AboutCopyright {
+            get {
+                return ResourceManager.GetString("AboutCopyright", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to About.
         /// </summary>
         public static string AboutPageTitle {
             get {
                 return ResourceManager.GetString("AboutPageTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ElroNia brings your chats and e-mail together in one app..
+        /// </summary>
+        public static string AboutReasonable {
+            get {
+                return ResourceManager.GetString("AboutReasonable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version {0}.
+        /// </summary>
+        public static string AboutVersion {
+            get {
+                return ResourceManager.GetString("AboutVersion", resourceCulture);
             }
         }
         
@@ -142,6 +169,15 @@ namespace Elronia.Resx {
         public static string AddressDescriptionPlaceholder {
             get {
                 return ResourceManager.GetString("AddressDescriptionPlaceholder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The address could not be found..
+        /// </summary>
+        public static string AddressNotFound {
+            get {
+                return ResourceManager.GetString("AddressNotFound", resourceCulture);
             }
         }
         
@@ -304,6 +340,15 @@ namespace Elronia.Resx {
         public static string AllowUWPLogin {
             get {
                 return ResourceManager.GetString("AllowUWPLogin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All rights reserved..
+        /// </summary>
+        public static string AllRightsReserved {
+            get {
+                return ResourceManager.GetString("AllRightsReserved", resourceCulture);
             }
         }
         
@@ -1001,6 +1046,15 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Choose an address.
+        /// </summary>
+        public static string ChooseAddress {
+            get {
+                return ResourceManager.GetString("ChooseAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Choose Files.
         /// </summary>
         public static string ChooseFiles {
@@ -1069,6 +1123,15 @@ namespace Elronia.Resx {
         public static string Close {
             get {
                 return ResourceManager.GetString("Close", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Colleague added..
+        /// </summary>
+        public static string ColleagueAdded {
+            get {
+                return ResourceManager.GetString("ColleagueAdded", resourceCulture);
             }
         }
         
@@ -1195,6 +1258,15 @@ namespace Elronia.Resx {
         public static string ContactInfoPageTitle {
             get {
                 return ResourceManager.GetString("ContactInfoPageTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Contacts.
+        /// </summary>
+        public static string ContactsPageTitle {
+            get {
+                return ResourceManager.GetString("ContactsPageTitle", resourceCulture);
             }
         }
         
@@ -1456,6 +1528,15 @@ namespace Elronia.Resx {
         public static string DiegoGarcia {
             get {
                 return ResourceManager.GetString("DiegoGarcia", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Discover.
+        /// </summary>
+        public static string DiscoverPageTitle {
+            get {
+                return ResourceManager.GetString("DiscoverPageTitle", resourceCulture);
             }
         }
         
@@ -1730,6 +1811,15 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Please enter your feedback..
+        /// </summary>
+        public static string EnterFeedback {
+            get {
+                return ResourceManager.GetString("EnterFeedback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Equatorial Guinea.
         /// </summary>
         public static string EquatorialGuinea {
@@ -1816,6 +1906,15 @@ namespace Elronia.Resx {
         public static string Feedback {
             get {
                 return ResourceManager.GetString("Feedback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Thank you, your feedback was sent..
+        /// </summary>
+        public static string FeedbackSent {
+            get {
+                return ResourceManager.GetString("FeedbackSent", resourceCulture);
             }
         }
         
@@ -3215,6 +3314,42 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Frequently visited.
+        /// </summary>
+        public static string LocationTypeFrequentlyVisited {
+            get {
+                return ResourceManager.GetString("LocationTypeFrequentlyVisited", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Home.
+        /// </summary>
+        public static string LocationTypeHome {
+            get {
+                return ResourceManager.GetString("LocationTypeHome", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to School.
+        /// </summary>
+        public static string LocationTypeSchool {
+            get {
+                return ResourceManager.GetString("LocationTypeSchool", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Work.
+        /// </summary>
+        public static string LocationTypeWork {
+            get {
+                return ResourceManager.GetString("LocationTypeWork", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Log File.
         /// </summary>
         public static string LogFile {
@@ -3454,6 +3589,15 @@ namespace Elronia.Resx {
         public static string Menu {
             get {
                 return ResourceManager.GetString("Menu", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Me.
+        /// </summary>
+        public static string MePageTitle {
+            get {
+                return ResourceManager.GetString("MePageTitle", resourceCulture);
             }
         }
         
@@ -4403,6 +4547,15 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Remove this colleague?.
+        /// </summary>
+        public static string RemoveColleagueConfirmation {
+            get {
+                return ResourceManager.GetString("RemoveColleagueConfirmation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Remove this member from the group?.
         /// </summary>
         public static string RemoveGroupMemberConfirmation {
@@ -4862,11 +5015,38 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Contacts.
+        /// </summary>
+        public static string ShareContacts {
+            get {
+                return ResourceManager.GetString("ShareContacts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Share Location.
         /// </summary>
         public static string ShareLocationPageTitle {
             get {
                 return ResourceManager.GetString("ShareLocationPageTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Nothing to share with yet..
+        /// </summary>
+        public static string ShareNothingFound {
+            get {
+                return ResourceManager.GetString("ShareNothingFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recent Chats.
+        /// </summary>
+        public static string ShareRecentChats {
+            get {
+                return ResourceManager.GetString("ShareRecentChats", resourceCulture);
             }
         }
         
@@ -5146,6 +5326,15 @@ namespace Elronia.Resx {
         public static string Subject {
             get {
                 return ResourceManager.GetString("Subject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Submit.
+        /// </summary>
+        public static string Submit {
+            get {
+                return ResourceManager.GetString("Submit", resourceCulture);
             }
         }
         

@@ -1,6 +1,5 @@
 using System;
 using Elronia.Models;
-using Elronia.Templates.ChatPageTemplates;
 using Elronia.ViewModels;
 using Xamarin.Forms;
 

@@ -9,7 +9,6 @@ using Elronia.Resx;
 
 using Elronia.Managers;
 
-using Elronia.Services;
 
 using Elronia.Models;
 

@@ -11,7 +11,6 @@ using Elronia.Managers;
 
 using Elronia.Templates;
 
-using Elronia.Services;
 
 using Elronia.Models;
 

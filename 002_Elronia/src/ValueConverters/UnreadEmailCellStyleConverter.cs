@@ -10,7 +10,6 @@ using Elronia.Managers;
 
 using Elronia.Templates;
 
-using Elronia.Services;
 
 
 namespace Elronia.ValueConverters {

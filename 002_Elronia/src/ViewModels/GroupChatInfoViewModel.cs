@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using System;
 using System.Linq;
-using Elronia.Converters;
 using Elronia.Helpers;
 using Elronia.Interfaces;
 using Elronia.Managers;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Elronia.Effects;
 using Elronia.Helpers;
 using Elronia.Managers;
 using Elronia.Models;

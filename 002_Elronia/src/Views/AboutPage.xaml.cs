@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 
 using Elronia.ViewModels;
 using Elronia.Models;
-using Elronia.Services;
 using Elronia.Managers;
 using FFImageLoading.Forms;
 

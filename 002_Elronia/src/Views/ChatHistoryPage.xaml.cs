@@ -15,7 +15,6 @@ using Elronia.Templates;
 using Elronia.Templates.ChatHistoryPageTemplates;
 using Elronia.ValueConverters;
 using Elronia.ViewModels;
-using Elronia.XmppClient;
 
 namespace Elronia.Views
 {

@@ -6,14 +6,12 @@ using Xamarin.Forms.Xaml;
 using Elronia.CustomRenderers;
 using Elronia.ViewModels;
 using Elronia.Models;
-using Elronia.Models.DTOs;
 using Acr.UserDialogs;
 using Elronia.Resx;
 using Elronia.Managers;
 using Elronia.ValueConverters;
 
 using Elronia.Interfaces;
-using Elronia.Utilities;
 using Elronia;
 
 using Xamarin.Essentials;

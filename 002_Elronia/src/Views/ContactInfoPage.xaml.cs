@@ -9,7 +9,6 @@ using Elronia.Models;
 using Elronia.CustomRenderers;
 using Elronia.Helpers;
 using Elronia.Templates;
-using Elronia.Controls;
 using Elronia.Managers;
 using Elronia.Resx;
 

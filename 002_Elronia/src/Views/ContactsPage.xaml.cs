@@ -10,7 +10,6 @@ using Elronia.Models;
 using Elronia.Managers;
 using Elronia.Resx;
 using Elronia.ViewModels;
-using Elronia.Services;
 using Elronia.CustomRenderers;
 
 namespace Elronia.Views

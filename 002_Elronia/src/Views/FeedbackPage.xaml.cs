@@ -9,10 +9,8 @@ using Elronia.Resx;
 using Elronia.Helpers;
 using Elronia.Managers;
 using Elronia.Templates;
-using Elronia.Renderers;
 using Elronia.CustomRenderers;
 using Elronia.ViewModels;
-using Elronia.SQLiteDB;
 using System.Runtime.ExceptionServices;
 
 namespace Elronia.Views

@@ -3,7 +3,6 @@ using System;
 using Elronia.CustomRenderers;
 using Elronia.Helpers;
 using Elronia.Managers;
-using Elronia.ModelViews;
 using Elronia.Resx;
 using Elronia.Templates;
 using Elronia.ViewModels;

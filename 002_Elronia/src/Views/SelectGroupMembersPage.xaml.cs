@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elronia.Controls;
 using Elronia.CustomRenderers;
 using Elronia.Helpers;
 using Elronia.Managers;

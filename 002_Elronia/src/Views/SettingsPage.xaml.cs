@@ -12,7 +12,6 @@ using Elronia.Models;
 using Elronia.Resx;
 using Elronia.Data;
 using Elronia.Templates;
-using Elronia.Views.GroupChat;
 using Elronia.Views.EmailViews;
 using Plugin.Settings;
 using Acr.UserDialogs;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Acr.UserDialogs;
 using Elronia.ViewModels;
-using Elronia.Controls;
 using Xamarin.Forms;
 using Elronia.Managers;
 using Elronia.Resx;

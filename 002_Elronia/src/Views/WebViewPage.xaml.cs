@@ -4,7 +4,6 @@ using System.Net.Http;
 using Acr.UserDialogs;
 using System.IO;
 using Elronia.Managers;
-using Elronia.Controls;
 using Elronia.Resx;
 using HtmlAgilityPack;
 using Elronia.Interfaces;

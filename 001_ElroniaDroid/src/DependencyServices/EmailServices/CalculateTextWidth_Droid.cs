@@ -2,7 +2,9 @@ using Android.Content.Res;
 using Android.Graphics;
 using Xamarin.Forms;
 using Elronia.Interfaces.EmailInterfaces;
+using Rect = Android.Graphics.Rect;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.CalculateTextWidth_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     public class CalculateTextWidth_Droid : ICalculateTextWidth

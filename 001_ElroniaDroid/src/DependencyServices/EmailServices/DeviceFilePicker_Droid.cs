@@ -9,6 +9,7 @@ using Plugin.CurrentActivity;
 using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.DeviceFilePicker_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     public class DeviceFilePicker_Droid : IDeviceFilePickerManager

@@ -10,6 +10,7 @@ using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers;
 using Environment = Android.OS.Environment;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.EmailFileManager_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     public class EmailFileManager_Droid : IEmailFileManager

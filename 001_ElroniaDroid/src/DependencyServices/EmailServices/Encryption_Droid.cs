@@ -4,6 +4,7 @@ using System.Text;
 using Android.Graphics;
 using Elronia.Interfaces.EmailInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.Encryption_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     public class Encryption_Droid : IEncryptionService

@@ -16,6 +16,7 @@ using Elronia.ViewModels.EmailViewModels;
 using Elronia.Models.EmailModels;
 using Elronia.Managers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.GetEmailMessage_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     using Utils = Elronia.Helpers.EmailHelpers.Utils;
@@ -618,10 +619,10 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     // uses the content's own stream, which holds the data in its
                                     // transfer encoding, and that text is what gets stored as
                                     // Base64String.
-                                    part.ContentObject.DecodeTo(stream);
+                                    part.Content.DecodeTo(stream);
                                     var encoding = part.ContentTransferEncoding;
 
-                                    System.IO.StreamReader reader = new System.IO.StreamReader(part.ContentObject.Stream);
+                                    System.IO.StreamReader reader = new System.IO.StreamReader(part.Content.Stream);
 
                                     emailBody = reader.ReadToEnd();
                                 }

@@ -13,6 +13,7 @@ using Xamarin.Forms;
 using File = Java.IO.File;
 using Elronia.Managers;
 using Elronia.Interfaces.EmailInterfaces;
+[assembly: Xamarin.Forms.Dependency(typeof(Elronia.Droid.DependencyServices.EmailServices.OpenFileManager_Droid))]
 namespace Elronia.Droid.DependencyServices.EmailServices
 {
     /// <summary>

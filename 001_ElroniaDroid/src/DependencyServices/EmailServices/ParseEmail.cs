@@ -41,7 +41,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 {
                     using (var memory = new MemoryStream())
                     {
-                        attachment.ContentObject.DecodeTo(memory);
+                        attachment.Content.DecodeTo(memory);
 
                         // GetBuffer may be larger than the data written, so only Length bytes are
                         // encoded.
@@ -453,7 +453,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     {
                                         var part = (MimePart)attachment;
 
-                                        part.ContentObject.DecodeTo(stream);
+                                        part.Content.DecodeTo(stream);
                                     }
 
                                     stream.Close();
@@ -579,7 +579,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
 
                         // Reads the part's stream without decoding it, so for base64 transfer
                         // encoding the stored string is the base64 text.
-                        var fileData = new StreamReader(part.ContentObject.Stream).ReadToEnd();
+                        var fileData = new StreamReader(part.Content.Stream).ReadToEnd();
                         var fileType = utils.GetFileType(attachmentName);
 
                         long size = 0;

@@ -33,18 +33,18 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 emailMessage.From.Add(new MailboxAddress(nameUserSent, username));
 
                 // Define To Address to send the email message.
-                emailMessage.To.Add(new MailboxAddress(message.ResentTo));
+                emailMessage.To.Add(MailboxAddress.Parse(message.ResentTo));
 
                 // Define Bcc and Cc Address to send the email message.
                 if(!string.IsNullOrEmpty(message.Bcc)){
                     // Bcc and Cc each hold a single address, so only one recipient per field is
                     // added.
-                    emailMessage.Bcc.Add(new MailboxAddress(message.Bcc));
+                    emailMessage.Bcc.Add(MailboxAddress.Parse(message.Bcc));
                 }
 
                 // Define Bcc and Cc Address to send the email message.
                 if(!string.IsNullOrEmpty(message.Cc)){
-                    emailMessage.Cc.Add(new MailboxAddress(message.Cc));
+                    emailMessage.Cc.Add(MailboxAddress.Parse(message.Cc));
                 }
 
                 // Add Subject that user want to send. You also can eddit this code if you want to do this more easy.
@@ -123,16 +123,16 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 emailMessage.From.Add(new MailboxAddress(nameUserSent, username));
 
                 // Add To
-                emailMessage.To.Add(new MailboxAddress(message.To));
+                emailMessage.To.Add(MailboxAddress.Parse(message.To));
 
                 // Bcc
                 if( !string.IsNullOrEmpty(message.Bcc)){
-                    emailMessage.Bcc.Add(new MailboxAddress(message.Bcc));
+                    emailMessage.Bcc.Add(MailboxAddress.Parse(message.Bcc));
                 }
 
                 // Cc
                 if( !string.IsNullOrEmpty(message.Cc)){
-                    emailMessage.Cc.Add(new MailboxAddress(message.Cc));
+                    emailMessage.Cc.Add(MailboxAddress.Parse(message.Cc));
                 }
 
                 emailMessage.Subject = message.Subject;
@@ -235,12 +235,12 @@ namespace Elronia.Droid.DependencyServices.EmailServices
 
                 // Define Bcc and Cc Address to send the email message.
                 if(!string.IsNullOrEmpty(message.Bcc)){
-                    emailMessage.Bcc.Add(new MailboxAddress(message.Bcc));
+                    emailMessage.Bcc.Add(MailboxAddress.Parse(message.Bcc));
                 }
 
                 // Define Bcc and Cc Address to send the email message.
                 if(!string.IsNullOrEmpty(message.Cc)){
-                    emailMessage.Cc.Add(new MailboxAddress(message.Cc));
+                    emailMessage.Cc.Add(MailboxAddress.Parse(message.Cc));
                 }
 
                 // The display name of the reply's To address is also the part before '@'. A
@@ -327,7 +327,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 mimePart = new MimePart(mimeTypes[0],mimeTypes[1])
                 {
                     // Get the File Content and Encoded it.
-                    ContentObject = new ContentObject(System.IO.File.OpenRead(attachment.FilePath), ContentEncoding.Default),
+                    Content = new MimeContent(System.IO.File.OpenRead(attachment.FilePath), ContentEncoding.Default),
                     // Set Content Disposition
                     ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
                     // Set Content Transfer Encoding

@@ -8,9 +8,7 @@ using Elronia.Models.EmailModels;
 using Elronia.Views;
 using Elronia.ViewModels.EmailViewModels;
 using Elronia.Helpers.EmailHelpers;
-using Elronia.Views.GoogleMapViews;
 using Elronia.Views.EmailViews;
-using PlatformLanguage = Elronia.Services.PlatformLanguage;
 
 namespace Elronia.Templates.EmailMessPageTemplates
 {

@@ -6,9 +6,7 @@ using Elronia.Helpers.EmailHelpers;
 using Elronia.ViewModels.EmailViewModels;
 using Elronia.CustomRenderers;
 using Elronia.Resx;
-using Elronia.Behaviors.EmailBehaviors.Send;
 using Elronia.Managers;
-using PlatformLanguage = Elronia.Services.PlatformLanguage;
 using Elronia.Models.EmailModels;
 using Elronia.Models;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elronia.Enums;
 using Elronia.Models.EmailModels;
 using Elronia.Views.EmailViews;
 using Xamarin.Forms;

@@ -2,12 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Elronia.Collections;
-using Elronia.Enums;
 using Elronia.Helpers.EmailHelpers;
 using Elronia.Managers;
 using Elronia.Models.EmailModels;
-using Elronia.ViewModels.ChatUsers;
 using Xamarin.Forms;
 
 namespace Elronia.ViewModels.EmailViewModels

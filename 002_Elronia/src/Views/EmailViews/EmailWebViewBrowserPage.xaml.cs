@@ -1,7 +1,6 @@
 using Elronia.CustomRenderers;
 using Elronia.Managers;
 using Elronia.Resx;
-using Elronia.Templates.CommonPageTemplates;
 using Elronia.Templates.EmailMessPageTemplates;
 using System;
 using Xamarin.Forms;

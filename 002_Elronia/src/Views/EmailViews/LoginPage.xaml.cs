@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Plugin.Connectivity;
-using Elronia.Controls;
 using Elronia.CustomRenderers;
 using Elronia.Managers;
 using Elronia.Managers.EmailManagers;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Elronia.Resx;
 using Elronia.Models.EmailModels;
-using Elronia.Models.Settings;
 using Elronia.ViewModels.EmailViewModels;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using Elronia.Helpers.EmailHelpers;
 using Elronia.Interfaces;
 using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers;
-using Elronia.Services.ValidationRules;
 using DLToolkit.Forms.Controls;
 using zxing = ZXing;
 using Xamarin.Forms;

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+using System.Threading.Tasks;
+using Elronia.Data;
+using Elronia.Droid.DependencyServices;
+using Elronia.Interfaces;
+using Elronia.Managers;
+using Elronia.Models;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Elronia.Tests
+{
+    // The chat job between two users on the prosody that stubs/servers/start runs. The app keeps its user, database
+    // and managers in statics (App.User, App.ElroniaDB, ChatManager.Instance), so each user runs in its own
+    // AssemblyLoadContext: the app's assemblies are loaded once per user, and each copy has its own statics, as two
+    // phones would. The test talks to each user through ChatUser (below) with strings only.
+    public class ChatTests
+    {
+        sealed class UserContext : AssemblyLoadContext
+        {
+            public UserContext(string name) : base(name) { }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        sealed class Peer
+        {
+            readonly object _user;
+
+            public Peer(string name)
+            {
+                var assembly = new UserContext(name).LoadFromAssemblyPath(typeof(ChatUser).Assembly.Location);
+                _user = Activator.CreateInstance(assembly.GetType(typeof(ChatUser).FullName));
+            }
+
+            public object Call(string method, params object[] args) => _user.GetType().GetMethod(method).Invoke(_user, args);
+
+            public string Text(string method, params object[] args) => (string)Call(method, args);
+
+            public void WaitFor(string method, params object[] args)
+            {
+                for (var end = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < end; Thread.Sleep(100))
+                    if ((bool)Call(method, args)) return;
+                Assert.Fail(method + "(" + string.Join(", ", args) + ") stayed false");
+            }
+        }
+
+        static string NewPhone() => "1" + Random.Shared.NextInt64(1_000_000_000, 9_999_999_999);
+
+        [Fact]
+        public void TwoUsersChatReceiveReceiptsDeleteAndTalkInAGroup()
+        {
+            string phoneA = NewPhone(), phoneB = NewPhone();
+            var a = new Peer("user-a");
+            var b = new Peer("user-b");
+            string jidA = a.Text("Start", phoneA), jidB = b.Text("Start", phoneB);
+
+            // First connection: each account is registered, then logged in to.
+            a.WaitFor("IsConnected");
+            b.WaitFor("IsConnected");
+            Assert.True((bool)a.Call("IsRegistered"));
+
+            // A text lands in B's room with A, and B's receipt marks it received by the user on A's side.
+            string id = a.Text("SendText", jidB, "hello B");
+            b.WaitFor("HasMessage", id, jidA, "hello B");
+            a.WaitFor("HasNetworkState", id, nameof(NetworkState.ReceivedByUser));
+
+            // A deletes it: it goes from B's side too.
+            a.Call("Delete", jidB, id);
+            b.WaitFor("IsGone", id);
+
+            // A creates a group with B; B joins on the invitation and receives A's message in the room.
+            string roomJid = a.Text("CreateGroup", "Team " + phoneA, jidB);
+            b.WaitFor("HasRoom", roomJid);
+            string groupId = a.Text("SendText", roomJid, "hello team");
+            b.WaitFor("HasMessage", groupId, roomJid, "hello team");
+
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+    }
+
+    /// <summary>
+    /// One user of the app, in the AssemblyLoadContext that loaded it: it starts the way the app does (Forms, the
+    /// database, the user, the XMPP helper; ChatHistoryPage's SetCredentials and Connect) and chats through
+    /// ChatManager and the helper.
+    /// </summary>
+    public class ChatUser
+    {
+        readonly ManualResetEventSlim _mucCreated = new ManualResetEventSlim();
+        string _createdRoomJid;
+
+        public string Start(string phone)
+        {
+            return Task.Run(() =>
+            {
+                string home = Path.Combine(Path.GetTempPath(), "elronia-chat-" + phone);
+                Directory.CreateDirectory(Path.Combine(home, "Documents"));
+                Environment.SetEnvironmentVariable("HOME", home); // the database opens its file under HOME
+                Forms.Init(new Android.App.Activity(), null);
+                DependencyService.Register<ISQLite, SQLite_Droid>();
+                DependencyService.Register<IXMPPHelper, XMPPHelper_Droid>();
+                App.ElroniaDB = new ElroniaDatabase();
+
+                App.User = new User { JidUser = phone, JidBare = phone + "@" + Strings.Instance.ElroniaDomainName, DisplayName = "User " + phone };
+                App.ElroniaDB.AddUser(App.User);
+                App.XmppHelper = DependencyService.Get<IXMPPHelper>();
+                App.XmppHelper.MucCreated += (s, e) => { _createdRoomJid = e["from"]; _mucCreated.Set(); };
+
+                App.XmppHelper.SetCredentials(Strings.Instance.ElroniaDomainName, 5338, App.User.JidUser, "pw-" + phone);
+                App.XmppHelper.Connect(new object());
+                return App.User.JidBare;
+            }).Result;
+        }
+
+        public bool IsConnected() => App.XmppHelper.GetXMPPState() == XMPPState.Connected;
+
+        public bool IsRegistered() => App.User.IsRegistered;
+
+        /// <summary>Sends a text to the one-to-one or group room with this JID and returns its message id.</summary>
+        public string SendText(string toJidBare, string text)
+        {
+            var room = App.ElroniaDB.GetChatRoomByJidBare(toJidBare)
+                       ?? ChatManager.Instance.GetOrCreateChatRoomWithContact(new ElroniaContact { BareJid = toJidBare, DisplayName = toJidBare });
+            ChatManager.Instance.SendMessage(Strings.Instance.XmppSubjectChat, text, room);
+            return App.ElroniaDB.GetLatestChatMessageByRoomId(room.id).XmppMessageId;
+        }
+
+        public bool HasMessage(string xmppMessageId, string roomJid, string text)
+        {
+            var message = App.ElroniaDB.GetChatMessageByXmppMessageId(xmppMessageId);
+            return message != null && message.Message == text && App.ElroniaDB.GetChatRoomById(message.ChatRoomId)?.FriendJidBare == roomJid;
+        }
+
+        public bool HasNetworkState(string xmppMessageId, string state) =>
+            App.ElroniaDB.GetChatMessageByXmppMessageId(xmppMessageId)?.NetworkState.ToString() == state;
+
+        public void Delete(string toJidBare, string xmppMessageId) => App.XmppHelper.SendDeleteMessage(toJidBare, xmppMessageId, false);
+
+        public bool IsGone(string xmppMessageId) => App.ElroniaDB.GetChatMessageByXmppMessageId(xmppMessageId) == null;
+
+        /// <summary>Creates the room on the server, stores it as the group's owner and invites the member.</summary>
+        public string CreateGroup(string name, string memberJidBare)
+        {
+            string roomJid = "g" + App.User.JidUser + "-" + DateTime.UtcNow.Ticks + "@" + Strings.Instance.ElroniaMucDomainName;
+            App.XmppHelper.MUC_CreateMucRoom(name, roomJid, TimeStampManager.Instance.GetCurrentTimeStamp());
+            if (!_mucCreated.Wait(TimeSpan.FromSeconds(20)) || _createdRoomJid != roomJid)
+                throw new TimeoutException("the room was not created");
+
+            var room = new ChatRoom { IsGroupChat = true, IsGroupChatOwner = true, RoomName = name, MyJidBare = App.User.JidBare, FriendJidBare = roomJid };
+            App.ElroniaDB.AddChatRoom(room);
+            ChatManager.Instance.UpdateChatRoom(room, true);
+            App.XmppHelper.MUC_InviteUserToMucRoom(new object[] { new ElroniaContact { BareJid = memberJidBare } }, roomJid, name);
+            return roomJid;
+        }
+
+        public bool HasRoom(string roomJid) => App.ElroniaDB.GetChatRoomByJidBare(roomJid) != null;
+
+        public void Stop() => App.XmppHelper.Disconnect();
+    }
+}

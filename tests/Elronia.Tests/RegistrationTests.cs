@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Elronia.Data;
+using Elronia.Droid.DependencyServices;
+using Elronia.Interfaces;
+using Elronia.Managers;
+using Elronia.Templates;
+using Elronia.ViewModels;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Elronia.Tests
+{
+    // Registration (job J1) against the AppServer that stubs/servers/start runs: it writes each SMS code to its log
+    // (stubs/servers/log/appserver.log, or APPSERVER_LOG), where the person registering would read it.
+    [Collection(nameof(ElroniaDatabaseTests))]
+    public class RegistrationTests
+    {
+        static RegistrationTests()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ISQLite, SQLite_Droid>();
+            DependencyService.Register<ICryptoHelper, CryptoHelper_Droid>();
+            DependencyService.Register<IToastNotification, ToastNotification_Droid>();
+        }
+
+        static string AppServerLog()
+        {
+            string log = Environment.GetEnvironmentVariable("APPSERVER_LOG");
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); log == null && dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "stubs", "servers")))
+                    log = Path.Combine(dir.FullName, "stubs", "servers", "log", "appserver.log");
+            return log;
+        }
+
+        static string SmsCodeSentTo(string phone)
+        {
+            using var stream = new FileStream(AppServerLog(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            var codes = Regex.Matches(new StreamReader(stream).ReadToEnd(), "SMS code for " + phone + ": (\\d+)");
+            Assert.NotEmpty(codes);
+            return codes.Last().Groups[1].Value;
+        }
+
+        // A new user asks for a code for country code + number, a wrong code is refused, and the code
+        // sent stores the user with the server's password: the user is verified (the chat may connect).
+        [Fact]
+        public void ANewUserRegistersWithTheSmsCode()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "elronia-reg-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            App.ElroniaDB = new ElroniaDatabase();
+            App.User = null;
+
+            string number = Random.Shared.NextInt64(2_000_000_000, 9_999_999_999).ToString();
+            Assert.True(new NewRegistrationViewModel("1", number).SendSmsCode().Result);
+            string code = SmsCodeSentTo("1" + number);
+
+            var verification = new VerifyPinCodeViewModel("1", number);
+            string wrongCode = ((int.Parse(code) + 1) % 1_000_000).ToString("D6");
+            Assert.False(verification.VerifyPinCode(wrongCode).Result);
+            Assert.Null(App.User);
+
+            Assert.True(verification.VerifyPinCode(code).Result);
+            var stored = App.ElroniaDB.GetUser();
+            Assert.Equal("1" + number, stored.JidUser);
+            Assert.Equal("1" + number + "@" + Strings.Instance.ElroniaDomainName, stored.JidBare);
+            Assert.Equal("1", stored.CountryCode);
+            Assert.True(ChatManager.Instance.Verification.IsVerified);
+            string password = App.User.GetDecryptedPassword(Strings.Instance.ElroNiaPasswordDesKey);
+            Assert.False(string.IsNullOrWhiteSpace(password));
+            Assert.NotEqual(stored.Password, password);
+        }
+
+        // The number's length must be the country's (852: 8 digits, 86: 11, 1: 10, 886: 9); any
+        // length passes for other codes; anything but digits is dropped; both parts are needed.
+        [Fact]
+        public void NextIsEnabledOnlyForANumberOfTheCountrysLength()
+        {
+            Application.Current = new Application();
+            Application.Current.Resources["PhoneEntryTextSize"] = 18d;
+            Application.Current.Resources["EntryPlaceholderColor"] = Color.Gray;
+
+            var viewModel = new NewRegistrationViewModel();
+            var template = new PhoneNumberEntryTemplate();
+            template.HasValidInputChanged += viewModel.OnHasValidInputChanged;
+            template.CountryCodeEntry.BindingContext = viewModel;
+            template.PhoneNumberEntry.BindingContext = viewModel;
+
+            bool Accepts(string countryCode, string number)
+            {
+                template.CountryCodeEntry.Text = countryCode;
+                template.PhoneNumberEntry.Text = number;
+                return viewModel.IsNextButtonEnabled;
+            }
+
+            Assert.True(Accepts("852", "91234567"));
+            Assert.False(Accepts("852", "9123456"));
+            Assert.True(Accepts("86", "13912345678"));
+            Assert.False(Accepts("86", "1391234567"));
+            Assert.True(Accepts("1", "2025550123"));
+            Assert.False(Accepts("886", "91234567"));
+            Assert.True(Accepts("44", "7911"));
+            Assert.False(Accepts("", "91234567"));
+
+            Assert.True(Accepts("+852", "9123-4567"));
+            Assert.Equal("852", viewModel.CountryCode);
+            Assert.Equal("91234567", viewModel.PhoneNumber);
+            Assert.Equal("85291234567", viewModel.FullPhoneNumber);
+        }
+    }
+}
