@@ -1,6 +1,7 @@
 // Stands in for Android (Mono.Android): Android.App, Android.Content, Android.Content.PM, Android.Content.Res,
 // Android.OS, Android.Runtime, Android.Util, Android.Database, Android.Net, Android.Provider, Android.Telephony,
-// with the members that 001_ElroniaDroid calls. The phone's own work goes to the hooks in Android.Phone.
+// with the members that 001_ElroniaDroid calls. The app's manifest and resources are read from its assembly; the
+// phone's own work goes to the host (Android.Phone, Elronia.Stubs.PhoneHost).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,12 +44,13 @@ namespace Android.Content
             }
         }
 
-        /// <summary>An intent that leaves the app goes to the phone: a link opens in its browser, a number in its
-        /// dialler, any other activity is shown as started.</summary>
+        /// <summary>An activity of the app is created and started (and shown as started); an intent that leaves the
+        /// app goes to the phone: a link opens in its browser, a number in its dialler, any other is shown as started.</summary>
         public virtual void StartActivity(Intent intent)
         {
             if (intent.Component != null && typeof(App.Activity).IsAssignableFrom(intent.Component))
             {
+                Phone.Notify("activity", intent.Component.Name);
                 var activity = (App.Activity)Activator.CreateInstance(intent.Component);
                 activity.Intent = intent;
                 activity.PerformCreate(null);
@@ -186,8 +188,6 @@ namespace Android.Content
         internal static readonly ClipboardManager Instance = new ClipboardManager();
 
         public ClipData PrimaryClip { get; set; }
-
-        public bool HasPrimaryClip => PrimaryClip != null;
     }
 
     /// <summary>A receiver of broadcasts; the ones the manifest declares get the intents sent for their action.</summary>

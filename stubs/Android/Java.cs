@@ -169,9 +169,11 @@ namespace Java.Util
 
         internal Locale(System.Globalization.CultureInfo culture) { _culture = culture; }
 
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentUICulture);
+        /// <summary>The culture of the program, or en_US (a phone's default) when the machine sets none.</summary>
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentUICulture.Name.Length == 0
+            ? System.Globalization.CultureInfo.GetCultureInfo("en-US") : System.Globalization.CultureInfo.CurrentUICulture);
 
-        public string Language => _culture.TwoLetterISOLanguageName == "iv" ? "" : _culture.TwoLetterISOLanguageName;
+        public string Language => _culture.TwoLetterISOLanguageName;
 
         public string Country
         {

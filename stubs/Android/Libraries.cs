@@ -1,6 +1,7 @@
 // Stands in for Android-only libraries that 001_ElroniaDroid calls: Google Play services (Android.Gms.Common),
-// Firebase (Messaging, Iid), Square.Picasso, ME.Leolin.Shortcutbadger, Net.Ypresto.Androidtranscoder, and the
-// Android parts of Plugin.CurrentActivity and Plugin.Permissions. Called members only, written from the callers.
+// Firebase (Messaging, Iid), Square.Picasso, ME.Leolin.Shortcutbadger, Net.Ypresto.Androidtranscoder (with the
+// machine's ffmpeg), and the Android parts of Plugin.CurrentActivity, Plugin.Permissions, FFImageLoading
+// (CachedImageRenderer) and Xamarin.Forms.GoogleMaps (MapRenderer). Called members only, written from the callers.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
-// Stands in for Android (Mono.Android): Android.Media, with the members that 001_ElroniaDroid calls. The phone's
-// speaker and microphone are the phone's: what is played and asked to be recorded goes to the host (PhoneHost).
+// Stands in for Android (Mono.Android): Android.Media, with the members that 001_ElroniaDroid calls. What is played
+// and asked to be recorded goes to the host (PhoneHost); video files are read with the machine's ffprobe/ffmpeg.
 using System;
 using System.Collections.Generic;
 using System.IO;

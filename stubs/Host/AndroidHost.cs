@@ -330,10 +330,10 @@ namespace Elronia.Host
             if (n < 1 || n > lists.Count) return $"there is no picker or list {n}";
             var (what, rows, pick) = lists[n - 1];
             var index = int.TryParse(row, out var i) ? i : rows.FindIndex(r => string.Equals(r, row.Trim(), StringComparison.OrdinalIgnoreCase));
-            if (index < 0) index = rows.FindIndex(r => r.Contains(row.Trim(), StringComparison.OrdinalIgnoreCase));
+            if (index < 0) index = rows.FindIndex(r => r != null && r.Contains(row.Trim(), StringComparison.OrdinalIgnoreCase));
             if (index < 0 || index >= rows.Count) return $"{what} {n} has no row \"{row}\"";
             pick(index);
-            return $"picked row {index} of {what} {n}: {rows[index]}";
+            return $"picked row {index} of {what} {n}" + (rows[index] == null ? "" : $": {rows[index]}");
         }
 
         string Toggle(int n)

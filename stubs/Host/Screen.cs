@@ -2,8 +2,8 @@
 // page's elements in order and writes one line for each thing a person sees (labels, entries, buttons, switches,
 // pickers, list rows, images), and keeps what a tap, `type`, `pick` or `toggle` can reach. No layout, no drawing.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -203,6 +203,11 @@ namespace Elronia.Host
                 case WebView web:
                     Line("web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource ? "(html)" : ""));
                     return;
+                case Xamarin.Forms.GoogleMaps.Map map:
+                    var center = map.VisibleRegion?.Center;
+                    Line("map" + (center is { } c ? $" at {c.Latitude.ToString(CultureInfo.InvariantCulture)}, {c.Longitude.ToString(CultureInfo.InvariantCulture)}" : "") +
+                         (map.Pins.Count > 0 ? "; pins: " + string.Join(" | ", map.Pins.Select(p => p.Label)) : ""));
+                    return;
                 case Image image:
                     Line($"image {SourceName(image.Source)}{mark}");
                     Seen(SourceName(image.Source));
@@ -233,29 +238,37 @@ namespace Elronia.Host
         void WalkList(ListView list)
         {
             ITemplatedItemsList<Cell> items = list.TemplatedItems;
+            var groups = list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).Select(g => items.GetGroup(g)).ToList() : new List<ITemplatedItemsList<Cell>> { items };
+            var total = groups.Sum(g => g.Count);
+            // A long list shows its first and its last rows (where a chat is scrolled to); the rows between are left out.
+            bool Shown(int flat) => total <= MaxRows || flat < MaxRows / 2 || flat >= total - MaxRows / 2;
             var rows = new List<string>();
-            var cells = new List<(int Group, int Index, Cell Cell)>();
+            var places = new List<(int Group, int Index)>();
             var number = Lists.Count + 1;
-            Lists.Add(("list", rows, r => TapRow(list, cells[r].Group, cells[r].Index, cells[r].Cell)));
-            var total = list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).Sum(g => items.GetGroup(g).Count) : items.Count;
-            Line($"list {number}: {total} rows" + (total > MaxRows ? $" (the first {MaxRows} shown)" : ""));
+            Lists.Add(("list", rows, r => TapRow(list, places[r].Group, places[r].Index, groups[Math.Max(places[r].Group, 0)][places[r].Index])));
+            Line($"list {number}: {total} rows");
             if (list.Header is View headerView) Walk(headerView);
             else if (list.Header != null) Line($"  header \"{list.Header}\"");
-            for (var g = 0; g < (list.IsGroupingEnabled ? items.Count : 1) && rows.Count < MaxRows; g++)
+            for (var g = 0; g < groups.Count; g++)
             {
-                var group = list.IsGroupingEnabled ? items.GetGroup(g) : items;
+                var group = groups[g];
                 if (list.IsGroupingEnabled && group.HeaderContent != null) Line($"  group: {ReadCell(group.HeaderContent).Row}");
-                for (var i = 0; i < group.Count && rows.Count < MaxRows; i++)
+                for (var i = 0; i < group.Count; i++)
                 {
+                    var (groupIndex, index, flat) = (list.IsGroupingEnabled ? g : -1, i, rows.Count);
+                    places.Add((groupIndex, index));
+                    if (!Shown(flat))
+                    {
+                        if (Shown(flat - 1)) Line($"  ... ({total - MaxRows} rows)");
+                        rows.Add(null);
+                        continue;
+                    }
                     var cell = group[i];
                     var (row, texts) = ReadCell(cell);
-                    var (groupIndex, index) = (list.IsGroupingEnabled ? g : -1, i);
                     rows.Add(row);
-                    cells.Add((groupIndex, index, cell));
-                    Line($"  [{rows.Count - 1}] {row}" + (cell.BindingContext != null && Equals(cell.BindingContext, list.SelectedItem) ? " (selected)" : ""));
-                    // A ListView whose renderer takes no row taps (NoTapListView) only passes taps to what is inside its rows.
-                    if (list.GetType().Name != "NoTapListView" && cell.IsEnabled)
-                        Tappables.Add(new Tappable($"row {rows.Count - 1} of list {number}", texts, list, () => TapRow(list, groupIndex, index, cell)));
+                    Line($"  [{flat}] {row}" + (cell.BindingContext != null && Equals(cell.BindingContext, list.SelectedItem) ? " (selected)" : ""));
+                    if (cell.IsEnabled)
+                        Tappables.Add(new Tappable($"row {flat} of list {number}", texts, list, () => TapRow(list, groupIndex, index, cell)));
                 }
             }
             if (list.Footer is View footerView) Walk(footerView);

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
@@ -19,7 +17,9 @@ namespace Elronia.Tests
     // The chat job between two users on the prosody that stubs/servers/start runs. The app keeps its user, database
     // and managers in statics (App.User, App.ElroniaDB, ChatManager.Instance), so each user runs in its own
     // AssemblyLoadContext: the app's assemblies are loaded once per user, and each copy has its own statics, as two
-    // phones would. The test talks to each user through ChatUser (below) with strings only.
+    // phones would. The test talks to each user through ChatUser (below) with strings only. Like the other tests that
+    // open a database, they set HOME, so they run in that collection, one at a time.
+    [Collection("ElroniaDatabaseTests")]
     public class ChatTests
     {
         sealed class UserContext : AssemblyLoadContext
@@ -63,7 +63,7 @@ namespace Elronia.Tests
             string phoneA = NewPhone(), phoneB = NewPhone();
             var a = new Peer("user-a");
             var b = new Peer("user-b");
-            string jidA = a.Text("Start", phoneA), jidB = b.Text("Start", phoneB);
+            string jidA = a.Text("Start", phoneA, "pw-a"), jidB = b.Text("Start", phoneB, "pw-b");
 
             // First connection: each account is registered, then logged in to.
             a.WaitFor("IsConnected");
@@ -88,6 +88,34 @@ namespace Elronia.Tests
             a.Call("Stop");
             b.Call("Stop");
         }
+
+        // A connection closed while the app slept opens again on resume. The app installed again does not know that
+        // its account exists: registering finds it, and the user is logged in to it. With a wrong password the login
+        // fails and the user stays disconnected.
+        [Fact]
+        public void ConnectingAgainOnResumeAfterAReinstallAndWithAWrongPassword()
+        {
+            string phone = NewPhone();
+            var first = new Peer("first");
+            first.Text("Start", phone, "pw");
+            first.WaitFor("IsConnected");
+            first.Call("Stop");
+            first.WaitFor("HasDisconnected");
+            first.Call("Resume");
+            first.WaitFor("IsConnected");
+            first.Call("Stop");
+
+            var again = new Peer("again");
+            again.Text("Start", phone, "pw");
+            again.WaitFor("IsConnected");
+            Assert.True((bool)again.Call("IsRegistered"));
+            again.Call("Stop");
+
+            var wrong = new Peer("wrong");
+            wrong.Text("Start", phone, "not the password");
+            wrong.WaitFor("HasDisconnected");
+            Assert.False((bool)wrong.Call("IsConnected"));
+        }
     }
 
     /// <summary>
@@ -99,12 +127,14 @@ namespace Elronia.Tests
     {
         readonly ManualResetEventSlim _mucCreated = new ManualResetEventSlim();
         string _createdRoomJid;
+        bool _disconnected;
 
-        public string Start(string phone)
+        /// <summary>A new install of the app for this phone number: its own folder and database.</summary>
+        public string Start(string phone, string password)
         {
             return Task.Run(() =>
             {
-                string home = Path.Combine(Path.GetTempPath(), "elronia-chat-" + phone);
+                string home = Path.Combine(Path.GetTempPath(), "elronia-chat-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(Path.Combine(home, "Documents"));
                 Environment.SetEnvironmentVariable("HOME", home); // the database opens its file under HOME
                 Forms.Init(new Android.App.Activity(), null);
@@ -116,8 +146,9 @@ namespace Elronia.Tests
                 App.ElroniaDB.AddUser(App.User);
                 App.XmppHelper = DependencyService.Get<IXMPPHelper>();
                 App.XmppHelper.MucCreated += (s, e) => { _createdRoomJid = e["from"]; _mucCreated.Set(); };
+                App.XmppHelper.Disconnected += (s, e) => _disconnected = true;
 
-                App.XmppHelper.SetCredentials(Strings.Instance.ElroniaDomainName, 5338, App.User.JidUser, "pw-" + phone);
+                App.XmppHelper.SetCredentials(Strings.Instance.ElroniaDomainName, 5338, App.User.JidUser, password);
                 App.XmppHelper.Connect(new object());
                 return App.User.JidBare;
             }).Result;
@@ -126,6 +157,8 @@ namespace Elronia.Tests
         public bool IsConnected() => App.XmppHelper.GetXMPPState() == XMPPState.Connected;
 
         public bool IsRegistered() => App.User.IsRegistered;
+
+        public bool HasDisconnected() => _disconnected;
 
         /// <summary>Sends a text to the one-to-one or group room with this JID and returns its message id.</summary>
         public string SendText(string toJidBare, string text)
@@ -167,5 +200,7 @@ namespace Elronia.Tests
         public bool HasRoom(string roomJid) => App.ElroniaDB.GetChatRoomByJidBare(roomJid) != null;
 
         public void Stop() => App.XmppHelper.Disconnect();
+
+        public void Resume() => App.XmppHelper.SendEmptyMessage(); // what App does on resume
     }
 }

@@ -1,4 +1,4 @@
-using Elronia.Helpers.EmailHelpers;
+using EmailUtils = Elronia.Helpers.EmailHelpers.Utils;
 using Xunit;
 
 namespace Elronia.Tests
@@ -17,11 +17,11 @@ namespace Elronia.Tests
         [InlineData("ann@unknown-mail.example", "imap.unknown-mail.example", 993)]
         public void MailIsReadFromTheServerOfTheAddressDomain(string address, string server, int port)
         {
-            var emailServer = Utils.Instance.GetEmailServerAndPort(address);
+            var emailServer = EmailUtils.Instance.GetEmailServerAndPort(address);
 
             Assert.Equal(server, emailServer.Server);
             Assert.Equal(port, emailServer.Port);
-            Assert.Equal(server.StartsWith("pop."), Utils.Instance.IsNesteaseEmail(Utils.Instance.GetEmailType(address)));
+            Assert.Equal(server.StartsWith("pop."), EmailUtils.Instance.IsNesteaseEmail(EmailUtils.Instance.GetEmailType(address)));
         }
 
         [Theory]
@@ -31,7 +31,7 @@ namespace Elronia.Tests
         [InlineData("ann@outlook.com", "smtp-mail.outlook.com", 587)]
         public void MailIsSentThroughTheSmtpServerOfTheAddressDomain(string address, string server, int port)
         {
-            var emailServer = Utils.Instance.GetSendEmailServerAndPort(address);
+            var emailServer = EmailUtils.Instance.GetSendEmailServerAndPort(address);
 
             Assert.Equal(server, emailServer.Server);
             Assert.Equal(port, emailServer.Port);

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
+using System.Threading.Tasks;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
@@ -47,7 +47,7 @@ namespace Elronia.Tests
         // A new user asks for a code for country code + number, a wrong code is refused, and the code
         // sent stores the user with the server's password: the user is verified (the chat may connect).
         [Fact]
-        public void ANewUserRegistersWithTheSmsCode()
+        public async Task ANewUserRegistersWithTheSmsCode()
         {
             string home = Path.Combine(Path.GetTempPath(), "elronia-reg-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
@@ -56,16 +56,17 @@ namespace Elronia.Tests
             App.User = null;
 
             string number = Random.Shared.NextInt64(2_000_000_000, 9_999_999_999).ToString();
-            Assert.True(new NewRegistrationViewModel("1", number).SendSmsCode().Result);
+            Assert.True(await new NewRegistrationViewModel("1", number).SendSmsCode());
             string code = SmsCodeSentTo("1" + number);
 
             var verification = new VerifyPinCodeViewModel("1", number);
             string wrongCode = ((int.Parse(code) + 1) % 1_000_000).ToString("D6");
-            Assert.False(verification.VerifyPinCode(wrongCode).Result);
+            Assert.False(await verification.VerifyPinCode(wrongCode));
             Assert.Null(App.User);
 
-            Assert.True(verification.VerifyPinCode(code).Result);
-            var stored = App.ElroniaDB.GetUser();
+            Assert.True(await verification.VerifyPinCode(code));
+            var stored = App.User;
+            Assert.True(stored.id > 0); // the row is in the database
             Assert.Equal("1" + number, stored.JidUser);
             Assert.Equal("1" + number + "@" + Strings.Instance.ElroniaDomainName, stored.JidBare);
             Assert.Equal("1", stored.CountryCode);
@@ -80,9 +81,11 @@ namespace Elronia.Tests
         [Fact]
         public void NextIsEnabledOnlyForANumberOfTheCountrysLength()
         {
+            // The three values of the app's resource dictionary that the template reads.
             Application.Current = new Application();
             Application.Current.Resources["PhoneEntryTextSize"] = 18d;
             Application.Current.Resources["EntryPlaceholderColor"] = Color.Gray;
+            Application.Current.Resources["SeparatorColor"] = Color.Gray;
 
             var viewModel = new NewRegistrationViewModel();
             var template = new PhoneNumberEntryTemplate();

@@ -79,7 +79,6 @@ namespace Elronia.Droid.DependencyServices
                     Password = password,
                     //one name per device, so that the rooms remember this connection
                     Resource = string.IsNullOrWhiteSpace(App.XmppResourceName) ? null : App.XmppResourceName,
-                    RegisterNewAccount = !App.User.IsRegistered,
                     StreamManagement = true
                 };
 

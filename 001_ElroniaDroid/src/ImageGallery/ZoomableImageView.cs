@@ -123,8 +123,8 @@ namespace Elronia.Droid.ImageGallery
                             new RectF(
                                 0,
                                 0,
-                                App.ScreenWidthPx,
-                                App.ScreenHeightPx + NavBarHeight);
+                                (float)App.ScreenWidthPx,
+                                (float)(App.ScreenHeightPx + NavBarHeight));
 
                         imgWidth = Drawable.IntrinsicWidth;
                         imgHeight = Drawable.IntrinsicHeight;

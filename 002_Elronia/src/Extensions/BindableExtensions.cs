@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 namespace Elronia.Extensions
@@ -16,6 +17,17 @@ namespace Elronia.Extensions
         public static T GetValue<T>(this BindableProperty property, BindableObject bindable)
         {
             return (T)bindable.GetValue(property);
+        }
+    }
+
+    /// <summary>
+    /// Keeps a value within [min, max], as the pinch-to-zoom handlers use it for a translation.
+    /// </summary>
+    public static class DoubleExtensions
+    {
+        public static double Clamp(this double value, double min, double max)
+        {
+            return Math.Max(min, Math.Min(max, value));
         }
     }
 }

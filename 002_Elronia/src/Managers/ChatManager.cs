@@ -31,10 +31,6 @@ namespace Elronia.Managers
     {
         #region Private Constants
 
-        /// <summary>
-        /// Longest side of an image that is sent, in pixels.
-        /// </summary>
-        private const int MAX_SEND_IMAGE_SIZE = 1280;
         private const int UPLOAD_MAX_ATTEMPTS = 3;
         private const int UPLOAD_TIMEOUT_SECONDS = 30;
         private const int UPLOAD_STREAM_TIMEOUT_SECONDS = 120;
@@ -222,6 +218,12 @@ namespace Elronia.Managers
 
                 var chatRooms = ChatRooms;
                 int index = IndexOfChatRoom(chatRoom);
+
+                if (index >= 0 && chatRoom.id == 0)
+                {
+                    // The jid is stored already (AddChatRoom keeps the first row of a jid): same room.
+                    chatRoom.id = chatRooms[index].id;
+                }
 
                 if (index < 0)
                 {
@@ -701,7 +703,10 @@ namespace Elronia.Managers
             }
             catch (Exception ex)
             {
-                SetImageState(chatMessage, ChatImageUploadState.Fail);
+                if (chatMessage != null)
+                {
+                    SetImageState(chatMessage, ChatImageUploadState.Fail);
+                }
                 LogManager.Instance.Log("ChatManager - ResendFile ERROR: " + ex.ToString());
             }
         }
@@ -849,7 +854,14 @@ namespace Elronia.Managers
         {
             try
             {
-                if (chatMessage == null)
+                if (chatMessage == null || string.IsNullOrEmpty(chatMessage.Message))
+                {
+                    return; // nothing to show
+                }
+
+                // A group room's own notices (invitations, configuration) are no chat messages; the
+                // invitation handler of the XMPP helper makes the room.
+                if (!chatMessage.IsGroupChatMessage && (chatMessage.FromJidBare ?? string.Empty).EndsWith("@" + Strings.Instance.ElroniaMucDomainName))
                 {
                     return;
                 }
@@ -1293,7 +1305,7 @@ namespace Elronia.Managers
         {
             try
             {
-                string base64 = DependencyService.Get<IImageManager>().ImageFilePathToBase64String(chatImage.ImageFilePath, MAX_SEND_IMAGE_SIZE);
+                string base64 = DependencyService.Get<IImageManager>().ImageFilePathToBase64String(chatImage.ImageFilePath, App.MAX_SEND_IMAGE_SIZE);
                 if (string.IsNullOrWhiteSpace(base64))
                 {
                     SetImageState(chatMessage, ChatImageUploadState.Fail);

@@ -550,7 +550,7 @@ namespace Elronia.Managers
 			return canVibrate;
 		}
 
-		public void ShowToast(string message, double seconds)
+		public void ShowToast(string message, double seconds = 2)
 		{
 			_lastToastTime = DateTime.UtcNow;
 			// Toasts are marshalled to the main thread, so this can be called from background

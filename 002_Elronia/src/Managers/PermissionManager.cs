@@ -15,7 +15,7 @@ namespace Elronia.Managers
     public static class PermissionManager
     {
         /// <summary>
-        /// Returns whether the permission is granted, asking for it when it was never asked. On
+        /// Returns whether the permission is granted, asking for it only when it was never asked. On
         /// Android the reason, when given, is shown before the system prompt. When the answer is
         /// no and allowAccessMessage is not empty, an alert offers to open the app's settings.
         /// </summary>
@@ -30,7 +30,7 @@ namespace Elronia.Managers
                     return true;
 
                 PermissionStatus status = await Permissions.CheckStatusAsync<TPermission>();
-                if (status == PermissionStatus.Unknown || status == PermissionStatus.Denied && Device.RuntimePlatform == Device.Android)
+                if (status == PermissionStatus.Unknown)
                 {
                     if (Device.RuntimePlatform == Device.Android && !string.IsNullOrWhiteSpace(firstTimeReasoning))
                     {

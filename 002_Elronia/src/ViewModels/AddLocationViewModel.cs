@@ -161,9 +161,19 @@ namespace Elronia.ViewModels
 
         public List<string> CountryList { get; private set; }
 
+        /// <summary>
+        /// The picker's index of Country, both ways.
+        /// </summary>
         public int CountryPickerSelectedIndex
         {
             get { return CountryList.IndexOf(_country); }
+            set
+            {
+                if (value >= 0 && value < CountryList.Count && CountryList[value] != _country)
+                {
+                    Country = CountryList[value];
+                }
+            }
         }
 
         public string Country

@@ -720,7 +720,7 @@ namespace Elronia.ViewModels
 
         void OnChatManagerPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ChatManager.CurrentChatPageSubtitle) && ChatManager.Instance.CurrentChatRoom == ChatRoom)
+            if (e.PropertyName == nameof(ChatManager.CurrentChatPageSubtitle) && ChatManager.Instance.CurrentChatRoom?.id == ChatRoom.id)
             {
                 string subtitle = ChatManager.Instance.CurrentChatPageSubtitle;
                 Subtitle = string.IsNullOrEmpty(subtitle) ? " " : subtitle;

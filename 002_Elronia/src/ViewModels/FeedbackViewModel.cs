@@ -115,7 +115,7 @@ namespace Elronia.ViewModels
         /// Sends the trimmed text, locking the controls until the API answers. The text is cleared
         /// only when the API reports success, so a failed send can be tried again.
         /// </summary>
-        public async Task<bool> SubmitFeedback()
+        async Task<bool> SubmitFeedback()
         {
             bool success = false;
 

@@ -36,7 +36,7 @@ namespace Elronia.Views
         public void CreateLayout()
         {
             //Page Title
-            SetBinding(Page.TitleProperty, "Title");
+            this.SetBinding(Page.TitleProperty, "Title");
 
             StackLayout mainLayout = new StackLayout()
             {

@@ -20,6 +20,7 @@ namespace Elronia.Views
             InitializeComponent();
 
             _addColleagueViewModel = new AddColleagueViewModel();
+            BindingContext = _addColleagueViewModel;
 
             Title = Resx.AppResources.AddColleague;
 

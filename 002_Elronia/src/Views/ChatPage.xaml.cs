@@ -1031,7 +1031,7 @@ namespace Elronia.Views
                 _isChatLocationLongPressed = true;
                 ChatItemTemplate chatItem = (ChatItemTemplate)view.BindingContext;
 
-                ChatFile chatAudio = App.ElroniaDB.GetChatAudioById(chatItem.Message.ChatImageId);
+                ChatAudio chatAudio = App.ElroniaDB.GetChatAudioById(chatItem.Message.ChatImageId);
                 string selection = string.Empty;
 
                 switch (Device.RuntimePlatform)

@@ -94,7 +94,7 @@ namespace Elronia.Views
         {
             try
             {
-                ToolbarItem[] toolbarItems = Templates.CommonTemplates.GetTabbedPageToolbarItems("ContactsPage");
+                var toolbarItems = Templates.CommonTemplates.GetTabbedPageToolbarItems("ContactsPage");
 
                 foreach (ToolbarItem toolbarItem in toolbarItems)
                     ToolbarItems.Add(toolbarItem);

@@ -50,13 +50,13 @@ namespace Elronia.Views
                 switch (Device.RuntimePlatform)
                 {
                     case Device.Android:
-                        locInfoButton.Icon = ImageSource.FromFile("ic_info.png");
+                        locInfoButton.Icon = (FileImageSource)ImageSource.FromFile("ic_info.png");
                         break;
                     case Device.iOS:
-                        locInfoButton.Icon = ImageSource.FromFile("images/info.png");
+                        locInfoButton.Icon = (FileImageSource)ImageSource.FromFile("images/info.png");
                         break;
                     case Device.UWP:
-                        locInfoButton.Icon = ImageSource.FromFile("images/info.png");
+                        locInfoButton.Icon = (FileImageSource)ImageSource.FromFile("images/info.png");
                         break;
                 }
                 ToolbarItems.Add(locInfoButton);

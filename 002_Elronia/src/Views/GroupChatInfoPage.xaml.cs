@@ -37,7 +37,7 @@ namespace Elronia.Views
 
             // The page title is bound to the view model, so UpdatePageTitle on it changes the
             // navigation bar text without touching this page.
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             groupChatRoom = chatRoom;
 

@@ -73,7 +73,7 @@ namespace Elronia.Views
             if (Device.RuntimePlatform == Device.iOS) {
                 moreOptionsToolbarItem = new ToolbarItem {
                     Order = ToolbarItemOrder.Primary,
-                    Icon = ImageSource.FromFile("images/ic_more_dots.png")
+                    Icon = (FileImageSource)ImageSource.FromFile("images/ic_more_dots.png")
                 };
 
                 moreOptionsToolbarItem.Clicked += ShowToolbarOptions_iOS;

@@ -361,11 +361,11 @@ namespace Elronia.Views
 
                         await Application.Current.MainPage.Navigation.PushAsync(
                             new ContactInfoPage(contactItem,
-                            isContact: true,
-                            isFullContact: false,
-                            isGroupCreate: false,
-                            groupCreateContentType: -1,
-                            isRemoveMembers: false));
+                            isFriend: true,
+                            isNavigatedFromChatPage: false,
+                            isNavigatedFromGroupChatInfoPage: false,
+                            chatRoomId: -1,
+                            isAddressVerified: false));
                         break;
                     case SearchResultItemType.GroupChatMember:
                         // Group members are found by Jid in the local database rather than by Id,
@@ -380,11 +380,11 @@ namespace Elronia.Views
                         // content type as in the contact case.
                         await Application.Current.MainPage.Navigation.PushAsync(
                             new ContactInfoPage(groupMember.ToElroniaContact(),
-                            isContact: false,
-                            isFullContact: false,
-                            isGroupCreate: false,
-                            groupCreateContentType: -1,
-                            isRemoveMembers: false));
+                            isFriend: false,
+                            isNavigatedFromChatPage: false,
+                            isNavigatedFromGroupChatInfoPage: false,
+                            chatRoomId: -1,
+                            isAddressVerified: false));
                         break;
                 }
             }

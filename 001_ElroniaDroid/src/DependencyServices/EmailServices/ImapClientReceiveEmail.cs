@@ -919,7 +919,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 int spam_downLimit = Math.Max(spamFolder.Count - 10, 0);
                 // fetch the basic info of email as well as the ContentType - so that we know what attachments to load
 
-                foreach (var summary in spamFolder.Fetch(spam_downLimit, -1, MessageSummaryItems.UniqueId | MessageSummaryItems.Full
+                foreach (var summary in spamFolder.Fetch(spam_downLimit, -1, MessageSummaryItems.UniqueId | MessageSummaryItems.Full | MessageSummaryItems.BodyStructure
                        | MessageSummaryItems.GMailThreadId | MessageSummaryItems.GMailLabels
                        | MessageSummaryItems.References | MessageSummaryItems.Size, set))
                 {
@@ -963,7 +963,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
             {
                 List<MimeEmails> listMimEmails = new List<MimeEmails>();
 
-                foreach (var summary in folder.Fetch(startIndex, endIndex, MessageSummaryItems.UniqueId | MessageSummaryItems.Full
+                foreach (var summary in folder.Fetch(startIndex, endIndex, MessageSummaryItems.UniqueId | MessageSummaryItems.Full | MessageSummaryItems.BodyStructure
                     | MessageSummaryItems.GMailThreadId | MessageSummaryItems.GMailLabels
                     | MessageSummaryItems.References | MessageSummaryItems.Size))
                 {

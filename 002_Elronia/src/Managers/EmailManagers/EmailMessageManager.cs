@@ -392,6 +392,7 @@ namespace Elronia.Managers.EmailManagers
                                 && mailBoxUser.id == CredentialViewModel.CurrentMailBoxUser.id)
                             {
                                 MessagingCenter.Send(this as object, "UpdateNewEmails");
+                                MessagingCenter.Send(this as object, "UpdateEmailFoldersUnReadCount");
                             }
                         }
                         catch (TargetInvocationException ex)

@@ -156,6 +156,7 @@ namespace Elronia.Templates.EmailMessPageTemplates
                     var updateFolder = App.ElroniaDB.GetEmailFolder(CredentialViewModel.CurrentMailBoxUser.id, "INBOX");
                     updateFolder.UnreadEmailCount--;
                     App.ElroniaDB.AddEmailFolder(updateFolder);//更新設備資料
+                    MessagingCenter.Send<object>(emailMessage, "UpdateEmailFoldersUnReadCount");
                 }
 
                 var titleName = Utils.Instance.GetEmailName(emailMessage.From);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Elronia.Helpers.EmailHelpers;
+using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers;
 using Elronia.Models.EmailModels;
 using Elronia.Resx;
@@ -87,6 +88,16 @@ namespace Elronia.ViewModels.EmailViewModels
 
                 MailAddress = mailBoxUser.Username;
                 var folders = App.ElroniaDB.GetEmailFolders(mailBoxUser.id).ToList();
+                if (folders.Count <= 1)
+                {
+                    // Only the inbox is stored until the server's folder list is fetched once; the rows follow when it is in.
+                    System.Threading.Tasks.Task.Run(() =>
+                    {
+                        if (DependencyService.Get<IGetEmailMessage>().GetFoldersViaIMAP(mailBoxUser) == ConnectEmailSeverNote.Success
+                            && App.ElroniaDB.GetEmailFolders(mailBoxUser.id).Count() > 1)
+                            Device.BeginInvokeOnMainThread(LoadEmailFolders);
+                    });
+                }
                 if (CredentialViewModel.CurrentFolder == null)
                 {
                     CredentialViewModel.CurrentFolder = folders.Where(x => EmailFolderHelpers.Instance.IsInboxFolder(x.FolderName)).FirstOrDefault()

@@ -27,7 +27,7 @@ namespace Elronia.Views.EmailViews
             var fromLabel = new Label();
             fromLabel.SetBinding(Label.TextProperty, nameof(WebEmailDetailViewModel.From));
             var dateLabel = new Label { TextColor = (Color)Application.Current.Resources["LightTextColor"] };
-            dateLabel.SetBinding(Label.TextProperty, nameof(WebEmailDetailViewModel.ReceiveDate));
+            dateLabel.SetBinding(Label.TextProperty, nameof(WebEmailDetailViewModel.ReceiveDate), BindingMode.OneWay, new Elronia.Managers.EmailManagers.EmailMessageTimeConverter());
 
             var attachmentCountLabel = new Label();
             attachmentCountLabel.SetBinding(Label.TextProperty, nameof(WebEmailDetailViewModel.AttachmentCountLabel));

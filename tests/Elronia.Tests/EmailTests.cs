@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Elronia.Data;
+using Elronia.Droid.DependencyServices;
+using Elronia.Droid.DependencyServices.EmailServices;
+using Elronia.Helpers;
+using Elronia.Interfaces;
+using Elronia.Interfaces.EmailInterfaces;
+using Elronia.Managers.EmailManagers;
+using Elronia.Models;
+using Elronia.Models.EmailModels;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Elronia.Tests
+{
+    // The mail jobs against the mail servers that stubs/servers/start runs for corp-mail.example (IMAPS 993, SMTPS 465,
+    // as the app's host table gives them), through the mail services as the app calls them. The mailboxes are the
+    // test mailboxes that start creates.
+    [Collection(nameof(ElroniaDatabaseTests))]
+    public class EmailTests
+    {
+        const string Alice = "alice@corp-mail.example", Bob = "bob@corp-mail.example";
+
+        static EmailTests()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ISQLite, SQLite_Droid>();
+            DependencyService.Register<IGetEmailMessage, GetEmailMessage_Droid>();
+            DependencyService.Register<ISendEmailMessage, SendEmailMessage_Droid>();
+        }
+
+        static IGetEmailMessage Mail => DependencyService.Get<IGetEmailMessage>();
+
+        // A fresh phone: its own data folder (database, account store), and a signed-in app user.
+        static void NewPhone()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "elronia-mail-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            App.ElroniaDB = new ElroniaDatabase();
+            App.User = new User { JidUser = "mailtester", DisplayName = "Mail tester" };
+            App.ElroniaDB.AddUser(App.User);
+            App.TabbedPageHelper = new MainTabbedPageHelper();
+        }
+
+        // The inbox load goes on parsing in the background after it returns; the app shows "loading" until it ends.
+        static void WaitForLoading()
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(40); EmailMessageManager.Instance.IsLoadingEmails && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+        }
+
+        // Adding an account (as EmailMessageManager.ExecuteAuthoUser does it): the inbox is opened with the password,
+        // which is kept once accepted; then the account's other folders are listed and stored.
+        [Fact]
+        public void AnAccountLogsInAndListsItsFolders()
+        {
+            NewPhone();
+            var alice = new MailBoxUser { UserId = App.User.id, Username = Alice };
+
+            var login = Mail.GetEmailsViaFolder(alice, "alicepass", new EmailFolder { FolderName = "INBOX" });
+            WaitForLoading();
+            Assert.Contains(login, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
+            EmailCredentialsData.Instance.SaveCredentials(Alice, "alicepass");
+
+            Assert.Equal(ConnectEmailSeverNote.Success, Mail.GetFoldersViaIMAP(alice));
+            var folders = App.ElroniaDB.GetEmailFolders(alice.id).Select(f => f.FolderName).Where(n => n != "INBOX").OrderBy(n => n);
+            Assert.Equal(new[] { "Drafts", "Junk", "Sent", "Trash" }, folders);
+        }
+
+        // Writing a mail with an attachment (as SendEmailViewModel sends it, over SMTP); it arrives in the other mailbox,
+        // whose inbox load stores it with its attachment, and the attachment downloads (as AttachmentViewModel asks)
+        // with the content sent.
+        [Fact]
+        public void AMailSentWithAnAttachmentArrivesAndItsAttachmentIsRead()
+        {
+            NewPhone();
+            string subject = "Report " + Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Path.GetTempPath(), subject + ".txt");
+            File.WriteAllText(file, "figures of " + subject);
+            var mail = new EmailMessage { To = Bob, Subject = subject, TextBody = "The report is attached.", AttachmentsCount = 1 };
+            mail.ListEmailAttachments.Add(new EmailAttachments { FilePath = file, FileName = "report.txt" });
+            Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "alicepass"));
+
+            var bob = new MailBoxUser { UserId = App.User.id, Username = Bob };
+            var inbox = new EmailFolder { FolderName = "INBOX" };
+            EmailMessage received = null;
+            for (var end = DateTime.UtcNow.AddSeconds(30); received == null && DateTime.UtcNow < end; Thread.Sleep(200))
+            {
+                var load = Mail.GetEmailsViaFolder(bob, "bobpass", inbox);
+                WaitForLoading();
+                Assert.Contains(load, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
+                received = App.ElroniaDB.GetAllEmailsViaFolder(bob.id, inbox.id).FirstOrDefault(m => m.Subject == subject);
+            }
+
+            Assert.NotNull(received);
+            Assert.Contains(Alice, received.From);
+            Assert.Contains("The report is attached.", received.MainBody);
+            var attachment = App.ElroniaDB.GetEmailAttachments(received.id).Single();
+            Assert.Equal("report.txt", attachment.FileName);
+
+            EmailCredentialsData.Instance.SaveCredentials(Bob, "bobpass");
+            Assert.Equal(ConnectEmailSeverNote.Success, Mail.DownloadEmailAttachment(received, bob, inbox, attachment));
+            Assert.Equal("figures of " + subject, File.ReadAllText(attachment.FilePath));
+        }
+
+        // A wrong password: the inbox login gives the app's AuthenFailed (ExecuteAuthoUser's "wrong user or password"
+        // note), and a mail is not sent.
+        [Fact]
+        public void AWrongPasswordIsRefused()
+        {
+            NewPhone();
+            var alice = new MailBoxUser { UserId = App.User.id, Username = Alice };
+
+            Assert.Equal(ConnectEmailSeverNote.AuthenFailed, Mail.GetEmailsViaFolder(alice, "wrongpass", new EmailFolder { FolderName = "INBOX" }));
+            var mail = new EmailMessage { To = Bob, Subject = "Hello", TextBody = "Hello" };
+            Assert.False(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "wrongpass"));
+        }
+    }
+}
