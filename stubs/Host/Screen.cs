@@ -131,7 +131,7 @@ namespace Elronia.Host
                     return;
                 case Label label:
                     var text = LabelText(label);
-                    if (!string.IsNullOrEmpty(text))
+                    if (!string.IsNullOrWhiteSpace(text))
                     {
                         Line($"label \"{text}\"{mark}");
                         Seen(text);
@@ -144,10 +144,12 @@ namespace Elronia.Host
                     }
                     return;
                 case Button button:
-                    var buttonText = string.IsNullOrEmpty(button.Text) ? SourceName(button.ImageSource) : button.Text;
+                    // A button without text shows its image (ExtendedButton's CustomImage is the name of its drawable).
+                    var picture = SourceName(button.ImageSource) ?? button.GetType().GetProperty("CustomImage")?.GetValue(button) as string;
+                    var buttonText = string.IsNullOrEmpty(button.Text) ? picture : button.Text;
                     Line($"button [{buttonText}]" + (IsEnabled(button) ? "" : " (disabled)"));
                     Seen(buttonText);
-                    Tappables.Add(new Tappable($"button [{buttonText}]", new[] { button.Text, SourceName(button.ImageSource) }, button, () =>
+                    Tappables.Add(new Tappable($"button [{buttonText}]", new[] { button.Text, picture }, button, () =>
                     {
                         button.SendPressed();
                         button.SendReleased();

@@ -67,7 +67,8 @@ namespace Elronia.Tests
 
             Assert.Equal(ConnectEmailSeverNote.Success, Mail.GetFoldersViaIMAP(alice));
             var folders = App.ElroniaDB.GetEmailFolders(alice.id).Select(f => f.FolderName).Where(n => n != "INBOX").OrderBy(n => n);
-            Assert.Equal(new[] { "Drafts", "Junk", "Sent", "Trash" }, folders);
+            // The mailbox may hold more (the spam handling makes its own folder on the server).
+            Assert.Subset(folders.ToHashSet(), new HashSet<string> { "Drafts", "Junk", "Sent", "Trash" });
         }
 
         // Writing a mail with an attachment (as SendEmailViewModel sends it, over SMTP); it arrives in the other mailbox,

@@ -321,6 +321,9 @@ namespace Elronia.Droid.DependencyServices
 
             MUC_EnterAllMucRooms();
 
+            //our own vCard: XmppVCardHelper publishes the local profile when the server holds none
+            RequestVCard(App.User.JidBare);
+
             if (!App.User.IsPubSubNodeCreated)
                 CreatePubSubNode();
 

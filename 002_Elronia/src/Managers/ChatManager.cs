@@ -119,6 +119,17 @@ namespace Elronia.Managers
 
         public VerificationHelper Verification { get { return _verification; } }
 
+        XmppConnectionStatus _connectionStatus;
+        /// <summary>
+        /// The chat server link as the XMPP helper last reported it (the network banner and the
+        /// Me page show it).
+        /// </summary>
+        public XmppConnectionStatus ConnectionStatus
+        {
+            get { return _connectionStatus; }
+            set { _connectionStatus = value; OnPropertyChanged(nameof(ConnectionStatus)); }
+        }
+
         /// <summary>
         /// The return key of the chat box: on Windows it sends, on phones it starts a new line.
         /// </summary>
@@ -1177,14 +1188,30 @@ namespace Elronia.Managers
                 if (_xmppHelperWithEvents != null)
                 {
                     _xmppHelperWithEvents.Connected -= OnXmppConnected;
+                    _xmppHelperWithEvents.Connecting -= OnXmppConnecting;
+                    _xmppHelperWithEvents.Disconnected -= OnXmppDisconnected;
                 }
                 _xmppHelperWithEvents = App.XmppHelper;
                 _xmppHelperWithEvents.Connected += OnXmppConnected;
+                _xmppHelperWithEvents.Connecting += OnXmppConnecting;
+                _xmppHelperWithEvents.Disconnected += OnXmppDisconnected;
+                ConnectionStatus = App.IsXmppDisconnected ? XmppConnectionStatus.NotConnected : XmppConnectionStatus.Connected;
             }
+        }
+
+        void OnXmppConnecting(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() => ConnectionStatus = XmppConnectionStatus.Connecting);
+        }
+
+        void OnXmppDisconnected(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() => ConnectionStatus = XmppConnectionStatus.NotConnected);
         }
 
         void OnXmppConnected(object sender, EventArgs e)
         {
+            Device.BeginInvokeOnMainThread(() => ConnectionStatus = XmppConnectionStatus.Connected);
             try
             {
                 foreach (ChatMessage unsentMessage in App.ElroniaDB.GetUnsentChatMessages().ToList())

@@ -209,7 +209,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Afghanistan.
+        ///   Looks up a localized string similar to Afghanistan 93.
         /// </summary>
         public static string Afghanistan {
             get {
@@ -218,7 +218,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Albania.
+        ///   Looks up a localized string similar to Albania 355.
         /// </summary>
         public static string Albania {
             get {
@@ -227,7 +227,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Algeria.
+        ///   Looks up a localized string similar to Algeria 213.
         /// </summary>
         public static string Algeria {
             get {
@@ -362,7 +362,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to American Samoa.
+        ///   Looks up a localized string similar to American Samoa 1684.
         /// </summary>
         public static string AmericanSamoa {
             get {
@@ -371,7 +371,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Andorra.
+        ///   Looks up a localized string similar to Andorra 376.
         /// </summary>
         public static string Andorra {
             get {
@@ -380,7 +380,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Angola.
+        ///   Looks up a localized string similar to Angola 244.
         /// </summary>
         public static string Angola {
             get {
@@ -389,7 +389,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Anguilla.
+        ///   Looks up a localized string similar to Anguilla 1264.
         /// </summary>
         public static string Anguilla {
             get {
@@ -398,7 +398,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Antigua.
+        ///   Looks up a localized string similar to Antigua 1268.
         /// </summary>
         public static string Antigua {
             get {
@@ -461,7 +461,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Argentina.
+        ///   Looks up a localized string similar to Argentina 54.
         /// </summary>
         public static string Argentina {
             get {
@@ -470,7 +470,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Armenia.
+        ///   Looks up a localized string similar to Armenia 374.
         /// </summary>
         public static string Armenia {
             get {
@@ -479,7 +479,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Aruba.
+        ///   Looks up a localized string similar to Aruba 297.
         /// </summary>
         public static string Aruba {
             get {
@@ -488,7 +488,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ascension Island.
+        ///   Looks up a localized string similar to Ascension Island 247.
         /// </summary>
         public static string AscensionIsland {
             get {
@@ -515,7 +515,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Australia.
+        ///   Looks up a localized string similar to Australia 61.
         /// </summary>
         public static string Australia {
             get {
@@ -524,7 +524,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Australian External Territories.
+        ///   Looks up a localized string similar to Australian External Territories 672.
         /// </summary>
         public static string AustralianExternalTerritories {
             get {
@@ -533,7 +533,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Austria.
+        ///   Looks up a localized string similar to Austria 43.
         /// </summary>
         public static string Austria {
             get {
@@ -551,7 +551,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Azerbaijan.
+        ///   Looks up a localized string similar to Azerbaijan 994.
         /// </summary>
         public static string Azerbaijan {
             get {
@@ -569,7 +569,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bahamas.
+        ///   Looks up a localized string similar to Bahamas 1242.
         /// </summary>
         public static string Bahamas {
             get {
@@ -578,7 +578,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bahrain.
+        ///   Looks up a localized string similar to Bahrain 973.
         /// </summary>
         public static string Bahrain {
             get {
@@ -587,7 +587,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bangladesh.
+        ///   Looks up a localized string similar to Bangladesh 880.
         /// </summary>
         public static string Bangladesh {
             get {
@@ -596,7 +596,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Barbados.
+        ///   Looks up a localized string similar to Barbados 1246.
         /// </summary>
         public static string Barbados {
             get {
@@ -623,7 +623,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Belarus.
+        ///   Looks up a localized string similar to Belarus 375.
         /// </summary>
         public static string Belarus {
             get {
@@ -632,7 +632,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Belgium.
+        ///   Looks up a localized string similar to Belgium 32.
         /// </summary>
         public static string Belgium {
             get {
@@ -641,7 +641,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Belize.
+        ///   Looks up a localized string similar to Belize 501.
         /// </summary>
         public static string Belize {
             get {
@@ -650,7 +650,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Benin.
+        ///   Looks up a localized string similar to Benin 229.
         /// </summary>
         public static string Benin {
             get {
@@ -659,7 +659,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bermuda.
+        ///   Looks up a localized string similar to Bermuda 1441.
         /// </summary>
         public static string Bermuda {
             get {
@@ -668,7 +668,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bhutan.
+        ///   Looks up a localized string similar to Bhutan 975.
         /// </summary>
         public static string Bhutan {
             get {
@@ -695,7 +695,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bolivia.
+        ///   Looks up a localized string similar to Bolivia 591.
         /// </summary>
         public static string Bolivia {
             get {
@@ -704,7 +704,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bosnia and Herzegovina.
+        ///   Looks up a localized string similar to Bosnia and Herzegovina 387.
         /// </summary>
         public static string BosniaandHercegovina {
             get {
@@ -713,7 +713,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Botswana.
+        ///   Looks up a localized string similar to Botswana 267.
         /// </summary>
         public static string Botswana {
             get {
@@ -731,7 +731,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Brazil.
+        ///   Looks up a localized string similar to Brazil 55.
         /// </summary>
         public static string Brazil {
             get {
@@ -740,7 +740,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to British Virgin Islands.
+        ///   Looks up a localized string similar to British Virgin Islands 1284.
         /// </summary>
         public static string BritishVI {
             get {
@@ -749,7 +749,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to British Virgin Islands.
+        ///   Looks up a localized string similar to British Virgin Islands 1284.
         /// </summary>
         public static string BritishVirginIslands {
             get {
@@ -758,7 +758,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Brunei Darussalam.
+        ///   Looks up a localized string similar to Brunei Darussalam 673.
         /// </summary>
         public static string BruneiDarussalm {
             get {
@@ -767,7 +767,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bulgaria.
+        ///   Looks up a localized string similar to Bulgaria 359.
         /// </summary>
         public static string Bulgaria {
             get {
@@ -776,7 +776,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Burkina Faso.
+        ///   Looks up a localized string similar to Burkina Faso 226.
         /// </summary>
         public static string BurkinaFaso {
             get {
@@ -785,7 +785,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Burundi.
+        ///   Looks up a localized string similar to Burundi 257.
         /// </summary>
         public static string Burundi {
             get {
@@ -794,7 +794,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cambodia.
+        ///   Looks up a localized string similar to Cambodia 855.
         /// </summary>
         public static string Cambodia {
             get {
@@ -821,7 +821,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cameroon.
+        ///   Looks up a localized string similar to Cameroon 237.
         /// </summary>
         public static string Cameroon {
             get {
@@ -830,7 +830,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Canada.
+        ///   Looks up a localized string similar to Canada 1.
         /// </summary>
         public static string Canada {
             get {
@@ -866,7 +866,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cape Verde Islands.
+        ///   Looks up a localized string similar to Cape Verde Islands 238.
         /// </summary>
         public static string CapeVerdeIslands {
             get {
@@ -875,7 +875,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cape Verde.
+        ///   Looks up a localized string similar to Cape Verde 238.
         /// </summary>
         public static string CapeVerdi {
             get {
@@ -893,7 +893,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Caribbean Nations.
+        ///   Looks up a localized string similar to Caribbean Nations 1.
         /// </summary>
         public static string CaribbeanNations {
             get {
@@ -902,7 +902,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cayman Islands.
+        ///   Looks up a localized string similar to Cayman Islands 1345.
         /// </summary>
         public static string CaymanIslands {
             get {
@@ -920,7 +920,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Central African Republic.
+        ///   Looks up a localized string similar to Central African Republic 236.
         /// </summary>
         public static string CentralAfricanRepublic {
             get {
@@ -929,7 +929,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Chad.
+        ///   Looks up a localized string similar to Chad 235.
         /// </summary>
         public static string Chad {
             get {
@@ -1019,7 +1019,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Chile.
+        ///   Looks up a localized string similar to Chile 56.
         /// </summary>
         public static string Chile {
             get {
@@ -1028,7 +1028,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to China.
+        ///   Looks up a localized string similar to China 86.
         /// </summary>
         public static string China {
             get {
@@ -1037,7 +1037,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Taiwan.
+        ///   Looks up a localized string similar to Taiwan 886.
         /// </summary>
         public static string ChinaTaiwan {
             get {
@@ -1136,7 +1136,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Colombia.
+        ///   Looks up a localized string similar to Colombia 57.
         /// </summary>
         public static string Colombia {
             get {
@@ -1145,7 +1145,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Comoros and Mayotte.
+        ///   Looks up a localized string similar to Comoros and Mayotte 269.
         /// </summary>
         public static string ComorosandMayotte {
             get {
@@ -1190,7 +1190,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Congo.
+        ///   Looks up a localized string similar to Congo 242.
         /// </summary>
         public static string Congo {
             get {
@@ -1280,7 +1280,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cook Islands.
+        ///   Looks up a localized string similar to Cook Islands 682.
         /// </summary>
         public static string CookIslands {
             get {
@@ -1325,7 +1325,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Costa Rica.
+        ///   Looks up a localized string similar to Costa Rica 506.
         /// </summary>
         public static string CostaRica {
             get {
@@ -1370,7 +1370,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Croatia.
+        ///   Looks up a localized string similar to Croatia 385.
         /// </summary>
         public static string Croatia {
             get {
@@ -1379,7 +1379,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cuba.
+        ///   Looks up a localized string similar to Cuba 53.
         /// </summary>
         public static string Cuba {
             get {
@@ -1388,7 +1388,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyprus.
+        ///   Looks up a localized string similar to Cyprus 357.
         /// </summary>
         public static string Cyprus {
             get {
@@ -1397,7 +1397,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Czech Republic.
+        ///   Looks up a localized string similar to Czech Republic 420.
         /// </summary>
         public static string CzechRepublic {
             get {
@@ -1496,7 +1496,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Denmark.
+        ///   Looks up a localized string similar to Denmark 45.
         /// </summary>
         public static string Denmark {
             get {
@@ -1523,7 +1523,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Diego Garcia.
+        ///   Looks up a localized string similar to Diego Garcia 246.
         /// </summary>
         public static string DiegoGarcia {
             get {
@@ -1568,7 +1568,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Djibouti.
+        ///   Looks up a localized string similar to Djibouti 253.
         /// </summary>
         public static string Djibouti {
             get {
@@ -1577,7 +1577,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Dominica.
+        ///   Looks up a localized string similar to Dominica 1767.
         /// </summary>
         public static string Dominica {
             get {
@@ -1586,7 +1586,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Dominican Republic.
+        ///   Looks up a localized string similar to Dominican Republic 1809.
         /// </summary>
         public static string DominicanRepublic {
             get {
@@ -1622,7 +1622,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ecuador.
+        ///   Looks up a localized string similar to Ecuador 593.
         /// </summary>
         public static string Ecuador {
             get {
@@ -1649,7 +1649,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Egypt.
+        ///   Looks up a localized string similar to Egypt 20.
         /// </summary>
         public static string Egypt {
             get {
@@ -1658,7 +1658,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to El Salvador.
+        ///   Looks up a localized string similar to El Salvador 503.
         /// </summary>
         public static string ElSalvador {
             get {
@@ -1820,7 +1820,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Equatorial Guinea.
+        ///   Looks up a localized string similar to Equatorial Guinea 240.
         /// </summary>
         public static string EquatorialGuinea {
             get {
@@ -1829,7 +1829,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Eritrea.
+        ///   Looks up a localized string similar to Eritrea 291.
         /// </summary>
         public static string Eritrea {
             get {
@@ -1856,7 +1856,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Estonia.
+        ///   Looks up a localized string similar to Estonia 372.
         /// </summary>
         public static string Estonia {
             get {
@@ -1865,7 +1865,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ethiopia.
+        ///   Looks up a localized string similar to Ethiopia 251.
         /// </summary>
         public static string Ethiopia {
             get {
@@ -1883,7 +1883,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Falkland Islands.
+        ///   Looks up a localized string similar to Falkland Islands 500.
         /// </summary>
         public static string FalklandIslands {
             get {
@@ -1892,7 +1892,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Faroe Islands.
+        ///   Looks up a localized string similar to Faroe Islands 298.
         /// </summary>
         public static string FaroeIslands {
             get {
@@ -1919,7 +1919,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fiji.
+        ///   Looks up a localized string similar to Fiji 679.
         /// </summary>
         public static string Fiji {
             get {
@@ -1964,7 +1964,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Finland.
+        ///   Looks up a localized string similar to Finland 358.
         /// </summary>
         public static string Finland {
             get {
@@ -2000,7 +2000,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to France.
+        ///   Looks up a localized string similar to France 33.
         /// </summary>
         public static string France {
             get {
@@ -2009,7 +2009,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to French Antilles.
+        ///   Looks up a localized string similar to French Antilles 596.
         /// </summary>
         public static string FrenchAntilles {
             get {
@@ -2018,7 +2018,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to French Guiana.
+        ///   Looks up a localized string similar to French Guiana 594.
         /// </summary>
         public static string FrenchGuiana {
             get {
@@ -2045,7 +2045,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Gabon.
+        ///   Looks up a localized string similar to Gabon 241.
         /// </summary>
         public static string Gabon {
             get {
@@ -2054,7 +2054,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Gambia.
+        ///   Looks up a localized string similar to Gambia 220.
         /// </summary>
         public static string Gambia {
             get {
@@ -2072,7 +2072,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Georgia.
+        ///   Looks up a localized string similar to Georgia 995.
         /// </summary>
         public static string Georgia {
             get {
@@ -2081,7 +2081,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Germany.
+        ///   Looks up a localized string similar to Germany 49.
         /// </summary>
         public static string Germany {
             get {
@@ -2135,7 +2135,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ghana.
+        ///   Looks up a localized string similar to Ghana 233.
         /// </summary>
         public static string Ghana {
             get {
@@ -2144,7 +2144,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Gibraltar.
+        ///   Looks up a localized string similar to Gibraltar 350.
         /// </summary>
         public static string Gibraltar {
             get {
@@ -2189,7 +2189,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Greece.
+        ///   Looks up a localized string similar to Greece 30.
         /// </summary>
         public static string Greece {
             get {
@@ -2198,7 +2198,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Greenland.
+        ///   Looks up a localized string similar to Greenland 299.
         /// </summary>
         public static string Greenland {
             get {
@@ -2207,7 +2207,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Grenada.
+        ///   Looks up a localized string similar to Grenada 1473.
         /// </summary>
         public static string Grenada {
             get {
@@ -2270,7 +2270,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guam.
+        ///   Looks up a localized string similar to Guam 1671.
         /// </summary>
         public static string Guam {
             get {
@@ -2279,7 +2279,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guatemala.
+        ///   Looks up a localized string similar to Guatemala 502.
         /// </summary>
         public static string Guatemala {
             get {
@@ -2288,7 +2288,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guinea.
+        ///   Looks up a localized string similar to Guinea 224.
         /// </summary>
         public static string Guinea {
             get {
@@ -2297,7 +2297,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guinea-Bissau.
+        ///   Looks up a localized string similar to Guinea-Bissau 245.
         /// </summary>
         public static string GuineaBissau {
             get {
@@ -2306,7 +2306,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guyana.
+        ///   Looks up a localized string similar to Guyana 592.
         /// </summary>
         public static string Guyana {
             get {
@@ -2315,7 +2315,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Haiti.
+        ///   Looks up a localized string similar to Haiti 509.
         /// </summary>
         public static string Haiti {
             get {
@@ -2342,7 +2342,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Honduras.
+        ///   Looks up a localized string similar to Honduras 504.
         /// </summary>
         public static string Honduras {
             get {
@@ -2351,7 +2351,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Hong Kong.
+        ///   Looks up a localized string similar to Hong Kong 852.
         /// </summary>
         public static string HongKong {
             get {
@@ -2792,7 +2792,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Hungary.
+        ///   Looks up a localized string similar to Hungary 36.
         /// </summary>
         public static string Hungary {
             get {
@@ -2801,7 +2801,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Iceland.
+        ///   Looks up a localized string similar to Iceland 354.
         /// </summary>
         public static string Iceland {
             get {
@@ -2819,7 +2819,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to India.
+        ///   Looks up a localized string similar to India 91.
         /// </summary>
         public static string India {
             get {
@@ -2828,7 +2828,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Indonesia.
+        ///   Looks up a localized string similar to Indonesia 62.
         /// </summary>
         public static string Indonesia {
             get {
@@ -2909,7 +2909,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Iran.
+        ///   Looks up a localized string similar to Iran 98.
         /// </summary>
         public static string Iran {
             get {
@@ -2918,7 +2918,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Iraq.
+        ///   Looks up a localized string similar to Iraq 964.
         /// </summary>
         public static string Iraq {
             get {
@@ -2927,7 +2927,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ireland.
+        ///   Looks up a localized string similar to Ireland 353.
         /// </summary>
         public static string Ireland {
             get {
@@ -2936,7 +2936,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Israel.
+        ///   Looks up a localized string similar to Israel 972.
         /// </summary>
         public static string Israel {
             get {
@@ -2945,7 +2945,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Italy.
+        ///   Looks up a localized string similar to Italy 39.
         /// </summary>
         public static string Italy {
             get {
@@ -2954,7 +2954,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ivory Coast.
+        ///   Looks up a localized string similar to Ivory Coast 225.
         /// </summary>
         public static string IvoryCoast {
             get {
@@ -2963,7 +2963,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Jamaica.
+        ///   Looks up a localized string similar to Jamaica 1876.
         /// </summary>
         public static string Jamaica {
             get {
@@ -2972,7 +2972,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Japan.
+        ///   Looks up a localized string similar to Japan 81.
         /// </summary>
         public static string Japan {
             get {
@@ -2981,7 +2981,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Jordan.
+        ///   Looks up a localized string similar to Jordan 962.
         /// </summary>
         public static string Jordan {
             get {
@@ -2990,7 +2990,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Kazakhstan.
+        ///   Looks up a localized string similar to Kazakhstan 7.
         /// </summary>
         public static string Kazakhstan {
             get {
@@ -2999,7 +2999,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Kenya.
+        ///   Looks up a localized string similar to Kenya 254.
         /// </summary>
         public static string Kenya {
             get {
@@ -3008,7 +3008,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Khmer Republic.
+        ///   Looks up a localized string similar to Khmer Republic 855.
         /// </summary>
         public static string KhmerRepublic {
             get {
@@ -3017,7 +3017,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Kiribati.
+        ///   Looks up a localized string similar to Kiribati 686.
         /// </summary>
         public static string KiribatiRepublic {
             get {
@@ -3026,7 +3026,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to North Korea.
+        ///   Looks up a localized string similar to North Korea 850.
         /// </summary>
         public static string KoreaPeopleNorthKorea {
             get {
@@ -3035,7 +3035,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to South Korea.
+        ///   Looks up a localized string similar to South Korea 82.
         /// </summary>
         public static string KoreaPeopleSouthKorea {
             get {
@@ -3044,7 +3044,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Kuwait.
+        ///   Looks up a localized string similar to Kuwait 965.
         /// </summary>
         public static string Kuwait {
             get {
@@ -3053,7 +3053,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Kyrgyzstan.
+        ///   Looks up a localized string similar to Kyrgyzstan 996.
         /// </summary>
         public static string KyrgyzRepublic {
             get {
@@ -3071,7 +3071,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Laos.
+        ///   Looks up a localized string similar to Laos 856.
         /// </summary>
         public static string Laos {
             get {
@@ -3125,7 +3125,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Latvia.
+        ///   Looks up a localized string similar to Latvia 371.
         /// </summary>
         public static string Latvia {
             get {
@@ -3170,7 +3170,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Lebanon.
+        ///   Looks up a localized string similar to Lebanon 961.
         /// </summary>
         public static string Lebanon {
             get {
@@ -3179,7 +3179,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Lesotho.
+        ///   Looks up a localized string similar to Lesotho 266.
         /// </summary>
         public static string Lesotho {
             get {
@@ -3188,7 +3188,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Liberia.
+        ///   Looks up a localized string similar to Liberia 231.
         /// </summary>
         public static string Liberia {
             get {
@@ -3197,7 +3197,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Libya.
+        ///   Looks up a localized string similar to Libya 218.
         /// </summary>
         public static string Libya {
             get {
@@ -3206,7 +3206,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Liechtenstein.
+        ///   Looks up a localized string similar to Liechtenstein 423.
         /// </summary>
         public static string Liechtenstein {
             get {
@@ -3215,7 +3215,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Lithuania.
+        ///   Looks up a localized string similar to Lithuania 370.
         /// </summary>
         public static string Lithuania {
             get {
@@ -3440,7 +3440,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Luxembourg.
+        ///   Looks up a localized string similar to Luxembourg 352.
         /// </summary>
         public static string Luxembourg {
             get {
@@ -3449,7 +3449,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Macao.
+        ///   Looks up a localized string similar to Macao 853.
         /// </summary>
         public static string Macao {
             get {
@@ -3458,7 +3458,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Macedonia.
+        ///   Looks up a localized string similar to Macedonia 389.
         /// </summary>
         public static string Macedonia {
             get {
@@ -3467,7 +3467,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Madagascar.
+        ///   Looks up a localized string similar to Madagascar 261.
         /// </summary>
         public static string Madagascar {
             get {
@@ -3494,7 +3494,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Malawi.
+        ///   Looks up a localized string similar to Malawi 265.
         /// </summary>
         public static string Malawi {
             get {
@@ -3503,7 +3503,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Malaysia.
+        ///   Looks up a localized string similar to Malaysia 60.
         /// </summary>
         public static string Malaysia {
             get {
@@ -3512,7 +3512,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Maldives.
+        ///   Looks up a localized string similar to Maldives 960.
         /// </summary>
         public static string Maldives {
             get {
@@ -3521,7 +3521,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mali.
+        ///   Looks up a localized string similar to Mali 223.
         /// </summary>
         public static string Mali {
             get {
@@ -3530,7 +3530,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Malta.
+        ///   Looks up a localized string similar to Malta 356.
         /// </summary>
         public static string Malta {
             get {
@@ -3539,7 +3539,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Marshall Islands.
+        ///   Looks up a localized string similar to Marshall Islands 692.
         /// </summary>
         public static string MarshallIslands {
             get {
@@ -3548,7 +3548,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Martinique.
+        ///   Looks up a localized string similar to Martinique 596.
         /// </summary>
         public static string Martinique {
             get {
@@ -3557,7 +3557,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mauritania.
+        ///   Looks up a localized string similar to Mauritania 222.
         /// </summary>
         public static string Mauritania {
             get {
@@ -3566,7 +3566,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mauritius.
+        ///   Looks up a localized string similar to Mauritius 230.
         /// </summary>
         public static string Mauritius {
             get {
@@ -3575,7 +3575,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mayotte.
+        ///   Looks up a localized string similar to Mayotte 262.
         /// </summary>
         public static string Mayotte {
             get {
@@ -3629,7 +3629,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mexico.
+        ///   Looks up a localized string similar to Mexico 52.
         /// </summary>
         public static string Mexico {
             get {
@@ -3638,7 +3638,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Micronesia.
+        ///   Looks up a localized string similar to Micronesia 691.
         /// </summary>
         public static string Micronesia {
             get {
@@ -3665,7 +3665,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Moldova.
+        ///   Looks up a localized string similar to Moldova 373.
         /// </summary>
         public static string Moldova {
             get {
@@ -3692,7 +3692,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Monaco.
+        ///   Looks up a localized string similar to Monaco 377.
         /// </summary>
         public static string Monaco {
             get {
@@ -3701,7 +3701,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mongolia.
+        ///   Looks up a localized string similar to Mongolia 976.
         /// </summary>
         public static string Mongolia {
             get {
@@ -3710,7 +3710,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Montserrat.
+        ///   Looks up a localized string similar to Montserrat 1664.
         /// </summary>
         public static string Montserrat {
             get {
@@ -3719,7 +3719,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Morocco.
+        ///   Looks up a localized string similar to Morocco 212.
         /// </summary>
         public static string Morocco {
             get {
@@ -3728,7 +3728,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mozambique.
+        ///   Looks up a localized string similar to Mozambique 258.
         /// </summary>
         public static string Mozambique {
             get {
@@ -3746,7 +3746,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Myanmar.
+        ///   Looks up a localized string similar to Myanmar 95.
         /// </summary>
         public static string Myanmar {
             get {
@@ -3791,7 +3791,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Namibia.
+        ///   Looks up a localized string similar to Namibia 264.
         /// </summary>
         public static string Namibia {
             get {
@@ -3800,7 +3800,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nauru.
+        ///   Looks up a localized string similar to Nauru 674.
         /// </summary>
         public static string Nauru {
             get {
@@ -3827,7 +3827,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nepal.
+        ///   Looks up a localized string similar to Nepal 977.
         /// </summary>
         public static string Nepal {
             get {
@@ -3845,7 +3845,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Netherlands.
+        ///   Looks up a localized string similar to Netherlands 31.
         /// </summary>
         public static string Netherlands {
             get {
@@ -3854,7 +3854,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Netherlands Antilles.
+        ///   Looks up a localized string similar to Netherlands Antilles 599.
         /// </summary>
         public static string NetherlandsAntilles {
             get {
@@ -3881,7 +3881,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nevis.
+        ///   Looks up a localized string similar to Nevis 1869.
         /// </summary>
         public static string Nevis {
             get {
@@ -3890,7 +3890,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New Caledonia.
+        ///   Looks up a localized string similar to New Caledonia 687.
         /// </summary>
         public static string NewCaledonia {
             get {
@@ -3908,7 +3908,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to New Zealand.
+        ///   Looks up a localized string similar to New Zealand 64.
         /// </summary>
         public static string NewZealand {
             get {
@@ -3926,7 +3926,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nicaragua.
+        ///   Looks up a localized string similar to Nicaragua 505.
         /// </summary>
         public static string Nicaragua {
             get {
@@ -3935,7 +3935,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Niger.
+        ///   Looks up a localized string similar to Niger 227.
         /// </summary>
         public static string Niger {
             get {
@@ -3944,7 +3944,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nigeria.
+        ///   Looks up a localized string similar to Nigeria 234.
         /// </summary>
         public static string Nigeria {
             get {
@@ -3953,7 +3953,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Niue.
+        ///   Looks up a localized string similar to Niue 683.
         /// </summary>
         public static string Niue {
             get {
@@ -4025,7 +4025,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Northern Mariana Islands.
+        ///   Looks up a localized string similar to Northern Mariana Islands 1670.
         /// </summary>
         public static string NorthMarianaIslands {
             get {
@@ -4034,7 +4034,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Norway.
+        ///   Looks up a localized string similar to Norway 47.
         /// </summary>
         public static string Norway {
             get {
@@ -4088,7 +4088,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Oman.
+        ///   Looks up a localized string similar to Oman 968.
         /// </summary>
         public static string Oman {
             get {
@@ -4169,7 +4169,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Pakistan.
+        ///   Looks up a localized string similar to Pakistan 92.
         /// </summary>
         public static string Pakistan {
             get {
@@ -4178,7 +4178,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Palau.
+        ///   Looks up a localized string similar to Palau 680.
         /// </summary>
         public static string Palau {
             get {
@@ -4187,7 +4187,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Panama.
+        ///   Looks up a localized string similar to Panama 507.
         /// </summary>
         public static string Panama {
             get {
@@ -4196,7 +4196,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Papua New Guinea.
+        ///   Looks up a localized string similar to Papua New Guinea 675.
         /// </summary>
         public static string PapuaNewGuinea {
             get {
@@ -4205,7 +4205,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Paraguay.
+        ///   Looks up a localized string similar to Paraguay 595.
         /// </summary>
         public static string Paraguay {
             get {
@@ -4250,7 +4250,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Peru.
+        ///   Looks up a localized string similar to Peru 51.
         /// </summary>
         public static string Peru {
             get {
@@ -4259,7 +4259,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Philippines.
+        ///   Looks up a localized string similar to Philippines 63.
         /// </summary>
         public static string Philippines {
             get {
@@ -4313,7 +4313,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Poland.
+        ///   Looks up a localized string similar to Poland 48.
         /// </summary>
         public static string Poland {
             get {
@@ -4322,7 +4322,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Portugal.
+        ///   Looks up a localized string similar to Portugal 351.
         /// </summary>
         public static string Portugal {
             get {
@@ -4349,7 +4349,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Puerto Rico.
+        ///   Looks up a localized string similar to Puerto Rico 1787.
         /// </summary>
         public static string PuertoRico {
             get {
@@ -4358,7 +4358,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Qatar.
+        ///   Looks up a localized string similar to Qatar 974.
         /// </summary>
         public static string Qatar {
             get {
@@ -4601,7 +4601,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Réunion.
+        ///   Looks up a localized string similar to Réunion 262.
         /// </summary>
         public static string Reunion {
             get {
@@ -4637,7 +4637,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Romania.
+        ///   Looks up a localized string similar to Romania 40.
         /// </summary>
         public static string Romania {
             get {
@@ -4646,7 +4646,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Russia.
+        ///   Looks up a localized string similar to Russia 7.
         /// </summary>
         public static string Russia {
             get {
@@ -4655,7 +4655,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rwanda.
+        ///   Looks up a localized string similar to Rwanda 250.
         /// </summary>
         public static string Rwanda {
             get {
@@ -4664,7 +4664,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Saipan.
+        ///   Looks up a localized string similar to Saipan 1670.
         /// </summary>
         public static string Saipan {
             get {
@@ -4673,7 +4673,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to San Marino.
+        ///   Looks up a localized string similar to San Marino 378.
         /// </summary>
         public static string SanMarino {
             get {
@@ -4682,7 +4682,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to São Tomé and Príncipe.
+        ///   Looks up a localized string similar to São Tomé and Príncipe 239.
         /// </summary>
         public static string SaoTomeandPrincipe {
             get {
@@ -4691,7 +4691,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Saudi Arabia.
+        ///   Looks up a localized string similar to Saudi Arabia 966.
         /// </summary>
         public static string SaudiArabia {
             get {
@@ -4907,7 +4907,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Senegal.
+        ///   Looks up a localized string similar to Senegal 221.
         /// </summary>
         public static string Senegal {
             get {
@@ -4925,7 +4925,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Serbia and Montenegro.
+        ///   Looks up a localized string similar to Serbia and Montenegro 381.
         /// </summary>
         public static string SerbiaandMontenegro {
             get {
@@ -4997,7 +4997,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Seychelles.
+        ///   Looks up a localized string similar to Seychelles 248.
         /// </summary>
         public static string Seychelles {
             get {
@@ -5096,7 +5096,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sierra Leone.
+        ///   Looks up a localized string similar to Sierra Leone 232.
         /// </summary>
         public static string SierraLeone {
             get {
@@ -5150,7 +5150,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Singapore.
+        ///   Looks up a localized string similar to Singapore 65.
         /// </summary>
         public static string Singapore {
             get {
@@ -5177,7 +5177,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Slovakia.
+        ///   Looks up a localized string similar to Slovakia 421.
         /// </summary>
         public static string Slovakia {
             get {
@@ -5186,7 +5186,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Slovenia.
+        ///   Looks up a localized string similar to Slovenia 386.
         /// </summary>
         public static string Slovenia {
             get {
@@ -5195,7 +5195,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Solomon Islands.
+        ///   Looks up a localized string similar to Solomon Islands 677.
         /// </summary>
         public static string SolomonIslands {
             get {
@@ -5204,7 +5204,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Somalia.
+        ///   Looks up a localized string similar to Somalia 252.
         /// </summary>
         public static string Somalia {
             get {
@@ -5213,7 +5213,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to South Africa.
+        ///   Looks up a localized string similar to South Africa 27.
         /// </summary>
         public static string SouthAfrica {
             get {
@@ -5222,7 +5222,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Spain.
+        ///   Looks up a localized string similar to Spain 34.
         /// </summary>
         public static string Spain {
             get {
@@ -5267,7 +5267,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sri Lanka.
+        ///   Looks up a localized string similar to Sri Lanka 94.
         /// </summary>
         public static string SriLanka {
             get {
@@ -5285,7 +5285,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to St Helena.
+        ///   Looks up a localized string similar to St Helena 290.
         /// </summary>
         public static string StHelena {
             get {
@@ -5294,7 +5294,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to St Kitts.
+        ///   Looks up a localized string similar to St Kitts 1869.
         /// </summary>
         public static string StKitts {
             get {
@@ -5303,7 +5303,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to St Pierre and Miquelon.
+        ///   Looks up a localized string similar to St Pierre and Miquelon 508.
         /// </summary>
         public static string StPierre {
             get {
@@ -5366,7 +5366,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sudan.
+        ///   Looks up a localized string similar to Sudan 249.
         /// </summary>
         public static string Sudan {
             get {
@@ -5375,7 +5375,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Suriname.
+        ///   Looks up a localized string similar to Suriname 597.
         /// </summary>
         public static string Suriname {
             get {
@@ -5384,7 +5384,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Swaziland.
+        ///   Looks up a localized string similar to Swaziland 268.
         /// </summary>
         public static string Swaziland {
             get {
@@ -5393,7 +5393,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sweden.
+        ///   Looks up a localized string similar to Sweden 46.
         /// </summary>
         public static string Sweden {
             get {
@@ -5411,7 +5411,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Switzerland.
+        ///   Looks up a localized string similar to Switzerland 41.
         /// </summary>
         public static string Switzerland {
             get {
@@ -5420,7 +5420,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Syria.
+        ///   Looks up a localized string similar to Syria 963.
         /// </summary>
         public static string SyrianArabRepublic {
             get {
@@ -5438,7 +5438,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tahiti.
+        ///   Looks up a localized string similar to Tahiti 689.
         /// </summary>
         public static string Tahiti {
             get {
@@ -5447,7 +5447,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tajikistan.
+        ///   Looks up a localized string similar to Tajikistan 992.
         /// </summary>
         public static string Tajikistan {
             get {
@@ -5474,7 +5474,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tanzania.
+        ///   Looks up a localized string similar to Tanzania 255.
         /// </summary>
         public static string Tanzania {
             get {
@@ -5528,7 +5528,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Thailand.
+        ///   Looks up a localized string similar to Thailand 66.
         /// </summary>
         public static string Thailand {
             get {
@@ -5546,7 +5546,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Togo.
+        ///   Looks up a localized string similar to Togo 228.
         /// </summary>
         public static string Togo {
             get {
@@ -5555,7 +5555,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tokelau.
+        ///   Looks up a localized string similar to Tokelau 690.
         /// </summary>
         public static string Tokelau {
             get {
@@ -5564,7 +5564,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tonga.
+        ///   Looks up a localized string similar to Tonga 676.
         /// </summary>
         public static string Tonga {
             get {
@@ -5591,7 +5591,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Trinidad and Tobago.
+        ///   Looks up a localized string similar to Trinidad and Tobago 1868.
         /// </summary>
         public static string TrinidadandTobago {
             get {
@@ -5609,7 +5609,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tunisia.
+        ///   Looks up a localized string similar to Tunisia 216.
         /// </summary>
         public static string Tunisia {
             get {
@@ -5618,7 +5618,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Turkey.
+        ///   Looks up a localized string similar to Turkey 90.
         /// </summary>
         public static string Turkey {
             get {
@@ -5627,7 +5627,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Turkmenistan.
+        ///   Looks up a localized string similar to Turkmenistan 993.
         /// </summary>
         public static string Turkmenistan {
             get {
@@ -5636,7 +5636,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tuvalu.
+        ///   Looks up a localized string similar to Tuvalu 688.
         /// </summary>
         public static string Tuvalu {
             get {
@@ -5645,7 +5645,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Uganda.
+        ///   Looks up a localized string similar to Uganda 256.
         /// </summary>
         public static string Uganda {
             get {
@@ -5654,7 +5654,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ukraine.
+        ///   Looks up a localized string similar to Ukraine 380.
         /// </summary>
         public static string Ukraine {
             get {
@@ -5708,7 +5708,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to United Arab Emirates.
+        ///   Looks up a localized string similar to United Arab Emirates 971.
         /// </summary>
         public static string UnitedArabEmirates {
             get {
@@ -5717,7 +5717,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to United Kingdom.
+        ///   Looks up a localized string similar to United Kingdom 44.
         /// </summary>
         public static string UnitedKingdom {
             get {
@@ -5735,7 +5735,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Uruguay.
+        ///   Looks up a localized string similar to Uruguay 598.
         /// </summary>
         public static string Uruguay {
             get {
@@ -5744,7 +5744,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USA.
+        ///   Looks up a localized string similar to USA 1.
         /// </summary>
         public static string USA {
             get {
@@ -5789,7 +5789,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Uzbekistan.
+        ///   Looks up a localized string similar to Uzbekistan 998.
         /// </summary>
         public static string Uzbekistan {
             get {
@@ -5798,7 +5798,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Vanuatu.
+        ///   Looks up a localized string similar to Vanuatu 678.
         /// </summary>
         public static string Vanuatu {
             get {
@@ -5807,7 +5807,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Vatican City.
+        ///   Looks up a localized string similar to Vatican City 379.
         /// </summary>
         public static string VaticanCity {
             get {
@@ -5816,7 +5816,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Venezuela.
+        ///   Looks up a localized string similar to Venezuela 58.
         /// </summary>
         public static string Venezuela {
             get {
@@ -5870,7 +5870,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Vietnam.
+        ///   Looks up a localized string similar to Vietnam 84.
         /// </summary>
         public static string Vietnam {
             get {
@@ -5897,7 +5897,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to US Virgin Islands.
+        ///   Looks up a localized string similar to US Virgin Islands 1340.
         /// </summary>
         public static string VirginIslands {
             get {
@@ -5915,7 +5915,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Wallis and Futuna.
+        ///   Looks up a localized string similar to Wallis and Futuna 681.
         /// </summary>
         public static string WallisandFutuna {
             get {
@@ -5942,7 +5942,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Samoa.
+        ///   Looks up a localized string similar to Samoa 685.
         /// </summary>
         public static string WesternSamoa {
             get {
@@ -5978,7 +5978,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Yemen.
+        ///   Looks up a localized string similar to Yemen 967.
         /// </summary>
         public static string Yemen {
             get {
@@ -5987,7 +5987,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Yemen Arab Republic.
+        ///   Looks up a localized string similar to Yemen Arab Republic 967.
         /// </summary>
         public static string YemenArabRepublic {
             get {
@@ -6023,7 +6023,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Yugoslavia.
+        ///   Looks up a localized string similar to Yugoslavia 381.
         /// </summary>
         public static string Yugoslavia {
             get {
@@ -6032,7 +6032,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Zaire.
+        ///   Looks up a localized string similar to Zaire 243.
         /// </summary>
         public static string Zaire {
             get {
@@ -6041,7 +6041,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Zambia.
+        ///   Looks up a localized string similar to Zambia 260.
         /// </summary>
         public static string Zambia {
             get {
@@ -6050,7 +6050,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Zimbabwe.
+        ///   Looks up a localized string similar to Zimbabwe 263.
         /// </summary>
         public static string Zimbabwe {
             get {

@@ -18,6 +18,9 @@ namespace Elronia.ValueConverters
                 // The list's own view model can arrive as the binding context; it yields no text.
                 if (value == null || value.GetType() == typeof(ContactsViewModel))
                     return null;
+                // The chat list's rows are rooms: their name, with the alias when it differs.
+                if (value is ChatRoom room)
+                    return string.IsNullOrWhiteSpace(room.AliasName) || room.AliasName == room.RoomName ? room.RoomName : string.Format("{0} ({1})", room.RoomName, room.AliasName);
                 var item = (ElroniaContact)value;
                 if (item == null) return "Unknown";
                 string displayName;

@@ -153,6 +153,7 @@ namespace Elronia.ViewModels
 
                 _messageListHelper.DidLoadAllMessagesFromDatabase = messages.Count < MESSAGES_PER_PAGE;
                 OnUpdatePageTitle(this, EventArgs.Empty);
+                UpdateSubtitle();
             }
             catch (Exception ex)
             {
@@ -514,6 +515,53 @@ namespace Elronia.ViewModels
             {
                 LogManager.Instance.Log("ChatViewModel - OnUpdatePageTitle ERROR: " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Under a one-to-one chat's title: "online", or when the friend was last seen (asked from
+        /// the server; the answer comes through ChatManager's subtitle).
+        /// </summary>
+        void UpdateSubtitle()
+        {
+            if (ChatRoom.IsGroupChat || ChatRoom.IsPeopleNearbyGroupChatRoom || App.XmppHelper == null)
+            {
+                return;
+            }
+
+            if (App.XmppHelper.IsUserOnline(ChatRoom.FriendJidBare))
+            {
+                ChatManager.Instance.UpdateChatPageSubtitle(AppResources.Online);
+                return;
+            }
+
+            ElroniaContact contact = ChatRoomContact;
+            App.XmppHelper.GetLoginAndLogoutTimes(ChatRoom.FriendJidBare, (s, e) =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    try
+                    {
+                        if (e == null || string.IsNullOrWhiteSpace(e.LastLogin) || string.IsNullOrWhiteSpace(e.LastLogout))
+                        {
+                            return;
+                        }
+                        if (contact != null)
+                        {
+                            // Keeps the contact's last activity.
+                            XmppVCardHelper.UpdateLastLoginOrLogoutTime(contact, e.LastLogin, e.LastLogout);
+                        }
+                        if (ChatManager.Instance.CurrentChatRoom?.id == ChatRoom.id && !App.XmppHelper.IsUserOnline(ChatRoom.FriendJidBare))
+                        {
+                            string lastSeen = DateTime.Parse(e.LastLogin).CompareTo(DateTime.Parse(e.LastLogout)) >= 0 ? e.LastLogin : e.LastLogout;
+                            ChatManager.Instance.UpdateChatPageSubtitle(TimeStampManager.Instance.GetLastSeenTime(lastSeen));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Instance.Log("ChatViewModel - UpdateSubtitle callback ERROR: " + ex.Message);
+                    }
+                });
+            });
         }
 
         string GetRoomTitle()

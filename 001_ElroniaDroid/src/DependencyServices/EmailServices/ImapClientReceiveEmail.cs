@@ -915,6 +915,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
             {
                 HashSet<HeaderId> set = new HashSet<HeaderId>();
                 set.Add(HeaderId.ContentType);
+                // IsReasonableIPAddress below reads the Received headers, so they are fetched too.
+                set.Add(HeaderId.Received);
 
                 int spam_downLimit = Math.Max(spamFolder.Count - 10, 0);
                 // fetch the basic info of email as well as the ContentType - so that we know what attachments to load

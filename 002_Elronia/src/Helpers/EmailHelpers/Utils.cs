@@ -328,7 +328,7 @@ namespace Elronia.Helpers.EmailHelpers
         }
 
         /// <summary>
-        /// Fills the one-line plain-text preview (BriefBody) of each mail from its HTML body.
+        /// Turns each mail's MainBody, which the list rows show, into a one-line plain-text preview of its HTML body.
         /// </summary>
         public List<EmailMessage> ConvertHtmlToText(List<EmailMessage> emails)
         {
@@ -337,7 +337,7 @@ namespace Elronia.Helpers.EmailHelpers
                 string html = !string.IsNullOrWhiteSpace(email.HtmlBody) ? email.HtmlBody : email.MainBody;
                 if (!string.IsNullOrWhiteSpace(html))
                 {
-                    email.BriefBody = HtmlToText.Instance.ConvertHtml(html).Trim()
+                    email.MainBody = HtmlToText.Instance.ConvertHtml(html).Trim()
                         .Replace("\n", "")
                         .Replace("\t", "")
                         .Replace("\r", "");

@@ -24,6 +24,8 @@ namespace Elronia.ViewModels.EmailViewModels
         FileImageSource _dropDownArrowSource = (FileImageSource)ImageSource.FromFile("images/dropdown.png");
         bool _emailAccountsIsVisible;
         bool _emailFoldersIsVisible = true;
+        bool _clickLoadEmailFoldersVisible;
+        bool _loadContainerIsVisible;
 
         public ObservableCollection<EmailFolder> EmailFoldersList { get { return _emailFoldersList; } }
 
@@ -60,6 +62,26 @@ namespace Elronia.ViewModels.EmailViewModels
             }
         }
 
+        public bool ClickLoadEmailFoldersVisible
+        {
+            get { return _clickLoadEmailFoldersVisible; }
+            set
+            {
+                _clickLoadEmailFoldersVisible = value;
+                OnPropertyChanged(nameof(ClickLoadEmailFoldersVisible));
+            }
+        }
+
+        public bool LoadContainerIsVisible
+        {
+            get { return _loadContainerIsVisible; }
+            set
+            {
+                _loadContainerIsVisible = value;
+                OnPropertyChanged(nameof(LoadContainerIsVisible));
+            }
+        }
+
         public bool EmailFoldersIsVisible
         {
             get { return _emailFoldersIsVisible; }
@@ -90,12 +112,20 @@ namespace Elronia.ViewModels.EmailViewModels
                 var folders = App.ElroniaDB.GetEmailFolders(mailBoxUser.id).ToList();
                 if (folders.Count <= 1)
                 {
-                    // Only the inbox is stored until the server's folder list is fetched once; the rows follow when it is in.
+                    // Only the inbox is stored until the server's folder list is fetched once; the rows follow when it is in,
+                    // and the reload button shows when the fetch failed.
+                    LoadContainerIsVisible = true;
+                    ClickLoadEmailFoldersVisible = false;
                     System.Threading.Tasks.Task.Run(() =>
                     {
-                        if (DependencyService.Get<IGetEmailMessage>().GetFoldersViaIMAP(mailBoxUser) == ConnectEmailSeverNote.Success
-                            && App.ElroniaDB.GetEmailFolders(mailBoxUser.id).Count() > 1)
-                            Device.BeginInvokeOnMainThread(LoadEmailFolders);
+                        var result = DependencyService.Get<IGetEmailMessage>().GetFoldersViaIMAP(mailBoxUser);
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            LoadContainerIsVisible = false;
+                            ClickLoadEmailFoldersVisible = result != ConnectEmailSeverNote.Success;
+                            if (App.ElroniaDB.GetEmailFolders(mailBoxUser.id).Count() > 1)
+                                LoadEmailFolders();
+                        });
                     });
                 }
                 if (CredentialViewModel.CurrentFolder == null)

@@ -179,7 +179,11 @@ namespace Elronia.ViewModels.EmailViewModels
                 if (mailBoxUser == null || folder == null)
                     return 0;
 
-                var emails = App.ElroniaDB.GetAllEmailsViaFolder(mailBoxUser.id, folder.id).OrderByDescending(item => item.Index).ToList();
+                // The inbox also shows the Spread mail that the spam handling took out of the junk folder.
+                var spread = folder.FolderName == "INBOX" ? App.ElroniaDB.GetEmailFolder(mailBoxUser.id, "SpamSpreadFolder") : null;
+                var emails = spread == null
+                    ? App.ElroniaDB.GetAllEmailsViaFolder(mailBoxUser.id, folder.id).OrderByDescending(item => item.Index).ToList()
+                    : App.ElroniaDB.GetInboxAndSpreadEmail(mailBoxUser.id, App.ElroniaDB.GetInboxAndSpamSpreadEmailCount(mailBoxUser.id, folder.id, spread.id), folder.id, spread.id).ToList();
                 EmailSourcesBinding = new ObservableCollection<EmailMessage>(Utils.Instance.ConvertHtmlToText(emails));
                 FooterNoteTextBinding = emails.Count > 0 ? AppResources.LoadAllEmail : AppResources.NoContent;
                 return emails.Count;

@@ -49,7 +49,7 @@ local positions = module:open_store("elronia_positions"); -- user -> { lat, lng,
 local addresses = module:open_store("elronia_addresses"); -- user -> { { lat, lng, type, desc, servicedesc } }
 local spread = module:open_store("elronia_spread", "map"); -- address -> subscribing user's bare JID
 local qrlogins = module:open_store("elronia_qrlogin", "map"); -- QR hash -> { jid, when }
-local logins = module:open_store("elronia_logins");       -- user -> { last_login, last_logout } (ms)
+local logins = module:open_store("elronia_logins");       -- user -> { last_login, last_logout } (UTC date strings)
 local pushes = module:open_store("elronia_push");         -- user -> { provider, token, name }
 local archive = module:open_store("elronia_archive", "archive"); -- user -> the 1:1 messages, as reply entries
 local mucarchive = module:open_store("elronia_mucarchive", "archive"); -- room JID -> its messages
@@ -650,7 +650,9 @@ module:hook("iq/self/elroNia:iq:loginlogouttime:query", function (event)
 	for jid in each_item_jid(stanza.tags[1]) do
 		local username = local_user(jid);
 		local times = username and logins:get(username);
-		if times then result:tag("item", { jid = jid, last_login = times.last_login, last_logout = times.last_logout }):up(); end
+		-- The client parses both as dates and keeps the later one; a user who never logged out has only a login.
+		if times then result:tag("item", { jid = jid, last_login = times.last_login or times.last_logout,
+			last_logout = times.last_logout or times.last_login }):up(); end
 	end
 	origin.send(reply_with(stanza, result));
 	return true;
@@ -659,16 +661,28 @@ end);
 module:hook("resource-bind", function (event)
 	local username = event.session.username;
 	local times = logins:get(username) or {};
-	times.last_login = ms(now());
+	times.last_login = os.date("!%Y-%m-%d %H:%M:%S", math.floor(now()));
 	logins:set(username, times);
 end);
 
 module:hook("resource-unbind", function (event)
 	local username = event.session.username;
 	local times = logins:get(username) or {};
-	times.last_logout = ms(now());
+	times.last_logout = os.date("!%Y-%m-%d %H:%M:%S", math.floor(now()));
 	logins:set(username, times);
 end);
+
+-- One's own vCard comes from one's bare JID (the client drops a reply without a sender); when none is stored yet it is
+-- an empty one, as the client expects: it then publishes its profile.
+module:hook("iq/bare/vcard-temp:vCard", function (event)
+	local origin, stanza = event.origin, event.stanza;
+	if not (event.to_self and stanza.attr.type == "get") then return; end
+	local stored = vcards:get(origin.username);
+	local reply = reply_with(stanza, stored and st.deserialize(stored) or st.stanza("vCard", { xmlns = "vcard-temp" }));
+	reply.attr.from = origin.username.."@"..host;
+	origin.send(reply);
+	return true;
+end, 10);
 
 -- Push: the device token (sent to the push component's JID) and the name shown in alerts. Both come without an id.
 
