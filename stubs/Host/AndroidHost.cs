@@ -28,6 +28,8 @@ namespace Elronia.Host
         readonly List<string> _notices = new List<string>();
         List<Page> _shown = new List<Page>();
         InputView _focused;
+        /// <summary>The context actions of the list row held last, shown until one is tapped or the menu is closed.</summary>
+        List<MenuItem> _menu;
         bool _syncing;
         bool _inFront;
         Activity _activity;
@@ -189,6 +191,8 @@ namespace Elronia.Host
         public string Show()
         {
             var text = new StringBuilder(_ui.Invoke(() => (_inFront ? "" : "(the app is in the background)\n") + Current().Text));
+            if (_menu != null)
+                text.AppendLine("menu: " + string.Join(" ", _menu.Select(m => $"[{m.Text}]")));
             foreach (var request in PhoneHost.Open)
                 text.AppendLine("dialog " + request);
             if (PhoneHost.Loading != null)
@@ -212,6 +216,7 @@ namespace Elronia.Host
             switch (command)
             {
                 case "tap": result = _ui.Invoke(() => Tap(rest)); break;
+                case "hold": result = _ui.Invoke(() => Hold(rest)); break;
                 case "type": result = WithNumber(rest, (n, text) => _ui.Invoke(() => TypeInto(n, text))); break;
                 case "pick": result = WithNumber(rest, (n, row) => _ui.Invoke(() => Pick(n, row))); break;
                 case "toggle": result = WithNumber(rest, (n, _) => _ui.Invoke(() => Toggle(n))); break;
@@ -249,7 +254,7 @@ namespace Elronia.Host
                     result = "quit";
                     break;
                 default:
-                    result = "commands: tap TEXT, type N TEXT, pick N ROW, toggle N, back, answer TEXT, sleep, resume, wait SECONDS, show, quit, gps LAT LNG, scan TEXT";
+                    result = "commands: tap TEXT, hold TEXT, type N TEXT, pick N ROW, toggle N, back, answer TEXT, sleep, resume, wait SECONDS, show, quit, gps LAT LNG, scan TEXT";
                     break;
             }
             Settle();
@@ -281,13 +286,43 @@ namespace Elronia.Host
         {
             if (Covered() is string covered) return covered;
             if (text.Length == 0) return "tap what?";
-            var targets = Current().Tappables;
-            var target = targets.FirstOrDefault(t => t.Texts.Any(x => string.Equals(x, text, StringComparison.OrdinalIgnoreCase)))
-                ?? targets.FirstOrDefault(t => t.Texts.Any(x => x.Contains(text, StringComparison.OrdinalIgnoreCase)));
+            // An open row menu: a tap chooses one of its actions, or closes it and reaches the screen.
+            var menu = _menu;
+            _menu = null;
+            var action = menu?.FirstOrDefault(m => string.Equals(m.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (action != null)
+            {
+                ((IMenuItemController)action).Activate();
+                return $"tapped menu item [{action.Text}]";
+            }
+            var target = Find(Current().Tappables, text);
             if (target == null) return $"nothing to tap called \"{text}\"";
             if (!Screen.IsReachable(target)) return $"{target.What} is disabled";
             target.Tap();
             return $"tapped {target.What}";
+        }
+
+        static Tappable Find(List<Tappable> targets, string text) =>
+            targets.FirstOrDefault(t => t.Texts.Any(x => string.Equals(x, text, StringComparison.OrdinalIgnoreCase)))
+            ?? targets.FirstOrDefault(t => t.Texts.Any(x => x.Contains(text, StringComparison.OrdinalIgnoreCase)));
+
+        /// <summary>A long press: the project's control found by `text` raises its long-press event as its Android renderer
+        /// does; a list row with context actions shows them as a menu, whose actions `tap` then chooses.</summary>
+        string Hold(string text)
+        {
+            if (Covered() is string covered) return covered;
+            if (text.Length == 0) return "hold what?";
+            _menu = null;
+            var target = Find(Current().Holdables, text);
+            if (target == null) return $"nothing to hold called \"{text}\"";
+            if (!Screen.IsReachable(target)) return $"{target.What} is disabled";
+            if (target.Menu != null)
+            {
+                _menu = target.Menu.ToList();
+                return $"held {target.What}: its menu is open";
+            }
+            target.Tap();
+            return $"held {target.What}";
         }
 
         string TypeInto(int n, string text)
@@ -365,6 +400,11 @@ namespace Elronia.Host
             {
                 request.Cancel();
                 return $"closed the {request.Kind}";
+            }
+            if (_menu != null)
+            {
+                _menu = null;
+                return "closed the menu";
             }
             var main = Application.Current?.MainPage;
             if (main == null) return "no page is shown";

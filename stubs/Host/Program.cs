@@ -3,6 +3,7 @@
 // for a second user, a second phone), creates the app's MainActivity and runs its lifecycle on one UI thread, and after
 // each command prints the visible screen as text. Commands come from stdin, one a line, so that a script can pipe them:
 //   tap TEXT        a button, toolbar item, tab, list or table row, or a label, image or frame that takes taps
+//   hold TEXT       a long press on a label, image, frame or button that takes one, or a list row with a menu
 //   type N TEXT     the Nth entry, editor or search bar (text-changed, then completed)
 //   pick N ROW      row ROW (its number or its text) of the Nth picker or list
 //   toggle N        the Nth switch or check box

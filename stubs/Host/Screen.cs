@@ -1,11 +1,12 @@
 // Part of the stand-in host that plays Android (stubs/Host): what the phone shows, as text. It walks the visible
 // page's elements in order and writes one line for each thing a person sees (labels, entries, buttons, switches,
-// pickers, list rows, images), and keeps what a tap, `type`, `pick` or `toggle` can reach. No layout, no drawing.
+// pickers, list rows, images), and keeps what a tap, `hold`, `type`, `pick` or `toggle` can reach. No layout, no drawing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -28,6 +29,8 @@ namespace Elronia.Host
         /// <summary>The element that must be enabled for the tap to reach it (null for toolbar items and tabs).</summary>
         public VisualElement Element { get; }
         public Action Tap { get; }
+        /// <summary>For `hold` on a list row: its context actions, which the phone then shows as a menu.</summary>
+        public IList<MenuItem> Menu { get; set; }
     }
 
     /// <summary>The screen as it is now: its text, and what the commands can reach on it (numbered from 1).</summary>
@@ -38,6 +41,8 @@ namespace Elronia.Host
         readonly List<List<string>> _texts = new List<List<string>>();
 
         public List<Tappable> Tappables { get; } = new List<Tappable>();
+        /// <summary>What `hold` reaches: the project's controls that take a long press, and list rows with context actions.</summary>
+        public List<Tappable> Holdables { get; } = new List<Tappable>();
         /// <summary>What `type N` reaches: entries, editors and search bars, and a page whose toolbar holds a search field.</summary>
         public List<Element> Entries { get; } = new List<Element>();
         public List<Element> Switches { get; } = new List<Element>();
@@ -102,7 +107,8 @@ namespace Elronia.Host
             if (element is VisualElement ve && !ve.IsVisible) return;
             var tapGesture = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.NumberOfTapsRequired == 1);
             var singleTap = SingleTap(element);
-            var collect = (tapGesture != null || singleTap != null) && !(element is Label) && !(element is Image) ? new List<string>() : null;
+            var longPress = LongPress(element);
+            var collect = (tapGesture != null || singleTap != null || longPress != null) && !(element is Label) && !(element is Image) ? new List<string>() : null;
             if (collect != null) _texts.Add(collect);
             try
             {
@@ -119,6 +125,8 @@ namespace Elronia.Host
                 Tappables.Add(new Tappable(what, texts, view, () => tapGesture.SendTapped(view)));
             else if (singleTap != null)
                 Tappables.Add(new Tappable(what, texts, view, singleTap));
+            if (longPress != null)
+                Holdables.Add(new Tappable(what, texts, view, longPress));
         }
 
         void WalkOne(Element element, bool tappable)
@@ -247,7 +255,7 @@ namespace Elronia.Host
             var rows = new List<string>();
             var places = new List<(int Group, int Index)>();
             var number = Lists.Count + 1;
-            Lists.Add(("list", rows, r => TapRow(list, places[r].Group, places[r].Index, groups[Math.Max(places[r].Group, 0)][places[r].Index])));
+            Lists.Add(("list", rows, r => TapRow(list, places[r].Group, places[r].Index, CellAt(list, groups[Math.Max(places[r].Group, 0)], places[r].Index))));
             Line($"list {number}: {total} rows");
             if (list.Header is View headerView) Walk(headerView);
             else if (list.Header != null) Line($"  header \"{list.Header}\"");
@@ -265,16 +273,44 @@ namespace Elronia.Host
                         rows.Add(null);
                         continue;
                     }
-                    var cell = group[i];
+                    var cell = CellAt(list, group, i);
                     var (row, texts) = ReadCell(cell);
                     rows.Add(row);
                     Line($"  [{flat}] {row}" + (cell.BindingContext != null && Equals(cell.BindingContext, list.SelectedItem) ? " (selected)" : ""));
                     if (cell.IsEnabled)
                         Tappables.Add(new Tappable($"row {flat} of list {number}", texts, list, () => TapRow(list, groupIndex, index, cell)));
+                    if (cell.IsEnabled && cell.ContextActions.Count > 0)
+                        Holdables.Add(new Tappable($"row {flat} of list {number}", texts, list, null) { Menu = cell.ContextActions });
                 }
             }
+            DropCells(list, groups.SelectMany(g => Enumerable.Range(0, g.Count).Select(i => g.ListProxy[i])));
             if (list.Footer is View footerView) Walk(footerView);
             else if (list.Footer != null) Line($"  footer \"{list.Footer}\"");
+        }
+
+        /// <summary>The cells of the lists that recycle their cells (RecycleElement), one for each item: Forms makes a new cell
+        /// each time such a row is asked for, and Android's adapter keeps the row's cell while the row is in the list.</summary>
+        static readonly ConditionalWeakTable<ListView, Dictionary<object, Cell>> RowCells = new ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
+
+        static Cell CellAt(ListView list, ITemplatedItemsList<Cell> group, int index)
+        {
+            var item = group.ListProxy[index];
+            if (list.CachingStrategy != ListViewCachingStrategy.RecycleElement || item == null) return group[index];
+            var cells = RowCells.GetValue(list, _ => new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
+            if (!cells.TryGetValue(item, out var cell)) cells[item] = cell = group[index];
+            return cell;
+        }
+
+        /// <summary>Drops the cells of the items that left the list, unbound so that they no longer act on their item.</summary>
+        static void DropCells(ListView list, IEnumerable<object> items)
+        {
+            if (!RowCells.TryGetValue(list, out var cells)) return;
+            var present = new HashSet<object>(items.Where(i => i != null), ReferenceEqualityComparer.Instance);
+            foreach (var item in cells.Keys.Where(i => !present.Contains(i)).ToList())
+            {
+                cells[item].BindingContext = null;
+                cells.Remove(item);
+            }
         }
 
         static void TapRow(ListView list, int group, int index, Cell cell)
@@ -361,6 +397,37 @@ namespace Elronia.Host
             if (parameters.Length == 0) return () => raise.Invoke(element, null);
             if (parameters.Length == 1 && parameters[0].ParameterType == typeof(Point)) return () => raise.Invoke(element, new object[] { new Point(0, 0) });
             return null;
+        }
+
+        /// <summary>The long press of the project's own controls, raised as their Android renderers raise it: OnLongPress
+        /// (ExtendedFrame, ExtendedLabel, ExtendedCachedImage...), or OnLongPressStart then OnLongPressEnd (ExtendedButton);
+        /// null when the control has none, ignores custom events, or nobody listens.</summary>
+        static Action LongPress(Element element)
+        {
+            var type = element.GetType();
+            if (type.GetProperty("IgnoreCustomEvents")?.GetValue(element) is true) return null;
+            var raise = type.GetMethod("OnLongPress", BindingFlags.Public | BindingFlags.Instance, new[] { typeof(Point) });
+            if (raise != null && Listened(element, "LongPress"))
+                return () => raise.Invoke(element, new object[] { new Point(0, 0) });
+            var start = type.GetMethod("OnLongPressStart", BindingFlags.Public | BindingFlags.Instance, new[] { typeof(Point) });
+            var end = type.GetMethod("OnLongPressEnd", BindingFlags.Public | BindingFlags.Instance, new[] { typeof(Point) });
+            if (start != null && end != null && (Listened(element, "LongPressStart") || Listened(element, "LongPressEnd")))
+                return () =>
+                {
+                    start.Invoke(element, new object[] { new Point(0, 0) });
+                    end.Invoke(element, new object[] { new Point(0, 0) });
+                };
+            return null;
+        }
+
+        static bool Listened(Element element, string eventName)
+        {
+            for (var t = element.GetType(); t != null; t = t.BaseType)
+            {
+                var handlers = t.GetField(eventName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (handlers != null) return handlers.GetValue(element) != null;
+            }
+            return false;
         }
 
         static List<string> Own(Element element) =>

@@ -22,7 +22,8 @@
 //                                 "settings" (the app's settings screen opened), "loading" (text, or null when hidden)
 //     PhoneHost.Loading           the text of the loading indicator now shown, or null
 //   Permissions: PhoneHost.Permission(name) is true/false once granted/refused, null before the first request;
-//     PhoneHost.SetPermission(name, granted) changes it as the settings screen would. RequestPermission(name) opens a
+//     PhoneHost.SetPermission(name, granted) changes it as the settings screen would. As a phone does, the answers outlast
+//     a restart: they are kept in permissions.json in the app's data folder (beside settings.json). RequestPermission(name) opens a
 //     "permission" request unless it is granted already, and keeps the answer.
 //   Maps: a shown Xamarin.Forms.GoogleMaps.Map keeps VisibleRegion and Pins; Map.SendMapClicked/SendMapLongClicked(p)
 //     report a tap on it.
@@ -30,8 +31,10 @@
 //     PhoneHost.LocationChanged, which the geolocator passes on to its listeners.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Elronia.Stubs
@@ -83,7 +86,7 @@ namespace Elronia.Stubs
         }
 
         static readonly List<Request> _open = new List<Request>();
-        static readonly Dictionary<string, bool> _permissions = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+        static readonly object _permissions = new object();
         static (double Latitude, double Longitude)? _location;
         static string _loading;
 
@@ -127,16 +130,27 @@ namespace Elronia.Stubs
             }
         }
 
+        static string PermissionsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "permissions.json");
+
+        static Dictionary<string, bool> ReadPermissions() =>
+            new Dictionary<string, bool>(File.Exists(PermissionsPath)
+                ? JsonSerializer.Deserialize<Dictionary<string, bool>>(File.ReadAllText(PermissionsPath))
+                : new Dictionary<string, bool>(), StringComparer.OrdinalIgnoreCase);
+
         public static bool? Permission(string name)
         {
             lock (_permissions)
-                return _permissions.TryGetValue(name, out var granted) ? granted : (bool?)null;
+                return ReadPermissions().TryGetValue(name, out var granted) ? granted : (bool?)null;
         }
 
         public static void SetPermission(string name, bool granted)
         {
             lock (_permissions)
-                _permissions[name] = granted;
+            {
+                var permissions = ReadPermissions();
+                permissions[name] = granted;
+                File.WriteAllText(PermissionsPath, JsonSerializer.Serialize(permissions));
+            }
         }
 
         /// <summary>True at once when granted; else asks the user, and keeps the answer.</summary>

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Runtime.Loader;
 using System.Threading;
 using System.Threading.Tasks;
 using Elronia.Data;
@@ -17,45 +15,12 @@ namespace Elronia.Tests
     // The chat job between two users on the prosody that stubs/servers/start runs. The app keeps its user, database
     // and managers in statics (App.User, App.ElroniaDB, ChatManager.Instance), so each user runs in its own
     // AssemblyLoadContext: the app's assemblies are loaded once per user, and each copy has its own statics, as two
-    // phones would. The test talks to each user through ChatUser (below) with strings only. Like the other tests that
-    // open a database, they set HOME, so they run in that collection, one at a time.
+    // phones would. The test talks to each user through ChatUser (below) with strings only, by a Peer (Peer.cs). Like
+    // the other tests that open a database, they set HOME, so they run in that collection, one at a time.
     [Collection("ElroniaDatabaseTests")]
     public class ChatTests
     {
-        sealed class UserContext : AssemblyLoadContext
-        {
-            public UserContext(string name) : base(name) { }
-
-            protected override Assembly Load(AssemblyName name)
-            {
-                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
-            }
-        }
-
-        sealed class Peer
-        {
-            readonly object _user;
-
-            public Peer(string name)
-            {
-                var assembly = new UserContext(name).LoadFromAssemblyPath(typeof(ChatUser).Assembly.Location);
-                _user = Activator.CreateInstance(assembly.GetType(typeof(ChatUser).FullName));
-            }
-
-            public object Call(string method, params object[] args) => _user.GetType().GetMethod(method).Invoke(_user, args);
-
-            public string Text(string method, params object[] args) => (string)Call(method, args);
-
-            public void WaitFor(string method, params object[] args)
-            {
-                for (var end = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < end; Thread.Sleep(100))
-                    if ((bool)Call(method, args)) return;
-                Assert.Fail(method + "(" + string.Join(", ", args) + ") stayed false");
-            }
-        }
-
-        static string NewPhone() => "1" + Random.Shared.NextInt64(1_000_000_000, 9_999_999_999);
+        internal static string NewPhone() => "1" + Random.Shared.NextInt64(1_000_000_000, 9_999_999_999);
 
         [Fact]
         public void TwoUsersChatReceiveReceiptsDeleteAndTalkInAGroup()

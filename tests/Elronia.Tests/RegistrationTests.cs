@@ -81,6 +81,9 @@ namespace Elronia.Tests
         [Fact]
         public void NextIsEnabledOnlyForANumberOfTheCountrysLength()
         {
+            // This test's thread is Forms' main thread, where the bindings write the view model's values back to the
+            // entries (from another thread they would be posted and race with the test's own writes).
+            Forms.Init(new Android.App.Activity(), null);
             // The three values of the app's resource dictionary that the template reads.
             Application.Current = new Application();
             Application.Current.Resources["PhoneEntryTextSize"] = 18d;

@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Input;
 using Elronia.Managers;
+using Elronia.Models;
+using Elronia.Resx;
 using Xamarin.Forms;
 
 namespace Elronia.ViewModels
@@ -22,11 +24,32 @@ namespace Elronia.ViewModels
 
         public ICommand ViewOlderGroupChatsCommand { get; private set; }
 
+        /// <summary>
+        /// The "more options" menu of a chat in the list (hold it, swipe it or right-click it).
+        /// </summary>
+        public ICommand DeleteChatRoomCommand { get; private set; }
+
         public ChatHistoryViewModel()
         {
             ChatManager.Instance.LoadChatRooms(false);
 
             ViewOlderGroupChatsCommand = new Command(ViewOlderGroupChats);
+            DeleteChatRoomCommand = new Command<ChatRoom>(DeleteChatRoom);
+        }
+
+        async void DeleteChatRoom(ChatRoom chatRoom)
+        {
+            try
+            {
+                if (await Application.Current.MainPage.DisplayAlert(AppResources.DeleteChatRoomAlertTitle, AppResources.DeleteChatRoomConfirmation, AppResources.Delete, AppResources.Cancel))
+                {
+                    ChatManager.Instance.DeleteChatRoom(chatRoom);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Log("ChatHistoryViewModel - DeleteChatRoom ERROR: " + ex.Message);
+            }
         }
 
         async void ViewOlderGroupChats()

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Elronia.Managers;
+using Elronia.Models;
+using Elronia.Models.EventArgs;
+using Plugin.Geolocator.Abstractions;
+using Xunit;
+
+namespace Elronia.Tests
+{
+    // The chat server's own services (stubs/servers/prosody/modules/mod_elronia.lua) through XMPPHelper_Droid, each
+    // user on its own Peer, as in ChatTests.
+    [Collection("ElroniaDatabaseTests")]
+    public class ChatServerServicesTests
+    {
+        static Peer Started(string name, out string jid)
+        {
+            var peer = new Peer(name, typeof(ServicesUser));
+            jid = peer.Text("Start", ChatTests.NewPhone(), "pw-" + name);
+            peer.WaitFor("IsConnected");
+            return peer;
+        }
+
+        static string Phone(string jid) => jid.Split('@')[0];
+
+        // A has B as a friend and B has D: D is recommended to A through B. B shares a position close to a point and
+        // D one 111 km away: A looking for people near that point finds B and not D.
+        [Fact]
+        public void FriendsOfFriendsAreRecommendedAndPeopleNearbyAreTheNearOnes()
+        {
+            var a = Started("a", out string jidA);
+            var b = Started("b", out string jidB);
+            var d = Started("d", out string jidD);
+
+            Assert.True((int)a.Call("AddContact", Phone(jidB)) > 0);
+            Assert.True((int)b.Call("AddContact", Phone(jidD)) > 0);
+            a.WaitFor("IsRecommended", jidD, jidB);
+            Assert.False((bool)a.Call("IsRecommended", jidB, jidA)); // a friend already
+
+            double lat = Random.Shared.Next(-60, 60) + Random.Shared.NextDouble(), lng = Random.Shared.Next(-170, 170) + Random.Shared.NextDouble();
+            Assert.True((bool)b.Call("ShareLocation", lat + 0.001, lng));
+            Assert.True((bool)d.Call("ShareLocation", lat + 1, lng));
+            var nearby = (string[])a.Call("PeopleNearby", lat, lng);
+            Assert.Contains(jidB, nearby);
+            Assert.DoesNotContain(jidD, nearby);
+
+            foreach (var peer in new[] { a, b, d }) peer.Call("Stop");
+        }
+
+        // An address saved is listed, and gone once removed. The messages A and B exchanged are in A's archive. Each
+        // chat message A sends gets the server's receipt, also when B is offline and no receipt of B's can come.
+        [Fact]
+        public void AddressesAreSavedAndRemovedTheArchiveHasTheChatAndEachMessageGetsAServerReceipt()
+        {
+            var a = Started("a", out string jidA);
+            var b = Started("b", out string jidB);
+
+            double lat = 22.3 + Random.Shared.NextDouble(), lng = 114.1 + Random.Shared.NextDouble();
+            string address = (string)a.Call("Describe", lat, lng, "Home " + Phone(jidA));
+            Assert.True((bool)a.Call("AddAddress", lat, lng, "Home " + Phone(jidA)));
+            Assert.Contains(address, (string[])a.Call("Addresses"));
+            Assert.True((bool)a.Call("RemoveAddress", lat, lng));
+            Assert.DoesNotContain(address, (string[])a.Call("Addresses"));
+
+            string id = a.Text("SendText", jidB, "hello B");
+            b.WaitFor("HasMessage", id, jidA, "hello B");
+            string reply = b.Text("SendText", jidA, "hello A");
+            a.WaitFor("HasMessage", reply, jidB, "hello A");
+            var archive = (string[])a.Call("Archive", jidB);
+            Assert.Contains(jidA + ": hello B", archive);
+            Assert.Contains(jidB + ": hello A", archive);
+
+            b.Call("Stop");
+            b.WaitFor("HasDisconnected");
+            string offline = a.Text("SendText", jidB, "are you there?");
+            a.WaitFor("HasNetworkState", offline, nameof(NetworkState.ReceivedByServer));
+            a.Call("Stop");
+        }
+    }
+
+    /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
+    public class ServicesUser : ChatUser
+    {
+        static T Answer<T>(Action<EventHandler<T>> request)
+        {
+            var answer = new TaskCompletionSource<T>();
+            request((s, e) => answer.TrySetResult(e));
+            if (!answer.Task.Wait(TimeSpan.FromSeconds(20)))
+                throw new TimeoutException("no answer from the server");
+            return answer.Task.Result;
+        }
+
+        public int AddContact(string phone) => FriendManager.Instance.AddContact(phone, "", "", false, true, "", false);
+
+        public bool IsRecommended(string jid, string mutualFriendJid) =>
+            Answer<List<RecommendedFriendEventArgs>>(App.XmppHelper.GetRecommendedFriends)
+                .Any(x => x.RecommendedFriendJid == jid && x.MutualFriendJid == mutualFriendJid);
+
+        public bool ShareLocation(double lat, double lng) =>
+            Answer<bool>(done => App.XmppHelper.UpdateMessagePeopleNearbyLocation(new Position(lat, lng), done));
+
+        public string[] PeopleNearby(double lat, double lng) =>
+            Answer<List<RecommendedUserEventArgs>>(done => App.XmppHelper.GetPeopleNearby(new Position(lat, lng), true, false, done))
+                .Select(x => x.RecommendedUserJid).ToArray();
+
+        static Location Address(double lat, double lng, string description) =>
+            new Location { Latitude = lat, Longitude = lng, Type = (int)LocationType.Home, Description = description, BaiduName = description };
+
+        public string Describe(double lat, double lng, string description) => Describe(Address(lat, lng, description));
+
+        static string Describe(Location x) => $"{x.Latitude:0.00000} {x.Longitude:0.00000} {x.LocType} {x.Description}";
+
+        public bool AddAddress(double lat, double lng, string description) =>
+            Answer<bool>(done => App.XmppHelper.AddAddress(Address(lat, lng, description), done));
+
+        public bool RemoveAddress(double lat, double lng) =>
+            Answer<bool>(done => App.XmppHelper.RemoveAddress(Address(lat, lng, ""), done));
+
+        public string[] Addresses() => Answer<List<Location>>(App.XmppHelper.GetAddresses).Select(Describe).ToArray();
+
+        /// <summary>The one-to-one archive with this JID, as "sender: text" lines.</summary>
+        public string[] Archive(string withJid) =>
+            Answer<List<ChatMessage>>(done => App.XmppHelper.GetArchivedMessage(withJid, string.Empty, string.Empty, done, 15))
+                .Select(x => x.FromJidBare + ": " + x.Message).ToArray();
+    }
+}
