@@ -752,13 +752,13 @@ namespace Android.OS
         public const string DirectoryDocuments = "Documents";
         public const string MediaMounted = "mounted";
 
-        /// <summary>The phone's shared storage: a folder beside the app's files.</summary>
+        /// <summary>The phone's shared storage: a folder beside the app's files, with the Download folder every phone has.</summary>
         public static Java.IO.File ExternalStorageDirectory
         {
             get
             {
                 var dir = Path.Combine(Phone.DataDirectory, "sdcard");
-                Directory.CreateDirectory(dir);
+                Directory.CreateDirectory(Path.Combine(dir, DirectoryDownloads));
                 return new Java.IO.File(dir);
             }
         }

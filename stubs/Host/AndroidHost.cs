@@ -143,7 +143,7 @@ namespace Elronia.Host
             while (page != null && !chain.Contains(page))
             {
                 chain.Add(page);
-                page = (page as IPageContainer<Page>)?.CurrentPage;
+                page = (page as IPageContainer<Page>)?.CurrentPage ?? (page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : null);
             }
             return chain;
         }
@@ -333,6 +333,12 @@ namespace Elronia.Host
             if (entries[n - 1] is Page page)
             {
                 // The toolbar's search field: its text changes go to the page as the renderer sends them.
+                if (page.GetType().GetProperty("SearchCommand")?.GetValue(page) is System.Windows.Input.ICommand search)
+                {
+                    page.GetType().GetProperty("SearchText").SetValue(page, text);
+                    search.Execute(text.Replace(" ", "").Trim());
+                    return "typed into the search field";
+                }
                 var old = page.GetType().GetProperty("SearchText")?.GetValue(page) as string;
                 page.GetType().GetMethod("OnSearchBarTextChanged")?.Invoke(page, new object[] { new TextChangedEventArgs(old, text) });
                 return $"typed into the search field";

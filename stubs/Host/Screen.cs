@@ -80,6 +80,17 @@ namespace Elronia.Host
                     s.Tappables.Add(new Tappable($"toolbar item [{ItemText(item)}]", new[] { item.Text, SourceName(item.IconImageSource) }, null,
                         () => ((IMenuItemController)item).Activate()));
             }
+            foreach (var sp in chain.Where(p => p.GetType().GetProperty("SearchCommand") != null))
+            {
+                s.Entries.Add(sp);
+                s.Line($"search {s.Entries.Count}: \"{sp.GetType().GetProperty("SearchText")?.GetValue(sp)}\"");
+            }
+            foreach (var md in chain.OfType<MasterDetailPage>())
+            {
+                s.Line(md.IsPresented ? "menu: open [Close menu]" : "menu: [Menu]" + (md.IsGestureEnabled ? "" : " (disabled)"));
+                if (md.IsGestureEnabled || md.IsPresented)
+                    s.Tappables.Add(new Tappable("menu", new[] { md.IsPresented ? "Close menu" : "Menu" }, null, () => md.IsPresented = !md.IsPresented));
+            }
             if (chain.Any(p => p.IsBusy))
                 s.Line("(busy)");
             s.Walk(page);
@@ -132,6 +143,16 @@ namespace Elronia.Host
         void WalkOne(Element element, bool tappable)
         {
             var mark = tappable ? " (tap)" : "";
+            // The account spinner that DropDownListViewRenderer draws; a pick runs the element's Command.
+            if (element.GetType().Name == "DropDownListView" && element.GetType().GetProperty("ItemsSource")?.GetValue(element) is System.Collections.IEnumerable dd)
+            {
+                var items = dd.Cast<object>().ToList();
+                var names = items.Select(i => i.GetType().GetProperty("MailName")?.GetValue(i) as string ?? i.ToString()).ToList();
+                Lists.Add(("drop-down", names, k => (element.GetType().GetProperty("Command").GetValue(element) as System.Windows.Input.ICommand)?.Execute(items[k])));
+                Line($"drop-down {Lists.Count}: {names.Count} rows");
+                for (var k = 0; k < names.Count; k++) Line($"  [{k}] {names[k]}");
+                return;
+            }
             switch (element)
             {
                 case ContentPage content:
