@@ -658,19 +658,17 @@ module:hook("iq/self/elroNia:iq:loginlogouttime:query", function (event)
 	return true;
 end);
 
-module:hook("resource-bind", function (event)
-	local username = event.session.username;
-	local times = logins:get(username) or {};
-	times.last_login = os.date("!%Y-%m-%d %H:%M:%S", math.floor(now()));
-	logins:set(username, times);
-end);
+local function stamp(field)
+	return function (event)
+		local username = event.session.username;
+		local times = logins:get(username) or {};
+		times[field] = os.date("!%Y-%m-%d %H:%M:%S", math.floor(now()));
+		logins:set(username, times);
+	end;
+end
 
-module:hook("resource-unbind", function (event)
-	local username = event.session.username;
-	local times = logins:get(username) or {};
-	times.last_logout = os.date("!%Y-%m-%d %H:%M:%S", math.floor(now()));
-	logins:set(username, times);
-end);
+module:hook("resource-bind", stamp("last_login"));
+module:hook("resource-unbind", stamp("last_logout"));
 
 -- One's own vCard comes from one's bare JID (the client drops a reply without a sender); when none is stored yet it is
 -- an empty one, as the client expects: it then publishes its profile.
