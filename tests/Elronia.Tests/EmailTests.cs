@@ -17,12 +17,12 @@ using Xunit;
 namespace Elronia.Tests
 {
     // The mail jobs against the mail servers that stubs/servers/start runs for corp-mail.example (IMAPS 993, SMTPS 465,
-    // as the app's host table gives them), through the mail services as the app calls them. The mailboxes are the
-    // test mailboxes that start creates.
+    // as the app's host table gives them) and for the NetEase domain 163.com (POP3S 995), through the mail services as
+    // the app calls them. The mailboxes are the test mailboxes that start creates.
     [Collection(nameof(ElroniaDatabaseTests))]
     public class EmailTests
     {
-        const string Alice = "alice@corp-mail.example", Bob = "bob@corp-mail.example";
+        const string Alice = "alice@corp-mail.example", Bob = "bob@corp-mail.example", Carol = "carol@163.com";
 
         static EmailTests()
         {
@@ -78,22 +78,38 @@ namespace Elronia.Tests
         public void AMailSentWithAnAttachmentArrivesAndItsAttachmentIsRead()
         {
             NewPhone();
+            SendReportAndReadIt(Bob, "bobpass");
+        }
+
+        // A NetEase mailbox is read over POP3: a wrong password gives AuthenFailed (the app's "login failed" note), the
+        // right one loads the inbox with the mail sent to it, whose attachment downloads over POP3 too.
+        [Fact]
+        public void ANetEaseMailboxIsReadOverPop3()
+        {
+            NewPhone();
+            var carol = new MailBoxUser { UserId = App.User.id, Username = Carol };
+            Assert.Equal(ConnectEmailSeverNote.AuthenFailed, Mail.GetEmailsViaFolder(carol, "wrongpass", new EmailFolder { FolderName = "INBOX" }));
+            SendReportAndReadIt(Carol, "carolpass");
+        }
+
+        static void SendReportAndReadIt(string to, string password)
+        {
             string subject = "Report " + Guid.NewGuid().ToString("N");
             string file = Path.Combine(Path.GetTempPath(), subject + ".txt");
             File.WriteAllText(file, "figures of " + subject);
-            var mail = new EmailMessage { To = Bob, Subject = subject, TextBody = "The report is attached.", AttachmentsCount = 1 };
+            var mail = new EmailMessage { To = to, Subject = subject, TextBody = "The report is attached.", AttachmentsCount = 1 };
             mail.ListEmailAttachments.Add(new EmailAttachments { FilePath = file, FileName = "report.txt" });
             Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "alicepass"));
 
-            var bob = new MailBoxUser { UserId = App.User.id, Username = Bob };
+            var user = new MailBoxUser { UserId = App.User.id, Username = to };
             var inbox = new EmailFolder { FolderName = "INBOX" };
             EmailMessage received = null;
             for (var end = DateTime.UtcNow.AddSeconds(30); received == null && DateTime.UtcNow < end; Thread.Sleep(200))
             {
-                var load = Mail.GetEmailsViaFolder(bob, "bobpass", inbox);
+                var load = Mail.GetEmailsViaFolder(user, password, inbox);
                 WaitForLoading();
                 Assert.Contains(load, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
-                received = App.ElroniaDB.GetAllEmailsViaFolder(bob.id, inbox.id).FirstOrDefault(m => m.Subject == subject);
+                received = App.ElroniaDB.GetAllEmailsViaFolder(user.id, inbox.id).FirstOrDefault(m => m.Subject == subject);
             }
 
             Assert.NotNull(received);
@@ -102,8 +118,8 @@ namespace Elronia.Tests
             var attachment = App.ElroniaDB.GetEmailAttachments(received.id).Single();
             Assert.Equal("report.txt", attachment.FileName);
 
-            EmailCredentialsData.Instance.SaveCredentials(Bob, "bobpass");
-            Assert.Equal(ConnectEmailSeverNote.Success, Mail.DownloadEmailAttachment(received, bob, inbox, attachment));
+            EmailCredentialsData.Instance.SaveCredentials(to, password);
+            Assert.Equal(ConnectEmailSeverNote.Success, Mail.DownloadEmailAttachment(received, user, inbox, attachment));
             Assert.Equal("figures of " + subject, File.ReadAllText(attachment.FilePath));
         }
 

@@ -376,15 +376,16 @@ namespace Elronia.Droid.DependencyServices.EmailServices
         }
 
         /// <summary>
-        /// Opens a POP3 session over TLS from the first byte. On any failure it returns a new,
-        /// unconnected client instead of null, so the caller's IsConnected check reports the error.
+        /// Opens a POP3 session over TLS from the first byte. On any failure it returns the client as
+        /// it stands instead of null (unconnected, or connected but not signed in), so the caller's
+        /// IsConnected and IsAuthenticated checks report the error.
         /// </summary>
         public Pop3Client OpenPop3Client(string mailAccount, string mailPassword, EmailServer emailServer)
         {
             LogManager.Instance.Log("GetEmailMessage_iOS OpenPop3Client called");
+            Pop3Client pop3 = new Pop3Client();
             try
             {
-                Pop3Client pop3 = new Pop3Client();
                 pop3.Connect(emailServer.Server.Trim(), emailServer.Port, MailKit.Security.SecureSocketOptions.SslOnConnect);
                 // Dropping XOAUTH2 keeps authentication on the password mechanisms, since only a
                 // password is supplied.
@@ -403,7 +404,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 LogManager.Instance.Log($"GetEmailMessage_iOS OpenPop3Client Error:{e}");
             }
 
-            return new Pop3Client();
+            return pop3;
         }
 
         /// <summary>
