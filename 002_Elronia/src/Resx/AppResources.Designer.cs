@@ -938,7 +938,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Change the language to {0}? The app will restart..
+        ///   Looks up a localized string similar to Change to {0}.
         /// </summary>
         public static string ChangeLanguageConfirm {
             get {
