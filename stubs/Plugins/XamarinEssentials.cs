@@ -1,7 +1,7 @@
 // Stands in for Xamarin.Essentials: only the members that the shared code calls. The served package's platform calls
 // throw here (its work is the phone's), so the shared code builds on this instead. Permissions, the file picker and
-// the browser go to the host through Elronia.Stubs.PhoneHost; Geocoding has no geocoding service to ask here, so it
-// finds no placemarks.
+// the browser go to the host through Elronia.Stubs.PhoneHost; Geocoding asks the phone's geocoding service, as the map
+// Geocoder does (stubs/Plugins/XamarinFormsGoogleMaps.cs), and each place it gives is a placemark of that locality.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -153,7 +153,11 @@ namespace Xamarin.Essentials
         public static Task<IEnumerable<Placemark>> GetPlacemarksAsync(Location location) =>
             GetPlacemarksAsync(location.Latitude, location.Longitude);
 
-        public static Task<IEnumerable<Placemark>> GetPlacemarksAsync(double latitude, double longitude) =>
-            Task.FromResult(Enumerable.Empty<Placemark>());
+        public static async Task<IEnumerable<Placemark>> GetPlacemarksAsync(double latitude, double longitude) =>
+            (await Xamarin.Forms.GoogleMaps.Geocoder.ResultsFor(latitude, longitude)).Select(r => new Placemark
+            {
+                Locality = r.GetProperty("address_components").EnumerateArray()
+                    .First(c => c.GetProperty("types").EnumerateArray().Any(t => t.GetString() == "locality")).GetProperty("long_name").GetString()
+            });
     }
 }

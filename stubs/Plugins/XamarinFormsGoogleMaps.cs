@@ -1,10 +1,14 @@
 // Stands in for Xamarin.Forms.GoogleMaps (the Forms part; the Android MapRenderer is in stubs/Android): the Map control
 // keeps its region, pins and settings for whatever shows it, and raises MapClicked/MapLongClicked when the one who
-// shows it reports a tap. No map service can be had here, so Geocoder finds no addresses.
+// shows it reports a tap. Geocoder asks the geocoding service at maps.googleapis.com as the phone's geocoder asks its
+// maker's service (here the map services' stand-in, stubs/Maps), for the places nearest a position.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms.GoogleMaps
@@ -133,7 +137,16 @@ namespace Xamarin.Forms.GoogleMaps
 
     public class Geocoder
     {
-        public Task<IEnumerable<string>> GetAddressesForPositionAsync(Position position) =>
-            Task.FromResult(Enumerable.Empty<string>());
+        static readonly HttpClient Client = new HttpClient { BaseAddress = new Uri("https://maps.googleapis.com/maps/api/") };
+
+        public async Task<IEnumerable<string>> GetAddressesForPositionAsync(Position position) =>
+            (await ResultsFor(position.Latitude, position.Longitude)).Select(r => r.GetProperty("formatted_address").GetString());
+
+        /// <summary>The geocoding service's results for the point, nearest first (Xamarin.Essentials' Geocoding asks it too).</summary>
+        internal static async Task<List<JsonElement>> ResultsFor(double latitude, double longitude)
+        {
+            var json = await Client.GetStringAsync(string.Format(CultureInfo.InvariantCulture, "geocode/json?latlng={0},{1}", latitude, longitude));
+            return JsonDocument.Parse(json).RootElement.TryGetProperty("results", out var results) ? results.EnumerateArray().ToList() : new List<JsonElement>();
+        }
     }
 }

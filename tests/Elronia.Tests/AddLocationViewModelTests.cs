@@ -1,14 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Elronia.Managers;
 using Elronia.Resx;
+using Elronia.Stubs;
 using Elronia.ViewModels;
+using Elronia.Views;
+using Plugin.CurrentActivity;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Elronia.Tests
 {
     /// <summary>
-    /// The address form of My Addresses (J19): when the search may start.
+    /// The address form of My Addresses (J19): when the search may start; the search on the map services' stand-in
+    /// (stubs/Maps, GeoNames' places) and the GPS check. The app's state is static, so the user runs on a Peer.
     /// </summary>
+    [Collection("ElroniaDatabaseTests")]
     public class AddLocationViewModelTests
     {
+        // A new user in Hong Kong searches a district: a misspelt one is not found; Sha Tin is found and saved as the
+        // home address. A position in Mong Kok (7 km away) does not verify it; one in Sha Tin (within 1500 m) does.
+        [Fact]
+        public void AHomeAddressFoundByItsDistrictIsVerifiedByAPositionThere()
+        {
+            var user = new Peer("address-user", typeof(AddressUser));
+            user.Text("Start", "852" + Random.Shared.Next(50_000_000, 99_999_999), "pw");
+            user.WaitFor("IsConnected");
+
+            user.Call("Search", "Shaa Tin");
+            user.WaitFor("HasToast", AppResources.AddressNotFound);
+            user.Call("Search", "Sha Tin");
+            user.WaitFor("HasAddress", "Sha Tin");
+
+            user.Call("Verify", "Sha Tin", 22.3193, 114.1694);
+            user.WaitFor("HasToast", AppResources.AddressNotVerified);
+            user.Call("Verify", "Sha Tin", 22.3870, 114.1950);
+            user.WaitFor("HasToast", AppResources.AddressVerified);
+            Assert.True((bool)user.Call("IsVerified", "Sha Tin"));
+            user.Call("Stop");
+        }
+
         [Fact]
         public void MainlandChinaAddressNeedsProvinceCityAndDetail()
         {
@@ -47,5 +79,43 @@ namespace Elronia.Tests
             viewModel.FullAddress = " ";
             Assert.False(viewModel.IsSearchButtonEnabled);
         }
+    }
+
+    /// <summary>A ChatUser in Hong Kong who adds addresses on the Add Address page and verifies them as My Addresses does,
+    /// and sees the phone's toasts.</summary>
+    public class AddressUser : ChatUser
+    {
+        readonly List<string> _toasts = new List<string>();
+
+        public void Search(string address)
+        {
+            if (Application.Current == null)
+            {
+                CrossCurrentActivity.Current.Init(new Android.App.Activity(), null); // as MainActivity does; toasts need it
+                PhoneHost.Notified += (kind, text) => { lock (_toasts) if (kind == "toast") _toasts.Add(text); };
+                App.User.CountryCode = "852";
+                Application.Current = new Application { MainPage = new NavigationPage(new ContentPage()) };
+                Application.Current.Resources["ButtonStyle"] = new Style(typeof(Button));
+            }
+            var page = new AddLocationPage();
+            Application.Current.MainPage.Navigation.PushAsync(page).Wait();
+            var viewModel = (AddLocationViewModel)page.BindingContext;
+            viewModel.LocationTypeString = AppResources.LocationTypeHome;
+            viewModel.FullAddress = address;
+            viewModel.HandleSubmitButtonClicked();
+        }
+
+        public bool HasToast(string text) { lock (_toasts) return _toasts.Remove(text); }
+
+        public bool HasAddress(string name) => LocationManager.Instance.Locations.Any(x => x.BaiduName == name);
+
+        public void Verify(string name, double lat, double lng)
+        {
+            PhoneHost.SetPermission("Location", true);
+            PhoneHost.Location = (lat, lng);
+            new MyAddressesViewModel().VerifyAddress(name);
+        }
+
+        public bool IsVerified(string name) => LocationManager.Instance.Locations.Single(x => x.BaiduName == name).IsVerified;
     }
 }

@@ -748,6 +748,7 @@ namespace Elronia.Managers
                 ChatMessage chatMessage = CreateOutgoingMessage(Strings.Instance.XmppSubjectLocation, JsonConvert.SerializeObject(chatLocation), chatRoom);
                 chatMessage.LocationLatitude = chatLocation.latitude;
                 chatMessage.LocationLongtitude = chatLocation.longtitude;
+                chatMessage.FileInfomation = chatLocation.address;
 
                 AddOutgoingMessage(chatMessage, chatRoom);
                 SendChatMessage(chatMessage, true, true, false);
@@ -1560,6 +1561,7 @@ namespace Elronia.Managers
                 ChatLocation chatLocation = JsonConvert.DeserializeObject<ChatLocation>(chatMessage.Message);
                 chatMessage.LocationLatitude = chatLocation.latitude;
                 chatMessage.LocationLongtitude = chatLocation.longtitude;
+                chatMessage.FileInfomation = chatLocation.address;
                 chatMessage.MessageType = ChatFileType.Message;
             }
             else

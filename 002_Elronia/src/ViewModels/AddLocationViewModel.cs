@@ -418,7 +418,16 @@ namespace Elronia.ViewModels
         {
             var places = new List<FoundPlace>();
 
-            var result = await new GoogleMapHelper().GetPlaces(_fullAddress.Trim() + ", " + _country);
+            // A failed search finds nothing, as Baidu's does.
+            GooglePlaceAutoCompleteResult result = null;
+            try
+            {
+                result = await new GoogleMapHelper().GetPlaces(_fullAddress.Trim() + ", " + _country);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Log("AddLocationViewModel - SearchOtherCountry ERROR: " + ex.ToString());
+            }
             if (result?.AutoCompletePlaces != null)
             {
                 foreach (var prediction in result.AutoCompletePlaces.Where(x => !string.IsNullOrWhiteSpace(x.PlaceId)).Take(MAX_SEARCH_RESULTS))
