@@ -711,22 +711,12 @@ namespace Android.OS
         public string GetString(string key) => key != null && _values.TryGetValue(key, out var v) ? v : null;
     }
 
-    /// <summary>The device: the machine that plays the phone.</summary>
+    /// <summary>The device: the phone's maker and model, as the host sets them (`--device`); a plain Android phone by default.</summary>
     public static class Build
     {
-        static string Dmi(string file, string fallback)
-        {
-            try
-            {
-                var v = File.ReadAllText("/sys/devices/virtual/dmi/id/" + file).Trim();
-                return v.Length > 0 ? v : fallback;
-            }
-            catch (Exception) { return fallback; }
-        }
+        public static string Manufacturer { get; set; } = "Google";
 
-        public static string Manufacturer => Dmi("sys_vendor", global::System.Runtime.InteropServices.RuntimeInformation.OSDescription);
-
-        public static string Model => Dmi("product_name", global::System.Environment.MachineName);
+        public static string Model { get; set; } = "Pixel 4a";
 
         public static class VERSION
         {

@@ -13,7 +13,7 @@ namespace Android
         /// <summary>The app's private files folder (Android's files dir; Xamarin's Personal folder).</summary>
         internal static string DataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-        /// <summary>The phone book: each contact's name, phone numbers and e-mail addresses.</summary>
+        /// <summary>The phone book: each contact's name, phone numbers and e-mail addresses (the host fills it).</summary>
         public static List<(string Name, string[] Phones, string[] Emails)> Contacts { get; } = new List<(string, string[], string[])>();
 
         internal static SynchronizationContext UiContext;

@@ -52,12 +52,22 @@ namespace Elronia.Host
         public static string DefaultDataDirectory =>
             Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Path.GetTempPath(), ".elronia");
 
-        /// <summary>Makes `dataDirectory` the app's data folder, starts the UI thread, launches MainActivity (OnCreate, then
-        /// OnResume) and waits until the app is quiet.</summary>
+        /// <summary>Makes `dataDirectory` the app's data folder, fills the phone book from its contacts.txt, starts the UI
+        /// thread, launches MainActivity (OnCreate, then OnResume) and waits until the app is quiet.</summary>
         public static AndroidHost Start(string dataDirectory)
         {
             dataDirectory = Path.GetFullPath(dataDirectory);
             Directory.CreateDirectory(dataDirectory);
+            // The phone book: one contact a line, its name, then each of its phone numbers and e-mail addresses (those
+            // with an @) after a ';', e.g. "Anna Lee; +852 6123 4567; anna@corp-mail.example".
+            var book = Path.Combine(dataDirectory, "contacts.txt");
+            foreach (var line in File.Exists(book) ? File.ReadAllLines(book) : new string[0])
+            {
+                var fields = line.Split(';').Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
+                if (fields.Count > 0)
+                    Android.Phone.Contacts.Add((fields[0], fields.Skip(1).Where(f => !f.Contains('@')).ToArray(),
+                        fields.Skip(1).Where(f => f.Contains('@')).ToArray()));
+            }
             // The app keeps its files in Environment.SpecialFolder.Personal, which .NET on Linux takes from XDG_DOCUMENTS_DIR
             // (the folder must exist); the stand-ins use the same folder.
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", dataDirectory);

@@ -1,9 +1,12 @@
 // The stand-in host that plays Android (stubs/Host): the program that starts the app. Android cannot run here, so this
 // program does Android's part and no more: it keeps the app's data in one folder (default ~/.elronia; `--data DIR`
-// for a second user, a second phone), creates the app's MainActivity and runs its lifecycle on one UI thread, and after
-// each command prints the visible screen as text. Commands come from stdin, one a line, so that a script can pipe them:
+// for a second user, a second phone) with the phone book in it (contacts.txt, see AndroidHost.Start), is the phone
+// that `--device "MAKER MODEL"` names (default "Google Pixel 4a"), creates the app's MainActivity and runs its
+// lifecycle on one UI thread, and after each command prints the visible screen as text. Commands come from stdin, one
+// a line, so that a script can pipe them:
 //   tap TEXT        a button, toolbar item, tab, list or table row, or a label, image or frame that takes taps
-//   hold TEXT       a long press on a label, image, frame or button that takes one, or a list row with a menu
+//   hold TEXT       a long press on a label, image, frame or button that takes one, or a list row with a menu; on a
+//                   row of the e-mail accounts' drop-down, its button (remove the account; on the last row, add one)
 //   type N TEXT     the Nth entry, editor or search bar (text-changed, then completed)
 //   pick N ROW      row ROW (its number or its text) of the Nth picker or list
 //   toggle N        the Nth switch or check box
@@ -29,9 +32,15 @@ namespace Elronia.Host
             for (var i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (args[i] == "--device" && i + 1 < args.Length)
+                {
+                    var device = args[++i].Trim().Split(' ', 2);
+                    Android.OS.Build.Manufacturer = device[0];
+                    Android.OS.Build.Model = device[device.Length - 1];
+                }
                 else
                 {
-                    Console.Error.WriteLine("usage: dotnet run --project stubs/Host [--data DIR]");
+                    Console.Error.WriteLine("usage: dotnet run --project stubs/Host [--data DIR] [--device \"MAKER MODEL\"]");
                     return 2;
                 }
             }

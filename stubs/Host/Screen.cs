@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -143,14 +144,23 @@ namespace Elronia.Host
         void WalkOne(Element element, bool tappable)
         {
             var mark = tappable ? " (tap)" : "";
-            // The account spinner that DropDownListViewRenderer draws; a pick runs the element's Command.
+            // The account spinner that DropDownListViewRenderer draws; a pick runs the element's Command, a `hold` the row's
+            // button as SpinnerAdapter does: ClickAddUser on the row without an account, else ClickExitAccount.
             if (element.GetType().Name == "DropDownListView" && element.GetType().GetProperty("ItemsSource")?.GetValue(element) is System.Collections.IEnumerable dd)
             {
                 var items = dd.Cast<object>().ToList();
                 var names = items.Select(i => i.GetType().GetProperty("MailName")?.GetValue(i) as string ?? i.ToString()).ToList();
-                Lists.Add(("drop-down", names, k => (element.GetType().GetProperty("Command").GetValue(element) as System.Windows.Input.ICommand)?.Execute(items[k])));
+                ICommand Command(string name) => element.GetType().GetProperty(name).GetValue(element) as ICommand;
+                Lists.Add(("drop-down", names, k => Command("Command")?.Execute(items[k])));
                 Line($"drop-down {Lists.Count}: {names.Count} rows");
-                for (var k = 0; k < names.Count; k++) Line($"  [{k}] {names[k]}");
+                for (var k = 0; k < names.Count; k++)
+                {
+                    Line($"  [{k}] {names[k]}");
+                    var item = items[k];
+                    var add = item.GetType().GetProperty("MailBoxUser")?.GetValue(item) == null;
+                    Holdables.Add(new Tappable($"the button of drop-down row {k}", new[] { names[k] }, (View)element,
+                        () => Command(add ? "ClickAddUser" : "ClickExitAccount")?.Execute(add ? null : item)));
+                }
                 return;
             }
             switch (element)

@@ -7,7 +7,7 @@
 //     PhoneHost.Open              the open requests, oldest first (print them with the screen)
 //     PhoneHost.Opened            event, raised when a request opens (from whatever thread opened it)
 //     PhoneHost.Answer(text)      answers the newest open request that takes `text` (one of its Choices, matched
-//                                 without case, or any text when it has no Choices); false when none takes it
+//                                 without case or outer spaces, or any text when it has no Choices); false when none takes it
 //     Request.Kind / Title / Choices   e.g. "action sheet" (Choices: the options, then the cancel option),
 //                                 "permission" (Title: Camera, Photos, Storage, Location, Contacts, Microphone;
 //                                 Choices: allow, deny), "take photo", "pick photo", "pick video", "pick file"
@@ -64,7 +64,7 @@ namespace Elronia.Stubs
                     return Close(null);
                 if (Choices.Count == 0)
                     return Close(text);
-                var choice = Choices.FirstOrDefault(c => string.Equals(c, text.Trim(), StringComparison.OrdinalIgnoreCase));
+                var choice = Choices.FirstOrDefault(c => string.Equals(c.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
                 return choice != null && Close(choice);
             }
 

@@ -1,5 +1,5 @@
 // Stands in for Plugin.Connectivity: answers from this machine's network interfaces (connected while an interface
-// other than loopback is up).
+// other than loopback is up). A phone's link is WiFi or cellular: the machine's wired or wireless link is its WiFi.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -11,7 +11,6 @@ namespace Plugin.Connectivity.Abstractions
     {
         Cellular,
         WiFi,
-        Desktop,
         Other
     }
 
@@ -39,9 +38,9 @@ namespace Plugin.Connectivity
             public IEnumerable<ConnectionType> ConnectionTypes =>
                 Up().Select(n => n.NetworkInterfaceType switch
                 {
-                    NetworkInterfaceType.Wireless80211 => ConnectionType.WiFi,
                     NetworkInterfaceType.Wwanpp or NetworkInterfaceType.Wwanpp2 => ConnectionType.Cellular,
-                    NetworkInterfaceType.Ethernet or NetworkInterfaceType.GigabitEthernet or NetworkInterfaceType.FastEthernetT => ConnectionType.Desktop,
+                    NetworkInterfaceType.Wireless80211 or NetworkInterfaceType.Ethernet or NetworkInterfaceType.GigabitEthernet
+                        or NetworkInterfaceType.FastEthernetT => ConnectionType.WiFi,
                     _ => ConnectionType.Other
                 }).Distinct().ToList();
         }

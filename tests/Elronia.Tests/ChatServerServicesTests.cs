@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
+using Elronia.Stubs;
+using Plugin.CurrentActivity;
 using Plugin.Geolocator.Abstractions;
 using Xunit;
 
@@ -78,6 +80,26 @@ namespace Elronia.Tests
             a.WaitFor("HasNetworkState", offline, nameof(NetworkState.ReceivedByServer));
             a.Call("Stop");
         }
+
+        // A new user's phone book holds two app users (one number written with a space) and one number that is
+        // not: Refresh on the Contacts tab marks the two as app users and offers the third an invitation, with the
+        // phone book's e-mail address.
+        [Fact]
+        public void ThePhoneBooksAppUsersAreMarkedOnRefresh()
+        {
+            var a = Started("a", out string jidA);
+            var b = Started("b", out string jidB);
+            var c = Started("c", out _);
+            string other = ChatTests.NewPhone();
+
+            var contacts = (string[])c.Call("SyncPhoneBook", (object)new[] { "+" + Phone(jidA), "+1 " + Phone(jidB).Substring(1), "+" + other });
+            Assert.Equal(3, contacts.Length);
+            Assert.Contains(Phone(jidA) + " app user", contacts);
+            Assert.Contains(Phone(jidB) + " app user", contacts);
+            Assert.Contains(other + " invite friend" + other + "@corp-mail.example", contacts);
+
+            foreach (var peer in new[] { a, b, c }) peer.Call("Stop");
+        }
     }
 
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
@@ -93,6 +115,23 @@ namespace Elronia.Tests
         }
 
         public int AddContact(string phone) => FriendManager.Instance.AddContact(phone, "", "", false, true, "", false);
+
+        /// <summary>The phone book holds these numbers, each with an e-mail address; the user allows reading it and taps
+        /// Refresh on the Contacts tab. Returns the contacts as "number app user" or "number invite e-mail".</summary>
+        public string[] SyncPhoneBook(string[] numbers)
+        {
+            foreach (var number in numbers)
+                Android.Phone.Contacts.Add(("Friend " + number, new[] { number }, new[] { "friend" + number.TrimStart('+') + "@corp-mail.example" }));
+            CrossCurrentActivity.Current.Init(new Android.App.Activity(), null); // as MainActivity does
+            PhoneHost.SetPermission("Contacts", true);
+            var loaded = new TaskCompletionSource();
+            FriendManager.Instance.OnLoadedContactListForInvitePage += (s, e) => loaded.TrySetResult();
+            FriendManager.Instance.LoadContactList(false, true);
+            if (!loaded.Task.Wait(TimeSpan.FromSeconds(30)))
+                throw new TimeoutException("the contact list did not load");
+            return FriendManager.Instance.ContactList
+                .Select(x => x.MobileNumber + (x.IsNotElroniaUser ? " invite " + x.ContactBookEmail : " app user")).ToArray();
+        }
 
         public bool IsRecommended(string jid, string mutualFriendJid) =>
             Answer<List<RecommendedFriendEventArgs>>(App.XmppHelper.GetRecommendedFriends)
