@@ -11,6 +11,9 @@ using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers.EmailManagers;
 using Elronia.Models;
 using Elronia.Models.EmailModels;
+using MailKit;
+using MailKit.Net.Imap;
+using MailKit.Security;
 using Xamarin.Forms;
 using Xunit;
 
@@ -69,6 +72,29 @@ namespace Elronia.Tests
             var folders = App.ElroniaDB.GetEmailFolders(alice.id).Select(f => f.FolderName).Where(n => n != "INBOX").OrderBy(n => n);
             // The mailbox may hold more (the spam handling makes its own folder on the server).
             Assert.Subset(folders.ToHashSet(), new HashSet<string> { "Drafts", "Junk", "Sent", "Trash" });
+        }
+
+        // Signing in to a mailbox whose INBOX is empty (as the Sign In page does, through ExecuteAuthoUser): it is accepted,
+        // and the account and its INBOX are stored for the mailbox page (MainEmailMasterDetailPage) to open. Others use
+        // the test mailboxes, so the INBOX's mail is first moved to the Trash.
+        [Fact]
+        public void AnEmptyMailboxSignsIn()
+        {
+            NewPhone();
+            using (var imap = new ImapClient())
+            {
+                imap.Connect("imap.corp-mail.example", 993, SecureSocketOptions.SslOnConnect);
+                imap.Authenticate(Alice, "alicepass");
+                imap.Inbox.Open(FolderAccess.ReadWrite);
+                if (imap.Inbox.Count > 0)
+                    imap.Inbox.MoveTo(UniqueIdRange.All, imap.GetFolder("Trash"));
+            }
+
+            Assert.True(EmailMessageManager.Instance.ExecuteAuthoUser(Alice, "alicepass", null));
+            WaitForLoading();
+            var alice = App.ElroniaDB.GetMailBoxUser(App.User.id);
+            Assert.Equal(Alice, alice?.Username);
+            Assert.NotNull(App.ElroniaDB.GetEmailFolder(alice.id, "INBOX"));
         }
 
         // Writing a mail with an attachment (as SendEmailViewModel sends it, over SMTP); it arrives in the other mailbox,

@@ -69,10 +69,15 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         result = CheckFolder(imapClient, folder);
                         if (result == ConnectEmailSeverNote.Empty)
                         {
+                            // An empty INBOX signs the mailbox in too (EmailMessageManager takes NoEmail so): it is stored as below.
+                            if (emailFolder.FolderName == "INBOX")
+                            {
+                                emailFolder.MailBoxUserId = App.ElroniaDB.AddMailBoxUser(mailBoxUser);
+                                App.ElroniaDB.AddEmailFolder(emailFolder);
+                            }
                             if (isInboxFolder)
                             {
-                                result = OpenSpamFolder(imapClient, out spamFolderTemp);
-                                if (result == ConnectEmailSeverNote.Success)
+                                if (OpenSpamFolder(imapClient, out spamFolderTemp) == ConnectEmailSeverNote.Success)
                                 {
                                     if (spamFolderTemp != null)
                                     {
@@ -107,7 +112,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                             emailFolder.MailBoxUserId = mailBoxUserId;
                         }
 
-                        EmailMessageManager.Instance.BeginLoadingEmails();
+                        EmailMessageManager.Instance.BeginLoadingEmails(emailFolder);
                         bool successfullyLoadedEmails = false;
                         var loadAndParseEmailsCTS = new CancellationTokenSource();
 

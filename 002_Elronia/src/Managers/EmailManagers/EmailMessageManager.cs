@@ -32,6 +32,7 @@ namespace Elronia.Managers.EmailManagers
 
         public event EventHandler<ConnectEmailSeverNote> FinishedLoadingEmails;
         public bool IsLoadingEmails { get; set; }
+        public EmailFolder LoadingFolder { get; set; }
 
         /// <summary>
         /// Signs a mail account in by fetching INBOX. Returns true only for Success or NoEmail,
@@ -449,11 +450,12 @@ namespace Elronia.Managers.EmailManagers
         /// <summary>
         /// Sets the loading flag at once, while the dialog is shown later on the main thread.
         /// </summary>
-        public void BeginLoadingEmails()
+        public void BeginLoadingEmails(EmailFolder folder)
         {
             try
             {
                 IsLoadingEmails = true;
+                LoadingFolder = folder;
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -482,6 +484,8 @@ namespace Elronia.Managers.EmailManagers
                 if (success)
                 {
                     FinishedLoadingEmails?.Invoke(this, result);
+                    // The folder list shows the unread counts that this load stored.
+                    Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(this as object, "UpdateEmailFoldersUnReadCount"));
                 }
             }
             catch (Exception)

@@ -116,6 +116,10 @@ namespace Elronia.ViewModels.EmailViewModels
                 var storedCount = ShowStoredEmails();
                 if (!fetchFromServer && storedCount > 0)
                     return;
+                // No second fetch while one of this folder runs (the sign-in's): its end shows the mail (OnFinishedLoadingEmails).
+                var loading = EmailMessageManager.Instance.LoadingFolder;
+                if (EmailMessageManager.Instance.IsLoadingEmails && loading.MailBoxUserId == folder.MailBoxUserId && loading.FolderName == folder.FolderName)
+                    return;
 
                 ReLoadVisibleBinding = false;
                 // A folder with nothing stored is fetched whole: the list gives way to the
