@@ -162,6 +162,8 @@ namespace Elronia.Host
                     foreach (var page in new[] { main }.Concat(main.Navigation.ModalStack))
                         Enable(page);
                     var chain = Chain();
+                    // As on Android, a master-detail page's master is on the window with it (in the drawer, open or closed).
+                    chain = chain.Concat(chain.OfType<MasterDetailPage>().Select(md => md.Master)).Where(p => p != null).Distinct().ToList();
                     if (chain.SequenceEqual(_shown)) return;
                     var gone = _shown.Where(p => !chain.Contains(p)).Reverse().ToList();
                     var come = chain.Where(p => !_shown.Contains(p)).ToList();
