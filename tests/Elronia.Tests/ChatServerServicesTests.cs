@@ -25,8 +25,9 @@ namespace Elronia.Tests
 
         static string Phone(string jid) => jid.Split('@')[0];
 
-        // A has B as a friend and B has D: D is recommended to A through B. B shares a position close to a point and
-        // D one 111 km away: A looking for people near that point finds B and not D.
+        // A has B as a friend and B has D: D is recommended to A through B, and A not to D (an approved request makes
+        // no friend). B shares a position close to a point and D one 111 km away: A looking for people near that point
+        // finds B and not D.
         [Fact]
         public void FriendsOfFriendsAreRecommendedAndPeopleNearbyAreTheNearOnes()
         {
@@ -38,6 +39,7 @@ namespace Elronia.Tests
             Assert.True((int)b.Call("AddContact", Phone(jidD)) > 0);
             a.WaitFor("IsRecommended", jidD, jidB);
             Assert.False((bool)a.Call("IsRecommended", jidB, jidA)); // a friend already
+            Assert.False((bool)d.Call("IsRecommended", jidA, jidB)); // B approved D's request: D is not B's friend
 
             double lat = Random.Shared.Next(-60, 60) + Random.Shared.NextDouble(), lng = Random.Shared.Next(-170, 170) + Random.Shared.NextDouble();
             Assert.True((bool)b.Call("ShareLocation", lat + 0.001, lng));

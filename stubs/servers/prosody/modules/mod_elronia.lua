@@ -108,11 +108,12 @@ local function profile(username) -- name and avatar from the user's vCard
 	return name, avatar;
 end
 
-local function friends_of(username) -- the bare JIDs in the user's roster
+local function friends_of(username) -- the bare JIDs in the user's roster that the app counts as contacts
 	local roster = rostermanager.load_roster(username, host) or {};
 	local list = {};
-	for contact in pairs(roster) do
-		if type(contact) == "string" and contact ~= username.."@"..host then list[contact] = true; end
+	for contact, item in pairs(roster) do
+		if type(contact) == "string" and contact ~= username.."@"..host
+			and (item.subscription == "to" or item.subscription == "both") then list[contact] = true; end
 	end
 	return list;
 end
