@@ -202,7 +202,7 @@ namespace Android.Content
                 ((BroadcastReceiver)Activator.CreateInstance(intent.Component)).OnReceive(context, intent);
                 return;
             }
-            foreach (var type in PM.PackageManager.Instance.ReceiversFor(intent.Action))
+            foreach (var type in PM.PackageManager.Instance.ComponentsFor("receiver", intent.Action))
                 ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(context, intent);
         }
     }
@@ -338,11 +338,11 @@ namespace Android.Content.PM
         static PackageInfo Check(string packageName, PackageInfo info) =>
             info.ApplicationInfo.PackageName == packageName ? info : throw new NameNotFoundException(packageName);
 
-        /// <summary>The receiver classes that the manifest declares for an action.</summary>
-        internal IEnumerable<Type> ReceiversFor(string action)
+        /// <summary>The receiver or service classes (kind "receiver", "service") that the manifest declares for an action.</summary>
+        internal IEnumerable<Type> ComponentsFor(string kind, string action)
         {
             if (Manifest == null || action == null) yield break;
-            foreach (var r in Manifest.Descendants("receiver"))
+            foreach (var r in Manifest.Descendants(kind))
                 if (r.Descendants("action").Any(a => a.Attribute(A + "name")?.Value == action))
                 {
                     var cls = r.Attribute(A + "name")?.Value;

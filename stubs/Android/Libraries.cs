@@ -1,7 +1,8 @@
 // Stands in for Android-only libraries that 001_ElroniaDroid calls: Google Play services (Android.Gms.Common),
-// Firebase (Messaging, Iid), Square.Picasso, ME.Leolin.Shortcutbadger, Net.Ypresto.Androidtranscoder (with the
-// machine's ffmpeg), and the Android parts of Plugin.CurrentActivity, Plugin.Permissions, FFImageLoading
-// (CachedImageRenderer) and Xamarin.Forms.GoogleMaps (MapRenderer). Called members only, written from the callers.
+// Firebase (FirebaseApp, Messaging, Iid: the token, and the pushes from the AppServer's FCM stand-in), Square.Picasso,
+// ME.Leolin.Shortcutbadger, Net.Ypresto.Androidtranscoder (with the machine's ffmpeg), and the Android parts of
+// Plugin.CurrentActivity, Plugin.Permissions, FFImageLoading (CachedImageRenderer) and Xamarin.Forms.GoogleMaps
+// (MapRenderer). Called members only, written from the callers.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -15,15 +16,66 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
     }
 
-    /// <summary>Google Play services are not installed on the machine that plays the phone.</summary>
+    /// <summary>The phone has Google Play services, as the usual Android phone (Firebase below).</summary>
     public class GoogleApiAvailability : Java.Lang.Object
     {
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
-        public int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.ServiceMissing;
+        public int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.Success;
+    }
+}
+
+namespace Firebase
+{
+    /// <summary>Firebase on the phone, started with the app: on the app's first run it issues the phone its token, keeps
+    /// it in the app's data folder and starts the app's service for com.google.firebase.INSTANCE_ID_EVENT (OnTokenRefresh);
+    /// while the app runs (in front or not) it takes the pushes for its token from the FCM stand-in (the AppServer) and
+    /// hands each to the app's service for com.google.firebase.MESSAGING_EVENT (OnMessageReceived).</summary>
+    public class FirebaseApp : Java.Lang.Object
+    {
+        const string Fcm = "http://servicetig.chat-server.example/fcm/";
+        static FirebaseApp _instance;
+
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            if (_instance != null) return _instance;
+            _instance = new FirebaseApp();
+            var id = Iid.FirebaseInstanceId.Instance;
+            var file = System.IO.Path.Combine(Phone.DataDirectory, "firebase-token");
+            if (System.IO.File.Exists(file)) id.Token = System.IO.File.ReadAllText(file);
+            else
+            {
+                id.Token = Guid.NewGuid().ToString("N");
+                System.IO.File.WriteAllText(file, id.Token);
+                Start<Iid.FirebaseInstanceIdService>("com.google.firebase.INSTANCE_ID_EVENT", s => s.OnTokenRefresh());
+            }
+            Task.Run(() => Receive(id.Token));
+            return _instance;
+        }
+
+        static void Start<T>(string action, Action<T> work) where T : Android.App.Service
+        {
+            foreach (var type in Android.Content.PM.PackageManager.Instance.ComponentsFor("service", action))
+                Phone.Post(() => work((T)Activator.CreateInstance(type)));
+        }
+
+        static async Task Receive(string token)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            while (true)
+            {
+                try
+                {
+                    var text = await http.GetStringAsync(Fcm + "receive?token=" + Uri.EscapeDataString(token));
+                    foreach (var data in System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, string>>>(text))
+                        Start<Messaging.FirebaseMessagingService>("com.google.firebase.MESSAGING_EVENT", s => s.OnMessageReceived(new Messaging.RemoteMessage(data)));
+                }
+                catch (Exception) { } // the FCM server is not reachable now: ask again
+                await Task.Delay(2000);
+            }
+        }
     }
 }
 
@@ -44,7 +96,7 @@ namespace Firebase.Messaging
 
 namespace Firebase.Iid
 {
-    /// <summary>The app's Firebase instance id: none is issued without Google Play services.</summary>
+    /// <summary>The app's Firebase instance id: its token, issued by FirebaseApp.</summary>
     public class FirebaseInstanceId : Java.Lang.Object
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();

@@ -2,7 +2,10 @@
 // (POST, a body wrapped in one key named after the parameter, a reply wrapped as {"<Method>Result": ...}, as
 // 002_Elronia/src/ElroniaAPI.cs calls it) and its file hosting (GET and HEAD of the relative paths that the uploads
 // answer). Sign-in by SMS code is a plain stand-in: the code is written to the log for the person running the app.
+// Also the stand-in for Firebase Cloud Messaging (FCM): /fcm/send takes a push for a phone's token, as the chat server
+// sends it, and keeps it until that phone's Firebase stand-in (stubs/Android) takes it with /fcm/receive.
 // Listens on http://127.0.0.1:80 (APPSERVER_URL); data in APPSERVER_DATA (default /var/lib/elronia-appserver).
+using System.Collections.Concurrent;
 using System.Text;
 using System.Text.RegularExpressions;
 using AppServer;
@@ -308,6 +311,28 @@ async Task<IResult> UploadFileStream(HttpContext http)
     var fileurl = Save($"Upload/File/{phone}/{DateTime.UtcNow:yyyyMMddHHmmssfff}_{name}", body.ToArray());
     return Results.Json(new { code = 1, msg = "", fileurl });
 }
+
+// FCM: a push is {"to": token, "data": {key: text}} (FCM's legacy HTTP API); each phone takes the data of its own.
+var pushes = new ConcurrentDictionary<string, ConcurrentQueue<Dictionary<string, string>>>();
+app.MapPost("/fcm/send", async (HttpContext http) =>
+{
+    JObject push;
+    try { push = JObject.Parse(await new StreamReader(http.Request.Body, Encoding.UTF8).ReadToEndAsync()); }
+    catch (JsonException) { return Results.BadRequest(); }
+    var token = (string)push["to"];
+    if (string.IsNullOrEmpty(token) || push["data"] is not JObject data)
+        return Results.BadRequest();
+    pushes.GetOrAdd(token, _ => new ConcurrentQueue<Dictionary<string, string>>()).Enqueue(data.ToObject<Dictionary<string, string>>());
+    return Results.Json(new { success = 1, failure = 0 });
+});
+app.MapGet("/fcm/receive", (string token) =>
+{
+    var taken = new List<Dictionary<string, string>>();
+    if (pushes.TryGetValue(token, out var queue))
+        while (queue.TryDequeue(out var data))
+            taken.Add(data);
+    return Results.Json(taken);
+});
 
 var types = new FileExtensionContentTypeProvider();
 app.MapMethods("/{**path}", new[] { "GET", "HEAD" }, (string path) =>

@@ -69,6 +69,7 @@ namespace Elronia.Host
             var end = DateTime.UtcNow.AddSeconds(30);
             do host.Settle();
             while (host.FrontPage == null && DateTime.UtcNow < end);
+            host._ui.Send(_ => Firebase.FirebaseApp.InitializeApp(host._activity), null); // Play services: the token, the pushes
             return host;
         }
 

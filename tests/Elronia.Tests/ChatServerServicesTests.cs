@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Elronia.Droid;
 using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
+using Elronia.Stubs;
 using Plugin.Geolocator.Abstractions;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Elronia.Tests
@@ -80,11 +83,47 @@ namespace Elronia.Tests
             a.WaitFor("HasNetworkState", offline, nameof(NetworkState.ReceivedByServer));
             a.Call("Stop");
         }
+
+        // Firebase issues A's phone its token: the app's own service registers it with the chat server, which pushes
+        // B's message to A while A has no session; A's phone shows it as the app's notification.
+        [Fact]
+        public void TheTokenIsRegisteredAndAMessageToAUserWithNoSessionIsPushed()
+        {
+            var a = new Peer("a", typeof(ServicesUser));
+            a.Call("Install");
+            string jidA = a.Text("Start", ChatTests.NewPhone(), "pw-a");
+            a.WaitFor("IsConnected");
+            a.Call("StartFirebase");
+            a.WaitFor("IsPushRegistered");
+            a.Call("Stop");
+            a.WaitFor("HasDisconnected");
+
+            var b = Started("b", out string jidB);
+            b.Text("SendText", jidA, "hello A");
+            a.WaitFor("HasNotice", "notification: User " + Phone(jidB) + ": hello A");
+            b.Call("Stop");
+        }
     }
 
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
     public class ServicesUser : ChatUser
     {
+        readonly List<string> _notices = new List<string>();
+
+        /// <summary>The phone has the app installed (the manifest with its services); called before Start.</summary>
+        public void Install() => Forms.Init(new MainActivity(), null);
+
+        /// <summary>Firebase starts on the phone as Play services do; the phone's notices are kept.</summary>
+        public void StartFirebase()
+        {
+            PhoneHost.Notified += (kind, text) => { lock (_notices) _notices.Add(kind + ": " + text); };
+            Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
+        }
+
+        public bool IsPushRegistered() => PushNotificationManager.Instance.DidSuccessfullyRegister;
+
+        public bool HasNotice(string text) { lock (_notices) return _notices.Contains(text); }
+
         static T Answer<T>(Action<EventHandler<T>> request)
         {
             var answer = new TaskCompletionSource<T>();

@@ -12,8 +12,8 @@
 --   addresses@            the user's saved addresses
 --   mucarchive@           the group chat messages that the rooms broadcast, recorded here
 --   elroNia:iq:rooms, elroNia:iq:username, elroNia:roster, elroNia:iq:loginlogouttime, elroNia:pushName,
---   urn:xmpp:archive retrieve (with RSM), push registration, and <serverreceipt msgid='...'/> for each chat
---   message accepted.
+--   urn:xmpp:archive retrieve (with RSM), push registration and the pushes of chat messages to users with no open
+--   session (handed to the FCM stand-in, the AppServer), and <serverreceipt msgid='...'/> for each chat message accepted.
 local st = require "util.stanza";
 local jid_lib = require "util.jid";
 local usermanager = require "core.usermanager";
@@ -23,6 +23,8 @@ local filters = require "util.filters";
 local base64 = require "util.encodings".base64;
 local random = require "util.random";
 local now = require "util.time".now;
+local http = require "net.http";
+local json = require "util.json";
 
 local host = module.host;
 local muc_host = module:get_option_string("elronia_muc_host", "muc."..host);
@@ -32,6 +34,7 @@ local mail_from = module:get_option_string("elronia_mail_from", "noreply@"..host
 local nearby_radius = module:get_option_number("elronia_nearby_radius", 5000); -- metres
 local neighbour_radius = module:get_option_number("elronia_neighbour_radius", 1500); -- metres
 local qr_prefix = "QR_LOGIN_HASH";
+local fcm_url = module:get_option_string("elronia_fcm_url", "http://127.0.0.1/fcm/send"); -- the FCM stand-in (AppServer)
 
 local ns_ext = "http://"..host.."/extensions/";
 local xmlns_verifyemail = ns_ext.."verifyemail";
@@ -698,6 +701,21 @@ local function push_settings(origin, stanza)
 	return true;
 end
 module:hook("iq/self/elroNia:pushName:pushName", function (event) return push_settings(event.origin, event.stanza); end);
+
+-- A chat message kept for a user with no open session goes to the phone whose token the user registered, as FCM data:
+-- title the sender's push name (or profile name), body the text (none for a photo, file, ...: the app says "New message").
+module:hook("message/offline/handle", function (event)
+	local stanza = event.stanza;
+	local settings, sender = pushes:get(event.username), local_user(stanza.attr.from);
+	local body, subject = child_text(stanza, "body"), child_text(stanza, "subject");
+	if stanza.attr.type ~= "chat" or not body or subject == "delete" or not (sender and settings and settings.token) then return; end
+	local data = { title = (pushes:get(sender) or {}).name or profile(sender) or sender };
+	if subject == nil or subject == "chat" then data.body = body; end
+	http.request(fcm_url, { method = "POST", headers = { ["Content-Type"] = "application/json" },
+		body = json.encode({ to = settings.token, data = data }) }, function (_, code)
+		if code ~= 200 then module:log("warn", "FCM stand-in at %s answered %s", fcm_url, tostring(code)); end
+	end);
+end, 1);
 
 -- Stanzas that prosody's router refuses from clients (an iq without an id, or without exactly one child) but
 -- that the app sends: they are answered here, before the router sees them.
