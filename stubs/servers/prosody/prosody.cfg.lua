@@ -25,6 +25,7 @@ modules_enabled = {
 	"offline";  -- messages to an offline user wait for the next login
 	"smacks";   -- stream management (XEP-0198): the app asks <r/> and reads <a h=.../>
 	"ping"; "time"; "version"; "uptime"; "posix";
+	"admin_shell"; -- prosodyctl shell: the official account's commands (./official)
 }
 modules_disabled = { "s2s" }
 

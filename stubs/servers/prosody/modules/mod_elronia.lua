@@ -14,6 +14,8 @@
 --   elroNia:iq:rooms, elroNia:iq:username, elroNia:roster, elroNia:iq:loginlogouttime, elroNia:pushName,
 --   urn:xmpp:archive retrieve (with RSM), push registration and the pushes of chat messages to users with no open
 --   session (handed to the FCM stand-in, the AppServer), and <serverreceipt msgid='...'/> for each chat message accepted.
+-- And the official account's side: the account and its feed node (made when missing), and the operator's two admin
+-- shell commands, `elronia publish` (a feed item) and `elronia campaign` (a newsletter): see stubs/servers/prosody/official.
 local st = require "util.stanza";
 local jid_lib = require "util.jid";
 local usermanager = require "core.usermanager";
@@ -25,6 +27,7 @@ local random = require "util.random";
 local now = require "util.time".now;
 local http = require "net.http";
 local json = require "util.json";
+local new_id = require "util.id".medium;
 
 local host = module.host;
 local muc_host = module:get_option_string("elronia_muc_host", "muc."..host);
@@ -717,6 +720,77 @@ module:hook("message/offline/handle", function (event)
 	end);
 end, 1);
 
+-- The official account (the app's Strings.AdminNumber): it is a user like any other, so messages to it (the support chat)
+-- are kept for it; its feed is its node on the pubsub component, open to subscribers; its newsletters come from the
+-- e-mail user (Strings.EmailJidUser). The operator works through the admin shell (prosodyctl shell elronia ...).
+
+local official_jid = module:get_option_string("elronia_official_user", "85200000000").."@"..host;
+local official_node = jid_lib.node(official_jid).."-subscription-node";
+local pubsub_host = module:get_option_string("elronia_pubsub_host", "pubsub."..host);
+local email_jid = "email_chat@"..host;
+local spread_list = module:open_store("elronia_spread"); -- the whole newsletter list: address -> subscriber
+
+local function feed_service()
+	local pubsub = prosody.hosts[pubsub_host];
+	return pubsub and pubsub.modules.pubsub and pubsub.modules.pubsub.get_service();
+end
+
+local function official_side() -- the account and its node, made when missing
+	local user = jid_lib.node(official_jid);
+	if not usermanager.user_exists(user, host) then usermanager.create_user(user, base64.encode(random.bytes(18)), host); end
+	local ok, err = feed_service():create(official_node, official_jid, { access_model = "open", notification_type = "normal" });
+	if not ok and err ~= "conflict" then module:log("error", "Could not make the node %s: %s", official_node, tostring(err)); end
+end
+if feed_service() then official_side(); else module:hook_global("server-started", official_side); end
+
+local function fields(...) -- the key=value arguments of a shell command
+	local f = {};
+	for _, arg in ipairs({ ... }) do
+		local key, value = tostring(arg):match("^(%w+)=(.*)$");
+		if key then f[key:lower()] = value; end
+	end
+	return f;
+end
+
+local item_fields = { "title", "description", "titleen", "descriptionen", "titlehk", "descriptionhk", "titletw", "descriptiontw",
+	"contenturl", "imageurl", "type", "time", "jid", "nodename", "nodenameen", "nodenamehk", "nodenametw" };
+
+local shell_env = module:shared("/*/admin_shell/env");
+shell_env.elronia = {
+	-- elronia publish title=... description=... [contenturl= imageurl= type= time= nodename= and the en/hk/tw forms]
+	publish = function (_, ...)
+		local f = fields(...);
+		if not (f.title and f.description) then return false, "Give at least title=... and description=..."; end
+		f.type, f.time, f.jid = f.type or "0", f.time or ms(now()), f.jid or official_jid;
+		local id = new_id();
+		local item = st.stanza("item", { xmlns = "http://jabber.org/protocol/pubsub", id = id }):tag("item", { xmlns = ns_ext.."subscription", id = id });
+		for _, name in ipairs(item_fields) do
+			if f[name] then item:text_tag(name, f[name]); end
+		end
+		local ok, err = feed_service():publish(official_node, official_jid, id, item:up());
+		if not ok then return false, "Not published: "..tostring(err); end
+		return true, "Published item "..id.." on "..official_node;
+	end;
+	-- elronia campaign from=... subject=... content=... link=...: one message to each address on the newsletter list
+	campaign = function (_, ...)
+		local f = fields(...);
+		if not (f.from and f.subject and f.content and f.link) then return false, "Give from=... subject=... content=... link=..."; end
+		local campaign_id, count = new_id(), 0;
+		for address, subscriber in pairs(spread_list:get(nil) or {}) do
+			local username = local_user(subscriber);
+			if username then
+				module:send(st.message({ from = email_jid, to = subscriber, type = "chat", id = new_id() })
+					:text_tag("subject", "email")
+					:text_tag("body", json.encode({ user_id = username, campaign_id = campaign_id, campaign_from = f.from,
+						campaign_subject = f.subject, campaignContent = f.content, subscriber_email = address,
+						newsletterLinkUrl = f.link, home_phone = username })));
+				count = count + 1;
+			end
+		end
+		return true, "Sent campaign "..campaign_id.." to "..count.." subscriber(s)";
+	end;
+};
+
 -- Stanzas that prosody's router refuses from clients (an iq without an id, or without exactly one child) but
 -- that the app sends: they are answered here, before the router sees them.
 local function incoming(stanza, session)
@@ -743,6 +817,7 @@ local function add_filter(session) filters.add_filter(session, "stanzas/in", inc
 filters.add_filter_hook(add_filter);
 for _, session in pairs(prosody.full_sessions) do add_filter(session); end
 function module.unload()
+	shell_env.elronia = nil;
 	filters.remove_filter_hook(add_filter);
 	for _, session in pairs(prosody.full_sessions) do filters.remove_filter(session, "stanzas/in", incoming); end
 end
