@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Elronia.Droid;
 using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
 using Elronia.Stubs;
 using Plugin.CurrentActivity;
 using Plugin.Geolocator.Abstractions;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Elronia.Tests
@@ -27,8 +29,9 @@ namespace Elronia.Tests
 
         static string Phone(string jid) => jid.Split('@')[0];
 
-        // A has B as a friend and B has D: D is recommended to A through B. B shares a position close to a point and
-        // D one 111 km away: A looking for people near that point finds B and not D.
+        // A has B as a friend and B has D: D is recommended to A through B, and A not to D (an approved request makes
+        // no friend). B shares a position close to a point and D one 111 km away: A looking for people near that point
+        // finds B and not D.
         [Fact]
         public void FriendsOfFriendsAreRecommendedAndPeopleNearbyAreTheNearOnes()
         {
@@ -40,6 +43,7 @@ namespace Elronia.Tests
             Assert.True((int)b.Call("AddContact", Phone(jidD)) > 0);
             a.WaitFor("IsRecommended", jidD, jidB);
             Assert.False((bool)a.Call("IsRecommended", jidB, jidA)); // a friend already
+            Assert.False((bool)d.Call("IsRecommended", jidA, jidB)); // B approved D's request: D is not B's friend
 
             double lat = Random.Shared.Next(-60, 60) + Random.Shared.NextDouble(), lng = Random.Shared.Next(-170, 170) + Random.Shared.NextDouble();
             Assert.True((bool)b.Call("ShareLocation", lat + 0.001, lng));
@@ -100,11 +104,47 @@ namespace Elronia.Tests
 
             foreach (var peer in new[] { a, b, c }) peer.Call("Stop");
         }
+
+        // Firebase issues A's phone its token: the app's own service registers it with the chat server, which pushes
+        // B's message to A while A has no session; A's phone shows it as the app's notification.
+        [Fact]
+        public void TheTokenIsRegisteredAndAMessageToAUserWithNoSessionIsPushed()
+        {
+            var a = new Peer("a", typeof(ServicesUser));
+            a.Call("Install");
+            string jidA = a.Text("Start", ChatTests.NewPhone(), "pw-a");
+            a.WaitFor("IsConnected");
+            a.Call("StartFirebase");
+            a.WaitFor("IsPushRegistered");
+            a.Call("Stop");
+            a.WaitFor("HasDisconnected");
+
+            var b = Started("b", out string jidB);
+            b.Text("SendText", jidA, "hello A");
+            a.WaitFor("HasNotice", "notification: User " + Phone(jidB) + ": hello A");
+            b.Call("Stop");
+        }
     }
 
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
     public class ServicesUser : ChatUser
     {
+        readonly List<string> _notices = new List<string>();
+
+        /// <summary>The phone has the app installed (the manifest with its services); called before Start.</summary>
+        public void Install() => Forms.Init(new MainActivity(), null);
+
+        /// <summary>Firebase starts on the phone as Play services do; the phone's notices are kept.</summary>
+        public void StartFirebase()
+        {
+            PhoneHost.Notified += (kind, text) => { lock (_notices) _notices.Add(kind + ": " + text); };
+            Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
+        }
+
+        public bool IsPushRegistered() => PushNotificationManager.Instance.DidSuccessfullyRegister;
+
+        public bool HasNotice(string text) { lock (_notices) return _notices.Contains(text); }
+
         static T Answer<T>(Action<EventHandler<T>> request)
         {
             var answer = new TaskCompletionSource<T>();
