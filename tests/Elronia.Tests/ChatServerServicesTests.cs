@@ -1,11 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
+using Elronia.Droid.DependencyServices.EmailServices;
+using Elronia.Helpers;
+using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers;
+using Elronia.Managers.EmailManagers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
+using Elronia.Resx;
+using Elronia.ViewModels;
+using MailKit;
+using MailKit.Net.Imap;
+using MailKit.Search;
 using Plugin.Geolocator.Abstractions;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Elronia.Tests
@@ -78,6 +90,50 @@ namespace Elronia.Tests
             a.WaitFor("HasNetworkState", offline, nameof(NetworkState.ReceivedByServer));
             a.Call("Stop");
         }
+
+        // E-mail verification (J28) and colleagues (J20). A asks for a code for its address: a wrong code is refused, the
+        // code mailed to the address verifies it and puts it on the newsletter list. B signs in to a mailbox of the same
+        // domain, which verifies that address too: each finds the other among the colleagues.
+        [Fact]
+        public void VerifiedAddressesOfOneDomainAreOnTheNewsletterListAndFindEachOther()
+        {
+            var a = Started("a", out string jidA);
+            var b = Started("b", out string jidB);
+
+            var asked = DateTimeOffset.UtcNow.AddSeconds(-1);
+            a.Call("RequestVerificationCode", Alice);
+            string code = CodeMailedTo(Alice, "alicepass", asked);
+            Assert.False((bool)a.Call("EnterVerificationCode", ((int.Parse(code) + 1) % 1_000_000).ToString("D6")));
+            Assert.True((bool)a.Call("HasNotice", AppResources.Error + ", " + AppResources.TryAgain));
+            Assert.True((bool)a.Call("EnterVerificationCode", code));
+            a.WaitFor("IsOnNewsletterList");
+
+            Assert.True((bool)b.Call("SignInToMailbox", "bob@corp-mail.example", "bobpass"));
+            a.WaitFor("FindsColleague", jidB);
+            b.WaitFor("FindsColleague", jidA);
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
+        const string Alice = "alice@corp-mail.example";
+
+        // The newest verification code that the chat server mailed to the address since that time.
+        static string CodeMailedTo(string address, string password, DateTimeOffset since)
+        {
+            using var imap = new ImapClient();
+            imap.Connect("imap.corp-mail.example", 993, true);
+            imap.Authenticate(address, password);
+            imap.Inbox.Open(FolderAccess.ReadOnly);
+            for (var end = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < end; Thread.Sleep(200))
+            {
+                var mails = imap.Inbox.Search(SearchQuery.SubjectContains("Your verification code").And(SearchQuery.DeliveredAfter(since.UtcDateTime.Date)));
+                var code = mails.Select(id => imap.Inbox.GetMessage(id)).Where(m => m.Date >= since).OrderBy(m => m.Date)
+                    .Select(m => Regex.Match(m.TextBody, "code is (\\d+)").Groups[1].Value).LastOrDefault();
+                if (code != null) return code;
+                imap.Inbox.Check();
+            }
+            throw new TimeoutException("no verification code arrived");
+        }
     }
 
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
@@ -119,6 +175,47 @@ namespace Elronia.Tests
             Answer<bool>(done => App.XmppHelper.RemoveAddress(Address(lat, lng, ""), done));
 
         public string[] Addresses() => Answer<List<Location>>(App.XmppHelper.GetAddresses).Select(Describe).ToArray();
+
+        /// <summary>Saves the address on the profile and asks for its code, as the chat list's banner does.</summary>
+        public void RequestVerificationCode(string email)
+        {
+            EmailManager.Instance.SaveEmail(email);
+            EmailManager.Instance.SendVerificationEmail(email);
+        }
+
+        /// <summary>Types the code on the verification page and taps Verify; whether the address is verified then.</summary>
+        public bool EnterVerificationCode(string code)
+        {
+            var page = new SpreadEmailVerificationViewModel(App.User.Email) { VerificationEntryText = code };
+            page.HandleVerificationButtonClicked();
+            for (var end = DateTime.UtcNow.AddSeconds(20); page.IsBusy && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+            return App.ElroniaDB.GetUser().IsEmailVerified;
+        }
+
+        public bool IsOnNewsletterList() => App.User.IsEmailSyncedWithSpread;
+
+        /// <summary>Adds the mailbox on the e-mail tab's sign-in (EmailMessageManager.ExecuteAuthoUser).</summary>
+        public bool SignInToMailbox(string email, string password)
+        {
+            DependencyService.Register<IGetEmailMessage, GetEmailMessage_Droid>();
+            DependencyService.Register<IEncryptionService, Encryption_Droid>();
+            App.TabbedPageHelper = new MainTabbedPageHelper();
+            bool signedIn = EmailMessageManager.Instance.ExecuteAuthoUser(email, password, null);
+            for (var end = DateTime.UtcNow.AddSeconds(40); EmailMessageManager.Instance.IsLoadingEmails && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+            return signedIn;
+        }
+
+        /// <summary>Discover's Connect with People: whether the search lists this user.</summary>
+        public bool FindsColleague(string jid)
+        {
+            var page = new ConnectWithPeopleViewModel();
+            var answered = new ManualResetEventSlim();
+            page.UserListReceived += (s, e) => answered.Set();
+            page.NoUsersFound += (s, e) => answered.Set();
+            page.NoEmailsFound += (s, e) => answered.Set();
+            page.SearchForPeople();
+            return answered.Wait(TimeSpan.FromSeconds(20)) && page.PeopleList.Any(x => x.BareJid == jid);
+        }
 
         /// <summary>The one-to-one archive with this JID, as "sender: text" lines.</summary>
         public string[] Archive(string withJid) =>

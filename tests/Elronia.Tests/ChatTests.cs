@@ -7,6 +7,7 @@ using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Models;
+using Elronia.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -95,7 +96,26 @@ namespace Elronia.Tests
         bool _disconnected;
 
         /// <summary>A new install of the app for this phone number: its own folder and database.</summary>
-        public string Start(string phone, string password)
+        public string Start(string phone, string password) => Install(() =>
+        {
+            App.User = new User { JidUser = phone, JidBare = phone + "@" + Strings.Instance.ElroniaDomainName, DisplayName = "User " + phone };
+            App.ElroniaDB.AddUser(App.User);
+            return password;
+        });
+
+        /// <summary>A new install registered as the app does it (J1): the AppServer's SMS code gives the account and its
+        /// password, which makes the user verified; then the name is set and the chat connects.</summary>
+        public string Register(string phone) => Install(() =>
+        {
+            string number = phone.Substring(1);
+            Assert.True(new NewRegistrationViewModel("1", number).SendSmsCode().Result);
+            Assert.True(new VerifyPinCodeViewModel("1", number).VerifyPinCode(AppServerLog.SmsCodeSentTo(phone)).Result);
+            App.User.DisplayName = "User " + phone;
+            App.ElroniaDB.AddUser(App.User);
+            return App.User.GetDecryptedPassword(Strings.Instance.ElroNiaPasswordDesKey);
+        });
+
+        string Install(Func<string> signIn)
         {
             return Task.Run(() =>
             {
@@ -105,10 +125,12 @@ namespace Elronia.Tests
                 Forms.Init(new Android.App.Activity(), null);
                 DependencyService.Register<ISQLite, SQLite_Droid>();
                 DependencyService.Register<IXMPPHelper, XMPPHelper_Droid>();
+                DependencyService.Register<ICryptoHelper, CryptoHelper_Droid>();
+                DependencyService.Register<IToastNotification, ToastNotification_Droid>();
+                Screen.Show();
                 App.ElroniaDB = new ElroniaDatabase();
+                string password = signIn();
 
-                App.User = new User { JidUser = phone, JidBare = phone + "@" + Strings.Instance.ElroniaDomainName, DisplayName = "User " + phone };
-                App.ElroniaDB.AddUser(App.User);
                 App.XmppHelper = DependencyService.Get<IXMPPHelper>();
                 App.XmppHelper.MucCreated += (s, e) => { _createdRoomJid = e["from"]; _mucCreated.Set(); };
                 App.XmppHelper.Disconnected += (s, e) => _disconnected = true;
@@ -118,6 +140,24 @@ namespace Elronia.Tests
                 return App.User.JidBare;
             }).Result;
         }
+
+        /// <summary>What the user answers when the phone next asks this kind of question ("action sheet", "scan",
+        /// "pick photo").</summary>
+        public void Answer(string kind, string text) => Screen.Answers[kind] = text;
+
+        public bool HasNotice(string text) => Screen.HasNotice(text);
+
+        /// <summary>The scanner (the toolbar's Scan QR Code, or Login UWP) reads this code.</summary>
+        public void Scan(string code, bool toLogIn)
+        {
+            Answer("scan", code);
+            if (toLogIn) DeviceControlManager.Instance.ScanQRCodeLogin();
+            else DeviceControlManager.Instance.ScanQRCode();
+        }
+
+        public string EncryptedPassword() => App.User.Password;
+
+        public bool Shows(string pageName) => ((NavigationPage)Application.Current.MainPage).CurrentPage.GetType().Name == pageName;
 
         public bool IsConnected() => App.XmppHelper.GetXMPPState() == XMPPState.Connected;
 

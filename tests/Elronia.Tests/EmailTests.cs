@@ -11,6 +11,8 @@ using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers.EmailManagers;
 using Elronia.Models;
 using Elronia.Models.EmailModels;
+using Elronia.Resx;
+using Elronia.ViewModels.EmailViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -99,20 +101,8 @@ namespace Elronia.Tests
             File.WriteAllText(file, "figures of " + subject);
             var mail = new EmailMessage { To = to, Subject = subject, TextBody = "The report is attached.", AttachmentsCount = 1 };
             mail.ListEmailAttachments.Add(new EmailAttachments { FilePath = file, FileName = "report.txt" });
-            Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "alicepass"));
+            var received = Delivered(mail, password, out var user, out var inbox);
 
-            var user = new MailBoxUser { UserId = App.User.id, Username = to };
-            var inbox = new EmailFolder { FolderName = "INBOX" };
-            EmailMessage received = null;
-            for (var end = DateTime.UtcNow.AddSeconds(30); received == null && DateTime.UtcNow < end; Thread.Sleep(200))
-            {
-                var load = Mail.GetEmailsViaFolder(user, password, inbox);
-                WaitForLoading();
-                Assert.Contains(load, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
-                received = App.ElroniaDB.GetAllEmailsViaFolder(user.id, inbox.id).FirstOrDefault(m => m.Subject == subject);
-            }
-
-            Assert.NotNull(received);
             Assert.Contains(Alice, received.From);
             Assert.Contains("The report is attached.", received.MainBody);
             var attachment = App.ElroniaDB.GetEmailAttachments(received.id).Single();
@@ -121,6 +111,69 @@ namespace Elronia.Tests
             EmailCredentialsData.Instance.SaveCredentials(to, password);
             Assert.Equal(ConnectEmailSeverNote.Success, Mail.DownloadEmailAttachment(received, user, inbox, attachment));
             Assert.Equal("figures of " + subject, File.ReadAllText(attachment.FilePath));
+        }
+
+        // Alice sends the mail (as SendEmailViewModel sends it, over SMTP); the inbox of its recipient is loaded until the
+        // mail is stored; the stored mail.
+        static EmailMessage Delivered(EmailMessage mail, string password, out MailBoxUser user, out EmailFolder inbox)
+        {
+            Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "alicepass"));
+            user = new MailBoxUser { UserId = App.User.id, Username = mail.To };
+            inbox = new EmailFolder { FolderName = "INBOX" };
+            EmailMessage received = null;
+            for (var end = DateTime.UtcNow.AddSeconds(30); received == null && DateTime.UtcNow < end; Thread.Sleep(200))
+            {
+                var load = Mail.GetEmailsViaFolder(user, password, inbox);
+                WaitForLoading();
+                Assert.Contains(load, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
+                received = App.ElroniaDB.GetAllEmailsViaFolder(user.id, inbox.id).FirstOrDefault(m => m.Subject == mail.Subject);
+            }
+            Assert.NotNull(received);
+            return received;
+        }
+
+        // Searching the stored mail (J25) from the search page's tabs: the subject tab finds a mail by a word of its
+        // subject, the recipient tab does not; the sender tab finds it by its sender.
+        [Fact]
+        public void TheSearchFindsAStoredMailBySubjectOrSender()
+        {
+            NewPhone();
+            string word = Guid.NewGuid().ToString("N");
+            Delivered(new EmailMessage { To = Bob, Subject = "Minutes " + word, TextBody = "See the minutes." }, "bobpass", out var user, out var inbox);
+            CredentialViewModel.CurrentMailBoxUser = user;
+            CredentialViewModel.CurrentFolder = inbox;
+
+            string[] Found(string tab, string text)
+            {
+                SearchTabMarkVM.SearchTab = tab; // the tab's page sets it when it appears
+                new SearchEmailViewModel().SearchCommand.Execute(text);
+                var results = new SearchEmailShowViewModel();
+                results.FilterEmailMessage(results.GetTitle());
+                for (var end = DateTime.UtcNow.AddSeconds(10); results.IndicatorVisibleBinding && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+                return results.EmailSourcesBinding.Select(m => m.Subject).ToArray();
+            }
+            Assert.Equal(new[] { "Minutes " + word }, Found(AppResources.SearchEmailSubject, word.ToUpper()));
+            Assert.Empty(Found(AppResources.SearchEmailRecipient, word));
+            Assert.Contains("Minutes " + word, Found(AppResources.SearchEmailSender, "alice@"));
+        }
+
+        // The new-mail check (the app's timer and the background receiver call it) for a signed-in mailbox: a mail that came
+        // since the inbox was loaded raises a notification with its subject. The check notifies at most once in 3 s, so
+        // the phone is a Peer of its own.
+        [Fact]
+        public void TheNewMailCheckNotifiesAMailThatCame()
+        {
+            NewPhone();
+            var first = new EmailMessage { To = Bob, Subject = "First " + Guid.NewGuid().ToString("N"), TextBody = "first" };
+            Delivered(first, "bobpass", out _, out _);
+            var phone = new Peer("mail", typeof(MailUser));
+            phone.Text("Start", ChatTests.NewPhone(), "pw");
+            Assert.True((bool)phone.Call("SignInToMailbox", Bob, "bobpass"));
+
+            string subject = "News " + Guid.NewGuid().ToString("N");
+            Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(new EmailMessage { To = Bob, Subject = subject, TextBody = "news" }, Alice, "alicepass"));
+            phone.WaitFor("ChecksNewMailAndNotifies", subject);
+            phone.Call("Stop");
         }
 
         // A wrong password: the inbox login gives the app's AuthenFailed (ExecuteAuthoUser's "wrong user or password"
@@ -134,6 +187,16 @@ namespace Elronia.Tests
             Assert.Equal(ConnectEmailSeverNote.AuthenFailed, Mail.GetEmailsViaFolder(alice, "wrongpass", new EmailFolder { FolderName = "INBOX" }));
             var mail = new EmailMessage { To = Bob, Subject = "Hello", TextBody = "Hello" };
             Assert.False(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "wrongpass"));
+        }
+    }
+
+    /// <summary>A user with a mailbox signed in (ServicesUser.SignInToMailbox) whose new mail is checked.</summary>
+    public class MailUser : ServicesUser
+    {
+        public bool ChecksNewMailAndNotifies(string subject)
+        {
+            EmailMessageManager.Instance.DownloadLoggedEmailUsersNewEmail();
+            return HasNotice(subject); // only the notification shows the subject
         }
     }
 }

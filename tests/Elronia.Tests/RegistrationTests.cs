@@ -1,14 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
 using Elronia.Managers;
+using Elronia.Models.Json;
 using Elronia.Templates;
 using Elronia.ViewModels;
+using EvriRiaAppServer;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,23 +29,6 @@ namespace Elronia.Tests
             DependencyService.Register<IToastNotification, ToastNotification_Droid>();
         }
 
-        static string AppServerLog()
-        {
-            string log = Environment.GetEnvironmentVariable("APPSERVER_LOG");
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); log == null && dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "stubs", "servers")))
-                    log = Path.Combine(dir.FullName, "stubs", "servers", "log", "appserver.log");
-            return log;
-        }
-
-        static string SmsCodeSentTo(string phone)
-        {
-            using var stream = new FileStream(AppServerLog(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var codes = Regex.Matches(new StreamReader(stream).ReadToEnd(), "SMS code for " + phone + ": (\\d+)");
-            Assert.NotEmpty(codes);
-            return codes.Last().Groups[1].Value;
-        }
-
         // A new user asks for a code for country code + number, a wrong code is refused, and the code
         // sent stores the user with the server's password: the user is verified (the chat may connect).
         [Fact]
@@ -57,7 +42,7 @@ namespace Elronia.Tests
 
             string number = Random.Shared.NextInt64(2_000_000_000, 9_999_999_999).ToString();
             Assert.True(await new NewRegistrationViewModel("1", number).SendSmsCode());
-            string code = SmsCodeSentTo("1" + number);
+            string code = AppServerLog.SmsCodeSentTo("1" + number);
 
             var verification = new VerifyPinCodeViewModel("1", number);
             string wrongCode = ((int.Parse(code) + 1) % 1_000_000).ToString("D6");
@@ -74,6 +59,28 @@ namespace Elronia.Tests
             string password = App.User.GetDecryptedPassword(Strings.Instance.ElroNiaPasswordDesKey);
             Assert.False(string.IsNullOrWhiteSpace(password));
             Assert.NotEqual(stored.Password, password);
+        }
+
+        // The desktop's login (J3): it shows "token: <id>" from GetUWPLoginBarcode and asks CheckLogin until a phone allows
+        // it. A signed-in phone scans the code with Login UWP and confirms: CheckLogin then answers with that phone's user.
+        [Fact]
+        public async Task APhoneScanningTheDesktopsCodeSignsTheDesktopIn()
+        {
+            var api = new ElroniaAPI();
+            string barcode = await api.CallFunction("GetUWPLoginBarcode", "{\"getbarcode\":" + JsonConvert.SerializeObject(new getbarcode { apikey = Strings.Instance.ElroNiaApiKey }) + "}");
+            Assert.True(ScanQRLoginViewModel_UWP.IsMyQRCodeJsonData(barcode, out var code));
+            async Task<CheckLogin> CheckLogin() => JsonConvert.DeserializeObject<CheckLogin>(JsonConvert.DeserializeObject<CheckLogin_Result>(
+                await api.CallFunction("CheckLogin", "{\"barcode\":" + JsonConvert.DeserializeObject<UWPLoginQRCode_Result>(barcode) + "}")).ToString());
+            Assert.Equal("0", (await CheckLogin()).errcode);
+
+            var phone = new Peer("phone");
+            string number = ChatTests.NewPhone();
+            phone.Text("Register", number);
+            phone.Call("Scan", "token: " + code.anonymous_id, true);
+            phone.WaitFor("Shows", "LoginSuccessPage");
+            var login = await CheckLogin();
+            Assert.Equal(("1", number, phone.Text("EncryptedPassword")), (login.errcode, login.phone, login.password));
+            phone.Call("Stop");
         }
 
         // The number's length must be the country's (852: 8 digits, 86: 11, 1: 10, 886: 9); any

@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Elronia.Data;
+using Elronia.Droid.DependencyServices;
+using Elronia.Interfaces;
+using Elronia.Managers;
+using Elronia.Models;
+using Elronia.Resx;
+using Elronia.ViewModels;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Elronia.Tests
+{
+    // The contact jobs (J2, J4-J8 and the app search) with users registered at the AppServer and connected to the chat
+    // server, each on its own Peer as in ChatTests.
+    [Collection(nameof(ElroniaDatabaseTests))]
+    public class ContactTests
+    {
+        static Peer Registered(string name, out string phone)
+        {
+            var peer = new Peer(name, typeof(ContactsUser));
+            phone = ChatTests.NewPhone();
+            peer.Text("Register", phone);
+            peer.WaitFor("IsConnected");
+            return peer;
+        }
+
+        // A adds B by number on Add Friend: B is found to be an app user and is A's friend on the AppServer. Contact
+        // Info's delete removes B from A's contacts and from A's friends there. A adds a number that is nobody's yet and
+        // invites it from Contact Info: the AppServer sends the SMS with A's name.
+        [Fact]
+        public void AContactAddedByNumberIsInvitedOrDeletedFromContactInfo()
+        {
+            var a = Registered("a", out string phoneA);
+            Registered("b", out string phoneB).Call("Stop");
+
+            Assert.True((int)a.Call("AddByNumber", phoneB.Substring(1), "User " + phoneB) > 0);
+            a.WaitFor("HasContact", phoneB, "User " + phoneB + ", user");
+            a.WaitFor("IsFriend", phoneB, true);
+            a.Call("DeleteInContactInfo", phoneB);
+            Assert.True((bool)a.Call("HasContact", phoneB, null));
+            a.WaitFor("IsFriend", phoneB, false);
+
+            string phoneC = ChatTests.NewPhone();
+            Assert.True((int)a.Call("AddByNumber", phoneC.Substring(1), "Cee") > 0);
+            a.Call("InviteInContactInfo", phoneC);
+            a.WaitFor("IsInvited", phoneC);
+            Assert.Contains("SMS to " + phoneC + ": User " + phoneA + " (" + phoneA + ") invites you", AppServerLog.Text());
+            a.Call("Stop");
+        }
+
+        // My QR Code holds my number and name; A scanning B's code adds B as a contact under that name and shows B's
+        // Contact Info.
+        [Fact]
+        public void ScanningAnotherUsersQRCodeAddsThemAsAContact()
+        {
+            var a = Registered("a", out _);
+            var b = Registered("b", out string phoneB);
+            var code = JObject.Parse(b.Text("MyQRCode"));
+            Assert.Equal(phoneB, (string)code["phonenum"]);
+            Assert.Equal("User " + phoneB, (string)code["displayname"]);
+
+            a.Call("Scan", code.ToString(), false);
+            a.WaitFor("HasContact", phoneB, "User " + phoneB + ", user");
+            a.WaitFor("Shows", "ContactInfoPage");
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
+        // A new name and bio saved on My Profile, then a new avatar, show on B's Contact Info of A.
+        [Fact]
+        public void AnEditedProfileReachesAnotherUsersContactInfo()
+        {
+            var a = Registered("a", out string phoneA);
+            var b = Registered("b", out _);
+            Assert.True((int)b.Call("AddContact", phoneA) > 0);
+
+            a.Call("SaveProfile", "Anna " + phoneA, "Bio of " + phoneA);
+            b.WaitFor("ContactInfoShows", phoneA, "Anna " + phoneA, "Bio of " + phoneA, "");
+
+            string picture = Path.Combine(Path.GetTempPath(), "avatar-" + phoneA + ".png");
+            using (var bitmap = new SKBitmap(64, 64))
+            {
+                bitmap.Erase(SKColors.Teal);
+                File.WriteAllBytes(picture, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            string avatarUrl = a.Text("ChangeAvatar", picture);
+            b.WaitFor("ContactInfoShows", phoneA, "Anna " + phoneA, "Bio of " + phoneA, avatarUrl);
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
+        // The app's search finds contacts and one-to-one chats whose name (or a word of it) starts with the text typed.
+        [Fact]
+        public void SearchFindsContactsAndChatsByTheStartOfTheirNames()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ISQLite, SQLite_Droid>();
+            string home = Path.Combine(Path.GetTempPath(), "elronia-search-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            App.ElroniaDB = new ElroniaDatabase();
+            App.User = new User { JidUser = "15550000001", JidBare = "15550000001@" + Strings.Instance.ElroniaDomainName };
+            foreach (var (phone, name) in new[] { ("15550000002", "Anna Lee"), ("15550000003", "Bob Stone") })
+                App.ElroniaDB.AddElroniaContact(new ElroniaContact { MobileNumber = phone, BareJid = phone + "@" + Strings.Instance.ElroniaDomainName, DisplayName = name });
+            FriendManager.Instance.UpdateAndSortContactList(App.ElroniaDB.GetContacts());
+            var room = new ChatRoom { FriendJidBare = "15550000004@" + Strings.Instance.ElroniaDomainName, RoomName = "Leo", MyJidBare = App.User.JidBare };
+            App.ElroniaDB.AddChatRoom(room);
+            ChatManager.Instance.LoadChatRooms(true);
+
+            var search = new SearchAppViewModel();
+            string[] Found(string text)
+            {
+                search.FilterList(null, text);
+                return search.Results.Select(x => x.Title).OrderBy(x => x).ToArray();
+            }
+            Assert.Equal(new[] { "Anna Lee", "Leo" }, Found("Le"));
+            Assert.Equal(new[] { "Bob Stone" }, Found("sto"));
+            Assert.Empty(Found("nna"));
+        }
+    }
+
+    /// <summary>A ServicesUser that also works the contact pages' view models and the scanner as the pages do.</summary>
+    public class ContactsUser : ServicesUser
+    {
+        static ElroniaContact Listed(string phone) => FriendManager.Instance.ContactList.First(x => x.MobileNumber == phone);
+
+        public int AddByNumber(string number, string name) => new AddContactViewModel { PhoneNumber = number, DisplayName = name }.AddContact();
+
+        /// <summary>Whether the stored contact shows as "name, user" (or "not a user"); null: it is not a contact.</summary>
+        public bool HasContact(string phone, string shown)
+        {
+            var contact = App.ElroniaDB.GetContactByPhone(phone);
+            return (contact == null ? null : contact.DisplayName + (contact.IsElroNiaUser ? ", user" : ", not a user")) == shown;
+        }
+
+        public bool IsFriend(string phone, bool friend) => new ElroniaAPI().GetMyFriends().Result.friends.Any(x => x.phone == phone) == friend;
+
+        public void DeleteInContactInfo(string phone) => Assert.True(new ContactInfoViewModel(Listed(phone), true, false, false).HandleDeleteContact());
+
+        public void InviteInContactInfo(string phone) => new ContactInfoViewModel(Listed(phone), true, false, false).HandleInviteToElroNia();
+
+        public bool IsInvited(string phone) => App.ElroniaDB.GetContactByPhone(phone).HasBeenInvited;
+
+        public string MyQRCode() => new MyQRCodeViewModel().QRCodeJsonData;
+
+        public void SaveProfile(string name, string bio)
+        {
+            var profile = new MyProfileViewModel(false, false) { DisplayName = name, Bio = bio };
+            var saved = new ManualResetEventSlim();
+            profile.FinishedSavingProfile += (s, e) => saved.Set();
+            profile.SaveProfile();
+            Assert.True(saved.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        /// <summary>Picks the picture as the new avatar (My Profile's action sheet, then the gallery); its URL.</summary>
+        public string ChangeAvatar(string picture)
+        {
+            Answer("action sheet", AppResources.ChoosePhotos);
+            Answer("pick photo", picture);
+            Assert.True(new MyProfileViewModel(false, false).ChangeAvatar().Result);
+            return App.User.AvatarUrl;
+        }
+
+        /// <summary>Opens Contact Info of the contact (it asks for the contact's vCard) and tells whether it shows this name,
+        /// bio and avatar (none, or the picture at this URL, downloaded).</summary>
+        public bool ContactInfoShows(string phone, string name, string bio, string avatarUrl)
+        {
+            var contact = new ContactInfoViewModel(Listed(phone), true, false, false).Contact;
+            return contact.DisplayName == name && contact.Bio == bio && (avatarUrl == "" ? string.IsNullOrEmpty(contact.AvatarUrl)
+                : contact.AvatarUrl == ChatUrlManager.Instance.TryAddElroNiaDomainToImageUrl(avatarUrl) && File.Exists(contact.AvatarFilePath));
+        }
+    }
+}
