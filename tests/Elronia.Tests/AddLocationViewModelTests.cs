@@ -85,18 +85,9 @@ namespace Elronia.Tests
     /// and sees the phone's toasts.</summary>
     public class AddressUser : ChatUser
     {
-        readonly List<string> _toasts = new List<string>();
-
         public void Search(string address)
         {
-            if (Application.Current == null)
-            {
-                CrossCurrentActivity.Current.Init(new Android.App.Activity(), null); // as MainActivity does; toasts need it
-                PhoneHost.Notified += (kind, text) => { lock (_toasts) if (kind == "toast") _toasts.Add(text); };
-                App.User.CountryCode = "852";
-                Application.Current = new Application { MainPage = new NavigationPage(new ContentPage()) };
-                Application.Current.Resources["ButtonStyle"] = new Style(typeof(Button));
-            }
+            App.User.CountryCode = "852";
             var page = new AddLocationPage();
             Application.Current.MainPage.Navigation.PushAsync(page).Wait();
             var viewModel = (AddLocationViewModel)page.BindingContext;
@@ -105,7 +96,7 @@ namespace Elronia.Tests
             viewModel.HandleSubmitButtonClicked();
         }
 
-        public bool HasToast(string text) { lock (_toasts) return _toasts.Remove(text); }
+        public bool HasToast(string text) => Screen.HasNotice("toast: " + text);
 
         public bool HasAddress(string name) => LocationManager.Instance.Locations.Any(x => x.BaiduName == name);
 

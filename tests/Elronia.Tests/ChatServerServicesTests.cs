@@ -184,21 +184,13 @@ namespace Elronia.Tests
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
     public class ServicesUser : ChatUser
     {
-        readonly List<string> _notices = new List<string>();
-
         /// <summary>The phone has the app installed (the manifest with its services); called before Start.</summary>
         public void Install() => Forms.Init(new MainActivity(), null);
 
-        /// <summary>Firebase starts on the phone as Play services do; the phone's notices are kept.</summary>
-        public void StartFirebase()
-        {
-            PhoneHost.Notified += (kind, text) => { lock (_notices) _notices.Add(kind + ": " + text); };
-            Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
-        }
+        /// <summary>Firebase starts on the phone as Play services do.</summary>
+        public void StartFirebase() => Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
 
         public bool IsPushRegistered() => PushNotificationManager.Instance.DidSuccessfullyRegister;
-
-        public bool HasNotice(string text) { lock (_notices) return _notices.Contains(text); }
 
         static T Answer<T>(Action<EventHandler<T>> request)
         {
