@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Elronia.Droid;
@@ -7,6 +9,7 @@ using Elronia.Managers;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
 using Elronia.Stubs;
+using Elronia.ViewModels;
 using Plugin.CurrentActivity;
 using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms;
@@ -28,6 +31,17 @@ namespace Elronia.Tests
         }
 
         static string Phone(string jid) => jid.Split('@')[0];
+
+        // The operator's command stubs/servers/prosody/official (prosody's admin shell: it runs as root).
+        static void Official(params string[] args)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "servers"))) dir = dir.Parent;
+            var start = new ProcessStartInfo(Path.Combine(dir.FullName, "stubs", "servers", "prosody", "official")) { RedirectStandardOutput = true };
+            foreach (var arg in args) start.ArgumentList.Add(arg);
+            using var official = Process.Start(start);
+            Assert.StartsWith("OK:", official.StandardOutput.ReadToEnd());
+        }
 
         // A has B as a friend and B has D: D is recommended to A through B, and A not to D (an approved request makes
         // no friend). B shares a position close to a point and D one 111 km away: A looking for people near that point
@@ -124,6 +138,26 @@ namespace Elronia.Tests
             a.WaitFor("HasNotice", "notification: User " + Phone(jidB) + ": hello A");
             b.Call("Stop");
         }
+
+        // A new user subscribes to the official account's feed: an item the official account publishes reaches its
+        // Subscription room. Its address, confirmed as its own, goes on the newsletter list: the campaign the official
+        // account sends reaches its "E-mail" room.
+        [Fact]
+        public void TheOfficialAccountsFeedItemAndCampaignReachTheUser()
+        {
+            var a = Started("a", out string jidA);
+            string title = "News for " + Phone(jidA), address = "n" + Phone(jidA) + "@corp-mail.example";
+            a.WaitFor("IsSubscribedToTheOfficialFeed");
+            Official("publish", "title=" + title, "description=What is new.");
+            a.WaitFor("HasFeedItem", title, "What is new.");
+
+            a.Call("SubscribeToNewsletters", address);
+            a.WaitFor("IsOnTheNewsletterList");
+            Official("campaign", "from=ElroNia Team", "subject=" + title, "content=Spring news.", "link=https://chat-server.example/news");
+            a.WaitFor("HasNewsletter", title, address);
+            a.Call("UnsubscribeFromNewsletters", address); // later runs' campaigns need not reach it
+            a.Call("Stop");
+        }
     }
 
     /// <summary>A ChatUser that also calls the chat server's services as the app's pages do, and waits for the answer.</summary>
@@ -152,6 +186,34 @@ namespace Elronia.Tests
             if (!answer.Task.Wait(TimeSpan.FromSeconds(20)))
                 throw new TimeoutException("no answer from the server");
             return answer.Task.Result;
+        }
+
+        public bool IsSubscribedToTheOfficialFeed() => App.User.IsSubscribedToAdmin;
+
+        /// <summary>The Subscription room (the official account's feed) holds this item.</summary>
+        public bool HasFeedItem(string title, string description)
+        {
+            var room = App.ElroniaDB.GetOfficialChatRoom((int)ChatRoomType.Subscription);
+            return room != null && App.ElroniaDB.GetPubSubNodeItemsByChatRoomId(room.id).Any(x => x.LocalTitle == title && x.LocalDescription == description);
+        }
+
+        /// <summary>The address is confirmed as the user's (a mailbox it logged in to) and synced with the newsletter list.</summary>
+        public void SubscribeToNewsletters(string address)
+        {
+            App.XmppHelper.SaveConfirmedEmailAddress(address, null);
+            EmailManager.Instance.SyncEmailWithSpread(address);
+        }
+
+        public bool IsOnTheNewsletterList() => App.User.IsEmailSyncedWithSpread;
+
+        public void UnsubscribeFromNewsletters(string address) => App.XmppHelper.RemoveEmailFromElroNiaSpreadSubscription(address, null);
+
+        /// <summary>The "E-mail" room, as its page lists it, shows this campaign sent to this address.</summary>
+        public bool HasNewsletter(string subject, string address)
+        {
+            var list = new SpreadEmailListViewModel(OfficialAccountsManager.Instance.GetEmailChatRoom());
+            list.LoadEmails();
+            return list.EmailCollection.Any(x => x.EmailResult.campaign_subject == subject && x.EmailResult.subscriber_email == address);
         }
 
         public int AddContact(string phone) => FriendManager.Instance.AddContact(phone, "", "", false, true, "", false);

@@ -2,9 +2,14 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
+using Elronia.Data;
+using Elronia.Droid.DependencyServices;
 using Elronia.Helpers;
 using Elronia.Host;
+using Elronia.Interfaces;
+using Elronia.Models;
 using Elronia.Resx;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Elronia.Tests
@@ -41,6 +46,49 @@ namespace Elronia.Tests
                 Assert.Equal("NewRegistrationPage", host.GetProperty(nameof(AndroidHost.FrontPage)).GetValue(phone).GetType().Name);
                 Assert.Contains(AppResources.RegistrationPageTitle, (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null));
                 Assert.True(File.Exists(Path.Combine(data, "Elronia.db3")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+            }
+        }
+
+        // Settings on a Xiaomi phone (where it offers Log Out) of a user with a chat: Clear Data takes the chat away and
+        // keeps the user and the app's own rooms; Log Out shows registration, and so does the next start.
+        [Fact]
+        public void SettingsClearsTheChatsAndLogsOut()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elronia-host-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", data);
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ISQLite, SQLite_Droid>();
+            var db = new ElroniaDatabase();
+            string me = "12025550123@" + Strings.Instance.ElroniaDomainName;
+            db.AddUser(new User { JidUser = "12025550123", JidBare = me, CountryCode = "1", DisplayName = "Mia Chan" });
+            int room = db.AddChatRoom(new ChatRoom { FriendJidBare = "anna@" + Strings.Instance.ElroniaDomainName, RoomName = "Anna Lee", MyJidBare = me });
+            db.AddMessage(new ChatMessage { ChatRoomId = room, Message = "hello", XmppMessageId = "m1", TimeStamp = "1700000000000", Subject = string.Empty });
+            Elronia.Stubs.PhoneHost.SetPermission("Contacts", true); // granted when the user registered
+            var host = LoadHost();
+            AssemblyLoadContext.GetLoadContext(host.Assembly).LoadFromAssemblyName(new AssemblyName("Android")).GetType("Android.OS.Build").GetProperty("Manufacturer").SetValue(null, "Xiaomi");
+            try
+            {
+                var phone = host.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data });
+                string Run(params string[] lines)
+                {
+                    foreach (var line in lines) host.GetMethod(nameof(AndroidHost.Run)).Invoke(phone, new object[] { line });
+                    return (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null);
+                }
+                Assert.Contains("Anna Lee", Run());
+
+                string chats = Run("tap " + AppResources.MePageTitle, "tap " + AppResources.Settings, "tap " + AppResources.ClearData, "answer " + AppResources.Yes, "back", "tap " + AppResources.ChatHistoryPageTitle);
+                Assert.DoesNotContain("Anna Lee", chats);
+                Assert.Contains(AppResources.GroupChatHistory, chats);
+
+                Run("tap " + AppResources.MePageTitle, "tap " + AppResources.Settings, "tap " + AppResources.Logout, "answer " + AppResources.Confirm);
+                string Front(Type host, object phone) => host.GetProperty(nameof(AndroidHost.FrontPage)).GetValue(phone).GetType().Name;
+                Assert.Equal("NewRegistrationPage", Front(host, phone));
+                var again = LoadHost();
+                Assert.Equal("NewRegistrationPage", Front(again, again.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data })));
             }
             finally
             {
