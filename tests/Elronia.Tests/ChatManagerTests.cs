@@ -6,6 +6,7 @@ using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Models;
+using Elronia.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -106,6 +107,26 @@ namespace Elronia.Tests
             chats.OnReceiptReceived(Anna, sent.XmppMessageId);
             chats.OnServerReceiptReceived(sent.XmppMessageId);
             Assert.Equal(NetworkState.ReceivedByUser, App.ElroniaDB.GetChatMessageByXmppMessageId(sent.XmppMessageId).NetworkState);
+        }
+
+        // Settings' switch hides the e-mail room and shows it again, as SettingsPage calls ChatManager: the choice is
+        // kept, for the switch when Settings opens again and for the chat list when the app starts again.
+        [Fact]
+        public void ASystemRoomHiddenInSettingsStaysHiddenUntilShownAgain()
+        {
+            var chats = ChatManager.Instance;
+            App.ElroniaDB.AddChatRoom(OfficialAccountsManager.Instance.GetEmailChatRoom());
+            chats.LoadChatRooms(true);
+
+            chats.HideChatRoom(OfficialAccountsManager.Instance.GetEmailChatRoom());
+            Assert.False(new SettingsViewModel().ShowEmailChatRoomSetting);
+            chats.LoadChatRooms(true);
+            Assert.DoesNotContain(chats.ChatRooms, x => x.Type == ChatRoomType.Email);
+
+            chats.ShowChatRoom(OfficialAccountsManager.Instance.GetEmailChatRoom());
+            Assert.True(new SettingsViewModel().ShowEmailChatRoomSetting);
+            chats.LoadChatRooms(true);
+            Assert.Contains(chats.ChatRooms, x => x.Type == ChatRoomType.Email);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Elronia.Data;
@@ -7,6 +9,8 @@ using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Models;
+using Elronia.ViewModels;
+using Elronia.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -49,6 +53,36 @@ namespace Elronia.Tests
             b.WaitFor("HasRoom", roomJid);
             string groupId = a.Text("SendText", roomJid, "hello team");
             b.WaitFor("HasMessage", groupId, roomJid, "hello team");
+
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
+        // The owner gives the group a new name and photo (as the edit page saves them): a member who opens the group gets
+        // both. The owner adds a member on the member picker, leaves it and deletes the group: creating another group on
+        // the picker brings the deleted one nowhere back.
+        [Fact]
+        public void AGroupsNewNameAndPhotoReachItsMemberAndADeletedGroupStaysDeleted()
+        {
+            var a = new Peer("owner", typeof(GroupUser));
+            var b = new Peer("member", typeof(GroupUser));
+            a.Text("Start", NewPhone(), "pw-a");
+            string jidB = b.Text("Start", NewPhone(), "pw-b");
+            a.WaitFor("IsConnected");
+            b.WaitFor("IsConnected");
+
+            string roomJid = a.Text("CreateGroup", "Team", jidB);
+            b.WaitFor("HasRoom", roomJid);
+            string imageUrl = a.Text("Rename", roomJid, "Lunch Crew");
+            b.Call("Open", roomJid);
+            b.WaitFor("HasNameAndPhoto", roomJid, "Lunch Crew", imageUrl);
+
+            a.Call("Open", roomJid);
+            a.Call("PickMembers", jidB, roomJid);
+            a.Call("DeleteGroup", roomJid);
+            a.Call("PickMembers", jidB, null);
+            a.WaitFor("HasRoomOtherThan", roomJid);
+            Assert.False((bool)a.Call("HasRoom", roomJid));
 
             a.Call("Stop");
             b.Call("Stop");
@@ -167,5 +201,58 @@ namespace Elronia.Tests
         public void Stop() => App.XmppHelper.Disconnect();
 
         public void Resume() => App.XmppHelper.SendEmptyMessage(); // what App does on resume
+    }
+
+    /// <summary>
+    /// A ChatUser on the group screens: the member picker (SelectGroupMembersPage) shown and left as the phone does,
+    /// the group's name and photo saved as EditGroupViewModel saves them, and the group opened as its chat page opens it.
+    /// </summary>
+    public class GroupUser : ChatUser
+    {
+        public void Open(string roomJid) => ChatManager.Instance.CurrentChatRoom = App.ElroniaDB.GetChatRoomByJidBare(roomJid);
+
+        /// <summary>On the picker, picks the member and taps Invite (a room given) or Create; leaves it once that is done.</summary>
+        public void PickMembers(string memberJidBare, string roomJid)
+        {
+            if (Application.Current == null)
+            {
+                Application.Current = new Application { MainPage = new NavigationPage(new ContentPage()) };
+                Application.Current.Resources["SeparatorColor"] = Color.Gray;
+            }
+            var member = new ElroniaContact { BareJid = memberJidBare, MobileNumber = memberJidBare.Split('@')[0], DisplayName = "Member", IsNotElroniaUser = false };
+            var page = new SelectGroupMembersPage(new List<ElroniaContact> { member }, roomJid != null, roomJid, "Team") { IsPlatformEnabled = true };
+            Application.Current.MainPage.Navigation.PushAsync(page).Wait();
+            page.SendAppearing();
+            var picker = (SelectGroupMembersViewModel)page.BindingContext;
+            picker.SelectContact(member, true);
+            picker.NextButtonCommand.Execute(null);
+            if (roomJid == null)
+                for (var end = DateTime.UtcNow.AddSeconds(20); Application.Current.MainPage.Navigation.NavigationStack.Contains(page) && DateTime.UtcNow < end; Thread.Sleep(100)) { }
+            page.SendDisappearing();
+        }
+
+        public void DeleteGroup(string roomJid)
+        {
+            GroupChatManager.Instance.DeleteChatRoom(App.ElroniaDB.GetChatRoomByJidBare(roomJid));
+            for (var end = DateTime.UtcNow.AddSeconds(20); HasRoom(roomJid) && DateTime.UtcNow < end; Thread.Sleep(100)) { }
+        }
+
+        public bool HasRoomOtherThan(string roomJid) => App.ElroniaDB.GetChatRooms().Any(x => x.IsGroupChat && x.FriendJidBare != roomJid);
+
+        /// <summary>Uploads a photo and saves it with the name on the server; returns the photo's URL.</summary>
+        public string Rename(string roomJid, string name)
+        {
+            string timeStamp = TimeStampManager.Instance.GetCurrentTimeStamp();
+            string imageUrl = new ElroniaAPI().UploadImage(1, 30, timeStamp, timeStamp, Convert.ToBase64String(new byte[] { 1, 2, 3 }), false).Result[1];
+            var saved = new TaskCompletionSource<bool>();
+            App.XmppHelper.MUC_UpdateRoomName(roomJid, imageUrl, name, (s, e) => saved.TrySetResult(e));
+            return saved.Task.Wait(TimeSpan.FromSeconds(20)) && saved.Task.Result ? imageUrl : null;
+        }
+
+        public bool HasNameAndPhoto(string roomJid, string name, string imageUrl)
+        {
+            var room = App.ElroniaDB.GetChatRoomByJidBare(roomJid);
+            return room.RoomName == name && room.RoomImageUrl == imageUrl && File.Exists(room.RoomImageFilePath);
+        }
     }
 }

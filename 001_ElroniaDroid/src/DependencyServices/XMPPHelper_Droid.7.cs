@@ -66,7 +66,7 @@ namespace Elronia.Droid.DependencyServices
 
                             if (!string.IsNullOrWhiteSpace(rosterItem.Jid.User) && rosterItem.Jid.User.Length >= 7
                                 && !string.IsNullOrWhiteSpace(rosterItem.Jid.Bare)
-                                && rosterItem.Jid.Bare.EndsWith("chat-service.example")
+                                && rosterItem.Jid.Bare.EndsWith(Strings.Instance.ElroniaDomainName)
                                 && FriendManager.Instance.ContactList.Where(x => x.BareJid == rosterItem.Jid).FirstOrDefault() == null)
                             {
                                 // This contact is not available in the contact list

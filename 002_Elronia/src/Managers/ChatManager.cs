@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Interfaces.PushNotification;
 using Newtonsoft.Json;
 using Elronia.Helpers;
 using Elronia.Interfaces;
@@ -267,12 +266,13 @@ namespace Elronia.Managers
         }
 
         /// <summary>
-        /// Shows a room that Settings switched back on.
+        /// Shows a room that Settings switched back on, and keeps that choice.
         /// </summary>
         public void ShowChatRoom(ChatRoom chatRoom)
         {
             try
             {
+                SetChatRoomShown(chatRoom, true);
                 if (chatRoom != null && IndexOfChatRoom(chatRoom) < 0)
                 {
                     ChatRooms.Insert(SortedIndexOf(chatRoom), chatRoom);
@@ -285,12 +285,14 @@ namespace Elronia.Managers
         }
 
         /// <summary>
-        /// Takes a room out of the chat history without deleting it.
+        /// Takes a room out of the chat history without deleting it; a room that Settings
+        /// shows or hides stays hidden.
         /// </summary>
         public void HideChatRoom(ChatRoom chatRoom)
         {
             try
             {
+                SetChatRoomShown(chatRoom, false);
                 int index = chatRoom == null ? -1 : IndexOfChatRoom(chatRoom);
                 if (index >= 0)
                 {
@@ -933,7 +935,6 @@ namespace Elronia.Managers
                 if (shouldCountAsUnread)
                 {
                     App.TabbedPageHelper?.UpdateBadgeCount(new Tuple<int, int>(0, 1));
-                    DependencyService.Get<IPushNotification>()?.IncrementBadgeCount();
                     DeviceControlManager.Instance.Vibrate(300);
                     if (!App.IsAppInForeground || _currentChatRoom == null)
                     {
@@ -1103,6 +1104,21 @@ namespace Elronia.Managers
                     return Helpers.Settings.ShowGroupChatHistoryChatRoomSetting;
                 default:
                     return true;
+            }
+        }
+
+        /// <summary>
+        /// Keeps Settings' choice for the rooms that IsChatRoomShown asks about.
+        /// </summary>
+        void SetChatRoomShown(ChatRoom chatRoom, bool isShown)
+        {
+            switch (chatRoom?.Type)
+            {
+                case ChatRoomType.Email: Helpers.Settings.ShowEmailChatRoomSetting = isShown; break;
+                case ChatRoomType.ElroNiaInfo: Helpers.Settings.ShowElroniaInfoChatRoomSetting = isShown; break;
+                case ChatRoomType.HuaweiProtectedAppInfo: Helpers.Settings.ShowHuaweiProtectedAppChatRoomSetting = isShown; break;
+                case ChatRoomType.XiaoMiStartUpAppInfo: Helpers.Settings.ShowXiaoMiStartUpAppChatRoomSetting = isShown; break;
+                case ChatRoomType.GroupChatHistory: Helpers.Settings.ShowGroupChatHistoryChatRoomSetting = isShown; break;
             }
         }
 

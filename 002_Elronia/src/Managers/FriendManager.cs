@@ -167,6 +167,8 @@ namespace Elronia.Managers
                     }
                 }
 
+                // Presence is kept on the listed contacts only: the ones read again keep it.
+                sortedContacts.ForEach(x => x.IsOnline |= ContactList.Any(c => c.IsOnline && c.BareJid == x.BareJid));
                 ContactList = new ObservableCollection<ElroniaContact>(sortedContacts);
                 ContactCount = sortedContacts.Count;
             }

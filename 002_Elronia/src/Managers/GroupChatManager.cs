@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Geolocator.Abstractions;
+using Elronia.Interfaces;
 using Elronia.Models;
 using Elronia.Models.EventArgs;
 using Elronia.Resx;
@@ -217,8 +218,8 @@ namespace Elronia.Managers
                             {
                                 Id = 0,
                                 RoomJid = roomJid,
-                                RoomName = room.Length > 1 ? room[1] : roomJid.Split('@')[0],
-                                RoomCreationDate = GetRoomCreationTimeStamp(roomJid)
+                                RoomName = (room.Length > 1 ? room[1] : roomJid.Split('@')[0]).Split(Strings.Instance.XmppGroupInfoSeparator[0])[0],
+                                RoomCreationDate = TimeStampManager.Instance.GetFormattedTime(GetRoomCreationTimeStamp(roomJid), true)
                             };
                             App.ElroniaDB.AddPreviousGroupChat(previousGroupChat);
 
@@ -361,7 +362,7 @@ namespace Elronia.Managers
 
         /// <summary>
         /// ChatManager tells which room's chat page opened (or null when it closed); a group
-        /// room's members are loaded.
+        /// room's members, name and image are loaded.
         /// </summary>
         internal void OnCurrentChatRoomChanged(ChatRoom chatRoom)
         {
@@ -369,6 +370,7 @@ namespace Elronia.Managers
             {
                 CurrentChatRoom = chatRoom;
                 LoadCurrentGroupChatMembers();
+                App.XmppHelper?.MUC_RequestRoomInformation(chatRoom.FriendJidBare, (s, roomName) => UpdateRoomNameAndImage(chatRoom, roomName));
             }
             else if (chatRoom != null)
             {
@@ -460,6 +462,25 @@ namespace Elronia.Managers
                 }
                 member.id = App.ElroniaDB.AddGroupChatMember(member);
             }
+        }
+
+        /// <summary>
+        /// The room's name on the server is "name;image url" once its owner edited it
+        /// (MUC_UpdateRoomName): the room takes both, and a new image is downloaded.
+        /// </summary>
+        void UpdateRoomNameAndImage(ChatRoom chatRoom, string roomName)
+        {
+            string[] nameAndImageUrl = roomName.Split(Strings.Instance.XmppGroupInfoSeparator[0]);
+            string imageUrl = nameAndImageUrl.Length > 1 && nameAndImageUrl[1] != string.Empty ? ChatUrlManager.Instance.TryAddElroNiaDomainToImageUrl(nameAndImageUrl[1]) : chatRoom.RoomImageUrl;
+            string imageFilePath = imageUrl == chatRoom.RoomImageUrl ? chatRoom.RoomImageFilePath : DependencyService.Get<IImageManager>().SaveUrlImage(imageUrl);
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                chatRoom.RoomName = nameAndImageUrl[0];
+                chatRoom.RoomImageUrl = imageUrl;
+                chatRoom.RoomImageFilePath = imageFilePath;
+                App.ElroniaDB.AddChatRoom(chatRoom);
+                ChatManager.Instance.UpdateChatRoom(chatRoom, false, true, false);
+            });
         }
 
         Task<bool> UpdatePeopleNearbyLocation(Position position)

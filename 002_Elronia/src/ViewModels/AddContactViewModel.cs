@@ -89,7 +89,7 @@ namespace Elronia.ViewModels
         /// </summary>
         public int AddContact()
         {
-            return FriendManager.Instance.AddContact(FullPhoneNumber, (DisplayName ?? string.Empty).Trim(), string.Empty, true, true, string.Empty, true);
+            return FriendManager.Instance.AddContact(FullPhoneNumber, (DisplayName ?? string.Empty).Trim(), (DisplayName ?? string.Empty).Trim(), true, true, string.Empty, true);
         }
 
         /// <summary>Opens the contact that has this number (just added or added before).</summary>

@@ -457,7 +457,7 @@ namespace Elronia.ViewModels
                 CompressVideoResult result = await videoManager.CompressVideo(path);
                 if (result == null || result.Video == null)
                 {
-                    DeviceControlManager.Instance.ShowToast(String.Format(AppResources.FileSizeTooBigError, (int)FileHelper.MAX_SEND_VIDEO_SIZE_MB), 4);
+                    DeviceControlManager.Instance.ShowToast(result?.Code == -2 ? AppResources.FileTypeNotSupportedError : String.Format(AppResources.FileSizeTooBigError, (int)FileHelper.MAX_SEND_VIDEO_SIZE_MB), 4);
                     return;
                 }
 

@@ -361,6 +361,7 @@ namespace Elronia.ViewModels
 
 					IsFriend = true;
 					UpdateActionSection?.Invoke(this, null);
+					DoubleCheckElroNiaUserStatus();
 					didSucceed = true;
 				}
 

@@ -122,24 +122,22 @@ namespace Elronia.ViewModels
         }
 
         /// <summary>
-        /// Adds to the bound collection on the UI thread. Each call appends, so running it twice
+        /// Adds to the bound collection at once (the callers run on the UI thread, and the page
+        /// reads the list right after the constructor). Each call appends, so running it twice
         /// lists every contact twice.
         /// </summary>
         private void AddNonElroniaUsersToList()
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            try
             {
-                try
+                foreach (ElroniaContact contact in FriendManager.Instance.GetNonElroNiaUsers())
                 {
-                    foreach (ElroniaContact contact in FriendManager.Instance.GetNonElroNiaUsers())
-                    {
-                        ContactList.Add(new InviteModelTemplate { Contact = contact, IsSelected = false });
-                    }
+                    ContactList.Add(new InviteModelTemplate { Contact = contact, IsSelected = false });
                 }
-                catch (Exception ex)
-                {
-                }
-            });
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         /// <summary>

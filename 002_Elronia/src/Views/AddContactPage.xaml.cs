@@ -149,11 +149,10 @@ namespace Elronia.Views
                 _addContactViewModel.IsBusy = true;
 
                 int result = _addContactViewModel.AddContact();
-                // Any non-negative result counts as success: toast, close this page, then open the
-                // contact.
+                // Any non-negative result counts as success: close this page, then open the contact
+                // (the result message below shows the toast).
                 if (result >= 0)
                 {
-                    DeviceControlManager.Instance.ShowToast(AppResources.SuccessfullyAddedFriend, 2);
                     await Application.Current.MainPage.Navigation.PopAsync();
                     _addContactViewModel.ShowContactInfoPage();
                 }

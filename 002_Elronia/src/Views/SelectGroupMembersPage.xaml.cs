@@ -67,6 +67,12 @@ namespace Elronia.Views
             base.OnAppearing();
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _selectGroupMembersViewModel.RemoveEventHandlers();
+        }
+
         /// <summary>
         /// The casts assume the sender is a CheckBox bound to an InviteModelTemplate. Any failure
         /// is logged and the selection is left unchanged.
