@@ -88,6 +88,37 @@ namespace Elronia.Tests
             b.Call("Stop");
         }
 
+        // A member leaves the group (its info page's Leave) and rejoins it from Group Chat History: the group's messages
+        // reach the member again. The owner removes the member (Remove on the member's cell, confirmed): the owner's member
+        // list and the member's chat history no longer hold the other.
+        [Fact]
+        public void AMemberRejoinsFromGroupChatHistoryAndTheOwnerRemovesTheMember()
+        {
+            var a = new Peer("owner", typeof(GroupUser));
+            var b = new Peer("member", typeof(GroupUser));
+            string jidA = a.Text("Start", NewPhone(), "pw-a"), jidB = b.Text("Start", NewPhone(), "pw-b");
+            a.WaitFor("IsConnected");
+            b.WaitFor("IsConnected");
+            string roomJid = a.Text("CreateGroup", "Team", jidB);
+            b.WaitFor("HasRoom", roomJid);
+
+            b.Call("Leave", roomJid);
+            b.WaitFor("HasNoRoom", roomJid);
+            b.Call("Rejoin", roomJid);
+            b.WaitFor("HasRoom", roomJid);
+            string id = a.Text("SendText", roomJid, "welcome back");
+            b.WaitFor("HasMessage", id, roomJid, "welcome back");
+
+            a.Call("Open", roomJid);
+            a.WaitFor("HasMembers", jidA + " " + jidB);
+            a.Call("Remove", jidB);
+            a.WaitFor("HasMembers", jidA);
+            b.WaitFor("HasNoRoom", roomJid);
+
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
         // A connection closed while the app slept opens again on resume. The app installed again does not know that
         // its account exists: registering finds it, and the user is logged in to it. With a wrong password the login
         // fails and the user stays disconnected.
@@ -277,6 +308,30 @@ namespace Elronia.Tests
         }
 
         public bool HasRoomOtherThan(string roomJid) => App.ElroniaDB.GetChatRooms().Any(x => x.IsGroupChat && x.FriendJidBare != roomJid);
+
+        public bool HasNoRoom(string roomJid) => !HasRoom(roomJid);
+
+        /// <summary>The open group's member list (its info page's cells): exactly these JIDs, given with spaces between.</summary>
+        public bool HasMembers(string jidsBare) => GroupChatManager.Instance.CurrentGroupChatMembers.Select(x => x.Jid).ToHashSet().SetEquals(jidsBare.Split(' '));
+
+        /// <summary>Remove on the member's cell of the open group's info page, confirmed (as GroupChatInfoPage's HandleOptionTapped).</summary>
+        public void Remove(string memberJidBare) => GroupChatManager.Instance.RemoveFromRoom(GroupChatManager.Instance.CurrentGroupChatMembers.First(x => x.Jid == memberJidBare));
+
+        /// <summary>Leave on the group's info page, confirmed.</summary>
+        public void Leave(string roomJid) => GroupChatManager.Instance.LeaveChatRoom(App.ElroniaDB.GetChatRoomByJidBare(roomJid));
+
+        /// <summary>Chat History's Group Chat History: once its list shows the group, taps its row and picks Rejoin Group Chat.</summary>
+        public void Rejoin(string roomJid)
+        {
+            var page = new ViewPreviousGroupChatsPage();
+            Application.Current.MainPage.Navigation.PushAsync(page).Wait();
+            var groups = ((ViewPreviousGroupChatsViewModel)page.BindingContext).JoinableGroupChats;
+            for (var end = DateTime.UtcNow.AddSeconds(20); !groups.Any(x => x.RoomJid == roomJid) && DateTime.UtcNow < end; Thread.Sleep(100)) { }
+            int row = groups.IndexOf(groups.First(x => x.RoomJid == roomJid));
+            var list = (ListView)((StackLayout)page.Content).Children[0];
+            Answer("action sheet", Resx.AppResources.RejoinGroupChat);
+            list.NotifyRowTapped(row, list.TemplatedItems[row]);
+        }
 
         /// <summary>Uploads a photo and saves it with the name on the server; returns the photo's URL.</summary>
         public string Rename(string roomJid, string name)

@@ -70,18 +70,17 @@ namespace Elronia.Droid.DependencyServices
 		}
 
 		/// <summary>
-		/// Deletes the local chat room when the presence item names us as its nick with affiliation
-		/// "none". Any other affiliation, a missing item or an unknown room leaves local state
-		/// untouched. Errors are logged, never rethrown.
+		/// Deletes the local chat room when the presence's MUC user item has affiliation "none"
+		/// (the caller checked that the presence is our own nick's). Any other affiliation, a
+		/// missing item or an unknown room leaves local state untouched. Errors are logged, never
+		/// rethrown.
 		/// </summary>
 		void CheckIfWeWereRemovedFromGroupChat(PresenceEventArgs e)
         {
             try
             {
-                // Reads only the first child of the first extension element. An item placed
-                // anywhere else is not seen.
-                var element = e.Presence.FirstXmppXElement.FirstElement;
-                if (element?.Attribute("nick")?.Value == App.User.JidUser)
+                var element = e.Presence.MucUser?.Element(XName.Get("item", "http://jabber.org/protocol/muc#user"));
+                if (element != null)
                 {
                     if (element?.Attribute("affiliation")?.Value == "none")
                     {
