@@ -34,17 +34,26 @@ namespace Elronia.Tests
 
         static Type LoadHost() => new PhoneContext().LoadFromAssemblyPath(typeof(AndroidHost).Assembly.Location).GetType(typeof(AndroidHost).FullName);
 
+        static string NewDataFolder() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elronia-host-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        static object Start(Type host, string data) => host.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data });
+
+        static string Show(Type host, object phone) => (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null);
+
+        static string Front(Type host, object phone) => host.GetProperty(nameof(AndroidHost.FrontPage)).GetValue(phone).GetType().Name;
+
         [Fact]
         public void AFreshDataFolderStartsOnTheRegistrationPage()
         {
-            var data = Path.Combine(Path.GetTempPath(), "elronia-host-" + Guid.NewGuid().ToString("N"));
+            var data = NewDataFolder();
             var host = LoadHost();
             try
             {
-                var phone = host.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data });
+                var phone = Start(host, data);
 
-                Assert.Equal("NewRegistrationPage", host.GetProperty(nameof(AndroidHost.FrontPage)).GetValue(phone).GetType().Name);
-                Assert.Contains(AppResources.RegistrationPageTitle, (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null));
+                Assert.Equal("NewRegistrationPage", Front(host, phone));
+                Assert.Contains(AppResources.RegistrationPageTitle, Show(host, phone));
                 Assert.True(File.Exists(Path.Combine(data, "Elronia.db3")));
             }
             finally
@@ -58,7 +67,7 @@ namespace Elronia.Tests
         [Fact]
         public void SettingsClearsTheChatsAndLogsOut()
         {
-            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elronia-host-" + Guid.NewGuid().ToString("N"))).FullName;
+            var data = NewDataFolder();
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", data);
             Forms.Init(new Android.App.Activity(), null);
             DependencyService.Register<ISQLite, SQLite_Droid>();
@@ -72,11 +81,11 @@ namespace Elronia.Tests
             AssemblyLoadContext.GetLoadContext(host.Assembly).LoadFromAssemblyName(new AssemblyName("Android")).GetType("Android.OS.Build").GetProperty("Manufacturer").SetValue(null, "Xiaomi");
             try
             {
-                var phone = host.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data });
+                var phone = Start(host, data);
                 string Run(params string[] lines)
                 {
                     foreach (var line in lines) host.GetMethod(nameof(AndroidHost.Run)).Invoke(phone, new object[] { line });
-                    return (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null);
+                    return Show(host, phone);
                 }
                 Assert.Contains("Anna Lee", Run());
 
@@ -85,10 +94,9 @@ namespace Elronia.Tests
                 Assert.Contains(AppResources.GroupChatHistory, chats);
 
                 Run("tap " + AppResources.MePageTitle, "tap " + AppResources.Settings, "tap " + AppResources.Logout, "answer " + AppResources.Confirm);
-                string Front(Type host, object phone) => host.GetProperty(nameof(AndroidHost.FrontPage)).GetValue(phone).GetType().Name;
                 Assert.Equal("NewRegistrationPage", Front(host, phone));
                 var again = LoadHost();
-                Assert.Equal("NewRegistrationPage", Front(again, again.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data })));
+                Assert.Equal("NewRegistrationPage", Front(again, Start(again, data)));
             }
             finally
             {
@@ -101,15 +109,13 @@ namespace Elronia.Tests
         [Fact]
         public void TheStoredLanguageIsTheOneTheAppShows()
         {
-            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "elronia-host-" + Guid.NewGuid().ToString("N"))).FullName;
+            var data = NewDataFolder();
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", data);
             Settings.LanguageSetting = "zh-HK"; // Strings.Instance.CantoneseLangCode
             var host = LoadHost();
             try
             {
-                var phone = host.GetMethod(nameof(AndroidHost.Start)).Invoke(null, new object[] { data });
-
-                string screen = (string)host.GetMethod(nameof(AndroidHost.Show)).Invoke(phone, null);
+                string screen = Show(host, Start(host, data));
                 Assert.Contains("註冊", screen);
                 Assert.Contains("我們會傳送含驗證碼的短訊至此號碼。", screen);
                 Assert.Contains("香港 852", screen); // CountryCodes finds the phone's country by the code at the end of its name
