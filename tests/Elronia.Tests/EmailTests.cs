@@ -16,6 +16,7 @@ using Elronia.ViewModels.EmailViewModels;
 using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Security;
+using MimeKit;
 using Xamarin.Forms;
 using Xunit;
 
@@ -200,6 +201,40 @@ namespace Elronia.Tests
             Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(new EmailMessage { To = Bob, Subject = subject, TextBody = "news" }, Alice, "alicepass"));
             phone.WaitFor("ChecksNewMailAndNotifies", subject);
             phone.Call("Stop");
+        }
+
+        // Refresh (the mail list's pull, EmailMessageManager.DownloadNewEmail) after the signed-in mailbox's Junk got two mails:
+        // the one whose first Received hop is in a trusted range (EmailIPAddress.GetReasonableIP) joins the Inbox's spread
+        // mail, the ordinary one does not. Others use the test mailboxes, so the Junk's mail is first moved to the Trash.
+        [Fact]
+        public void RefreshTakesASpreadMailFromJunk()
+        {
+            NewPhone();
+            using var imap = new ImapClient();
+            imap.Connect("imap.corp-mail.example", 993, SecureSocketOptions.SslOnConnect);
+            imap.Authenticate(Bob, "bobpass");
+            var junk = imap.GetFolder("Junk");
+            junk.Open(FolderAccess.ReadWrite);
+            if (junk.Count > 0)
+                junk.MoveTo(UniqueIdRange.All, imap.GetFolder("Trash"));
+            var bob = new MailBoxUser { UserId = App.User.id, Username = Bob };
+            var inbox = new EmailFolder { FolderName = "INBOX" };
+            Mail.GetEmailsViaFolder(bob, "bobpass", inbox);
+            WaitForLoading();
+            EmailCredentialsData.Instance.SaveCredentials(Bob, "bobpass");
+
+            string word = Guid.NewGuid().ToString("N");
+            foreach (var (kind, ip) in new[] { ("Spread", "103.71.228.9"), ("Ordinary", "198.51.100.7") })
+            {
+                var mail = new MimeMessage(new[] { MailboxAddress.Parse("news@sender.example") }, new[] { MailboxAddress.Parse(Bob) },
+                    kind + " " + word, new TextPart("plain") { Text = "News." });
+                mail.Headers.Add(HeaderId.Received, $"from sender.example (sender.example [{ip}]) by mx.corp-mail.example; {DateTimeOffset.Now:r}");
+                junk.Append(mail);
+            }
+
+            Assert.Equal(ConnectEmailSeverNote.Success, EmailMessageManager.Instance.DownloadNewEmail(bob, inbox));
+            var spread = App.ElroniaDB.GetEmailFolder(bob.id, "SpamSpreadFolder");
+            Assert.Equal(new[] { "Spread " + word }, App.ElroniaDB.GetAllEmailsViaFolder(bob.id, spread.id).Select(m => m.Subject));
         }
 
         // A wrong password: the inbox login gives the app's AuthenFailed (ExecuteAuthoUser's "wrong user or password"

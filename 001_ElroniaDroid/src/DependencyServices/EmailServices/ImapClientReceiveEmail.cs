@@ -405,7 +405,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                         {
                                             GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
                                             imapClient.Disconnect(true);
-                                        });
+                                        }).Wait();
                                     }
                                 }
                             }
@@ -454,7 +454,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                         {
                                             GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
                                             imapClient.Disconnect(true);
-                                        });
+                                        }).Wait();
                                     }
                                 }
                             }
@@ -492,7 +492,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                         {
                                             GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
                                             imapClient.Disconnect(true);
-                                        });
+                                        }).Wait();
                                     }
                                 }
                             } else {
@@ -509,7 +509,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                         {
                                             GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
                                             imapClient.Disconnect(true);
-                                        });
+                                        }).Wait();
                                     }
                                 }
                                 }

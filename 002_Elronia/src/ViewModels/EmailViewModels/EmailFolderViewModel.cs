@@ -101,6 +101,7 @@ namespace Elronia.ViewModels.EmailViewModels
             try
             {
                 _emailFoldersList.Clear();
+                ClickLoadEmailFoldersVisible = false;
                 MailBoxUser mailBoxUser = CredentialViewModel.CurrentMailBoxUser;
                 if (mailBoxUser == null)
                 {
@@ -110,12 +111,12 @@ namespace Elronia.ViewModels.EmailViewModels
 
                 MailAddress = mailBoxUser.Username;
                 var folders = App.ElroniaDB.GetEmailFolders(mailBoxUser.id).ToList();
-                if (folders.Count <= 1)
+                string emailType = Elronia.Helpers.EmailHelpers.Utils.Instance.GetEmailType(mailBoxUser.Username);
+                if (folders.Count <= 1 && !Elronia.Helpers.EmailHelpers.Utils.Instance.IsNesteaseEmail(emailType))
                 {
-                    // Only the inbox is stored until the server's folder list is fetched once; the rows follow when it is in,
-                    // and the reload button shows when the fetch failed.
+                    // Only the inbox is stored until the server's folder list is fetched once (a NetEase mailbox, read over
+                    // POP3, has the inbox only); the rows follow when it is in, and the reload button shows when the fetch failed.
                     LoadContainerIsVisible = true;
-                    ClickLoadEmailFoldersVisible = false;
                     System.Threading.Tasks.Task.Run(() =>
                     {
                         var result = DependencyService.Get<IGetEmailMessage>().GetFoldersViaIMAP(mailBoxUser);
@@ -134,7 +135,6 @@ namespace Elronia.ViewModels.EmailViewModels
                                                         ?? folders.FirstOrDefault();
                 }
 
-                string emailType = Elronia.Helpers.EmailHelpers.Utils.Instance.GetEmailType(mailBoxUser.Username);
                 foreach (EmailFolder folder in EmailFolderHelpers.Instance.ReSortEmailFolder(mailBoxUser.id, emailType, folders))
                 {
                     _emailFoldersList.Add(folder);
