@@ -88,6 +88,20 @@ namespace Elronia.Tests
             b.Call("Stop");
         }
 
+        // A tap on a contact's row ticks its box too, and the contact is picked once: a group made by tapping the rows of
+        // two contacts stores three members; on Invite Contacts, a contact whose box was unticked leaves Invite disabled.
+        [Fact]
+        public void OneTapPicksAContactOnce()
+        {
+            var a = new Peer("owner", typeof(GroupUser));
+            a.Text("Start", NewPhone(), "pw-a");
+            a.WaitFor("IsConnected");
+            a.Call("PickMembers", NewPhone() + "@chat-server.example " + NewPhone() + "@chat-server.example", null);
+            Assert.Equal(3, (int)a.Call("StoredMembers"));
+            Assert.False((bool)a.Call("CanInviteAfterTapsAndUntick"));
+            a.Call("Stop");
+        }
+
         // A member leaves the group (its info page's Leave) and rejoins it from Group Chat History: the group's messages
         // reach the member again. The owner removes the member (Remove on the member's cell, confirmed): the owner's member
         // list and the member's chat history no longer hold the other.
@@ -281,21 +295,24 @@ namespace Elronia.Tests
     {
         public void Open(string roomJid) => ChatManager.Instance.CurrentChatRoom = App.ElroniaDB.GetChatRoomByJidBare(roomJid);
 
-        /// <summary>On the picker, picks the member and taps Invite (a room given) or Create; leaves it once that is done.</summary>
-        public void PickMembers(string memberJidBare, string roomJid)
+        /// <summary>On the picker, taps the members' rows (JIDs given with spaces between) and Invite (a room given) or
+        /// Create; leaves it once that is done.</summary>
+        public void PickMembers(string memberJidsBare, string roomJid)
         {
             if (Application.Current == null)
             {
                 Application.Current = new Application { MainPage = new NavigationPage(new ContentPage()) };
                 Application.Current.Resources["SeparatorColor"] = Color.Gray;
             }
-            var member = new ElroniaContact { BareJid = memberJidBare, MobileNumber = memberJidBare.Split('@')[0], DisplayName = "Member", IsNotElroniaUser = false };
-            var page = new SelectGroupMembersPage(new List<ElroniaContact> { member }, roomJid != null, roomJid, "Team") { IsPlatformEnabled = true };
+            App.TabbedPageHelper = new Helpers.MainTabbedPageHelper(); // as App's start makes it: a new group updates the badges
+            var members = memberJidsBare.Split(' ').Select(x => new ElroniaContact { BareJid = x, MobileNumber = x.Split('@')[0], DisplayName = "Member", IsNotElroniaUser = false }).ToList();
+            var page = new SelectGroupMembersPage(members, roomJid != null, roomJid, "Team") { IsPlatformEnabled = true };
             Application.Current.MainPage.Navigation.PushAsync(page).Wait();
             page.SendAppearing();
-            var picker = (SelectGroupMembersViewModel)page.BindingContext;
-            picker.SelectContact(member, true);
-            picker.NextButtonCommand.Execute(null);
+            var list = (ListView)((StackLayout)page.Content).Children[0];
+            for (int row = 0; row < members.Count; row++)
+                list.NotifyRowTapped(row, list.TemplatedItems[row]);
+            ((SelectGroupMembersViewModel)page.BindingContext).NextButtonCommand.Execute(null);
             if (roomJid == null)
                 for (var end = DateTime.UtcNow.AddSeconds(20); Application.Current.MainPage.Navigation.NavigationStack.Contains(page) && DateTime.UtcNow < end; Thread.Sleep(100)) { }
             page.SendDisappearing();
@@ -305,6 +322,22 @@ namespace Elronia.Tests
         {
             GroupChatManager.Instance.DeleteChatRoom(App.ElroniaDB.GetChatRoomByJidBare(roomJid));
             for (var end = DateTime.UtcNow.AddSeconds(20); HasRoom(roomJid) && DateTime.UtcNow < end; Thread.Sleep(100)) { }
+        }
+
+        public int StoredMembers() => App.ElroniaDB.GetAllGroupChatMembers().Count();
+
+        /// <summary>Invite Contacts (from the app, all selected) with one phone-book contact who does not use the app: its
+        /// row tapped twice, then its box unticked; whether Invite is enabled.</summary>
+        public bool CanInviteAfterTapsAndUntick()
+        {
+            FriendManager.Instance.UpdateAndSortContactList(new[] { new ElroniaContact { MobileNumber = "15550000002", DisplayName = "Nina", IsNotElroniaUser = true } });
+            var page = new InviteContactsPage(false);
+            var list = (ListView)((StackLayout)page.Content).Children[1];
+            var cell = (ViewCell)list.TemplatedItems[0];
+            list.NotifyRowTapped(0, cell);
+            list.NotifyRowTapped(0, cell);
+            ((CustomRenderers.CheckBox)((StackLayout)cell.View).Children[0]).Checked = false;
+            return ((InviteContactsViewModel)page.BindingContext).InviteButtonEnabled;
         }
 
         public bool HasRoomOtherThan(string roomJid) => App.ElroniaDB.GetChatRooms().Any(x => x.IsGroupChat && x.FriendJidBare != roomJid);

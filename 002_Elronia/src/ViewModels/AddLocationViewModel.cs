@@ -422,7 +422,7 @@ namespace Elronia.ViewModels
             GooglePlaceAutoCompleteResult result = null;
             try
             {
-                result = await new GoogleMapHelper().GetPlaces(_fullAddress.Trim() + ", " + _country);
+                result = await new GoogleMapHelper().GetPlaces(_fullAddress.Trim() + ", " + _country.Substring(0, _country.LastIndexOf(' ')));
             }
             catch (Exception ex)
             {

@@ -176,7 +176,10 @@ namespace Elronia.ViewModels
         {
             if (isSelected)
             {
-                _selectedContactsList.Add(contact);
+                if (!_selectedContactsList.Contains(contact))
+                {
+                    _selectedContactsList.Add(contact);
+                }
 
                 foreach (InviteModelTemplate item in _contactList)
                 {
@@ -218,8 +221,8 @@ namespace Elronia.ViewModels
             {
                 if (!_selectedContactsList.Contains(item.Contact))
                 {
-                    item.IsSelected = true;
                     _selectedContactsList.Add(item.Contact);
+                    item.IsSelected = true;
                 }
             }
 

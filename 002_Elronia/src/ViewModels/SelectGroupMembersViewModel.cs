@@ -117,9 +117,8 @@ namespace Elronia.ViewModels
             {
                 if (isSelected)
                 {
-                    // Selecting the same contact twice adds it twice, and it would then be invited
-                    // and stored twice.
-                    _selectedContactsList.Add(contact);
+                    if (!_selectedContactsList.Contains(contact))
+                        _selectedContactsList.Add(contact);
 
                     for (int a = 0; a < ContactList.Count; a++)
                     {
