@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Elronia.CustomRenderers;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
@@ -95,6 +96,23 @@ namespace Elronia.Tests
             b.Call("Stop");
         }
 
+        // B adds A, then registers again on a fresh phone: A, restored from B's roster, is stored under A's name (vCard).
+        [Fact]
+        public void AContactRestoredOnAFreshPhoneGetsItsName()
+        {
+            var a = Registered("a", out string phoneA);
+            var b = Registered("b", out string phoneB);
+            Assert.True((int)b.Call("AddContact", phoneA) > 0);
+            b.WaitFor("SeesOnline", phoneA);
+            b.Call("Stop");
+
+            var again = new Peer("b-again", typeof(ContactsUser));
+            again.Text("Register", phoneB);
+            again.WaitFor("HasContact", phoneA, "User " + phoneA + ", user");
+            a.Call("Stop");
+            again.Call("Stop");
+        }
+
         // The app's search finds contacts and one-to-one chats whose name (or a word of it) starts with the text typed.
         [Fact]
         public void SearchFindsContactsAndChatsByTheStartOfTheirNames()
@@ -123,6 +141,24 @@ namespace Elronia.Tests
             Assert.Equal(new[] { "Bob Stone" }, Found("sto"));
             Assert.Empty(Found("nna"));
         }
+
+        // The Contacts tab's row of a contact stored as invited (the app started again): its Invite button is disabled.
+        [Fact]
+        public void AnInvitedContactsRowHasInviteDisabled()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            DependencyService.Register<ISQLite, SQLite_Droid>();
+            string home = Path.Combine(Path.GetTempPath(), "elronia-invited-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB.AddElroniaContact(new ElroniaContact { MobileNumber = "15550000002", DisplayName = "Nina", IsNotElroniaUser = true, HasNotBeenInvited = false });
+            FriendManager.Instance.UpdateAndSortContactList(App.ElroniaDB.GetContacts());
+            Screen.Show();
+
+            var cell = new ContactListViewCell(new ContactsViewModel()) { BindingContext = FriendManager.Instance.ContactList.Single() };
+            Assert.False(((StackLayout)cell.View).Children.OfType<Button>().Single().IsEnabled);
+        }
     }
 
     /// <summary>A ServicesUser that also works the contact pages' view models and the scanner as the pages do.</summary>
@@ -138,6 +174,8 @@ namespace Elronia.Tests
             var contact = App.ElroniaDB.GetContactByPhone(phone);
             return (contact == null ? null : contact.DisplayName + (contact.IsElroNiaUser ? ", user" : ", not a user")) == shown;
         }
+
+        public bool SeesOnline(string phone) => App.XmppHelper.IsUserOnline(phone + "@" + Strings.Instance.ElroniaDomainName);
 
         public bool IsFriend(string phone, bool friend) => new ElroniaAPI().GetMyFriends().Result.friends.Any(x => x.phone == phone) == friend;
 

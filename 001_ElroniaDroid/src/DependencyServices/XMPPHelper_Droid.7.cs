@@ -94,8 +94,9 @@ namespace Elronia.Droid.DependencyServices
                         {
                             foreach (Models.ElroniaContact contact in subs)
                             {
-                                App.ElroniaDB.AddElroniaContact(contact, false);
+                                contact.id = App.ElroniaDB.AddElroniaContact(contact, false);
                                 FriendManager.Instance.ContactList.Add(contact);
+                                RequestVCard(contact.BareJid);
                             }
 
                             FriendManager.Instance.UpdateAndSortContactList(FriendManager.Instance.ContactList, true);

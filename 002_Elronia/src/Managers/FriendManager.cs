@@ -43,7 +43,8 @@ namespace Elronia.Managers
 
         private FriendManager()
         {
-            InviteContactCommand = new Command((mobileNumber) => InviteContactToElroNia(mobileNumber as string));
+            InviteContactCommand = new Command((mobileNumber) => InviteContactToElroNia(mobileNumber as string),
+                (mobileNumber) => ContactList.Any(x => x.MobileNumber == mobileNumber as string && x.HasNotBeenInvited));
         }
 
         public static FriendManager Instance { get { return _instance; } }
@@ -90,7 +91,8 @@ namespace Elronia.Managers
         }
 
         /// <summary>
-        /// The invite button of a contact row; its parameter is the contact's mobile number.
+        /// The invite button of a contact row; its parameter is the contact's mobile number. It can
+        /// run while the contact has not been invited: the button takes its enabled state from that.
         /// </summary>
         public Command InviteContactCommand { get; private set; }
 
