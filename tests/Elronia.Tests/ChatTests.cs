@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Elronia.CustomRenderers;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
+using Elronia.Helpers;
 using Elronia.Interfaces;
 using Elronia.Managers;
 using Elronia.Models;
@@ -58,8 +60,8 @@ namespace Elronia.Tests
             b.Call("Stop");
         }
 
-        // The owner gives the group a new name and photo (as the edit page saves them): a member who opens the group gets
-        // both. The owner adds a member on the member picker, leaves it and deletes the group: creating another group on
+        // The owner gives the group a new name and photo (as the edit page saves them): a member who opens the group from
+        // its row on Chats gets both, and the row shows the new name. The owner adds a member on the member picker, leaves it and deletes the group: creating another group on
         // the picker brings the deleted one nowhere back.
         [Fact]
         public void AGroupsNewNameAndPhotoReachItsMemberAndADeletedGroupStaysDeleted()
@@ -73,9 +75,11 @@ namespace Elronia.Tests
 
             string roomJid = a.Text("CreateGroup", "Team", jidB);
             b.WaitFor("HasRoom", roomJid);
+            b.WaitFor("RowShows", roomJid, "Team");
             string imageUrl = a.Text("Rename", roomJid, "Lunch Crew");
-            b.Call("Open", roomJid);
+            b.Call("TapRow");
             b.WaitFor("HasNameAndPhoto", roomJid, "Lunch Crew", imageUrl);
+            b.WaitFor("RowShows", roomJid, "Lunch Crew");
 
             a.Call("Open", roomJid);
             a.Call("PickMembers", jidB, roomJid);
@@ -114,6 +118,32 @@ namespace Elronia.Tests
             a.Call("Remove", jidB);
             a.WaitFor("HasMembers", jidA);
             b.WaitFor("HasNoRoom", roomJid);
+
+            a.Call("Stop");
+            b.Call("Stop");
+        }
+
+        // A reads B's chat, also while a page is open over it: B's message there is read. Once A has backed out of the
+        // chat, B's next message is unread and notified.
+        [Fact]
+        public void AMessageInAChatLeftByBackIsUnreadAndNotified()
+        {
+            var a = new Peer("reader");
+            var b = new Peer("writer");
+            string jidA = a.Text("Start", NewPhone(), "pw-a"), jidB = b.Text("Start", NewPhone(), "pw-b");
+            a.WaitFor("IsConnected");
+            b.WaitFor("IsConnected");
+
+            a.Call("OpenChat", jidB);
+            a.Call("OpenPage");
+            string id = b.Text("SendText", jidA, "seen");
+            a.WaitFor("HasMessage", id, jidB, "seen");
+
+            a.Call("Back");
+            a.Call("Back");
+            b.Text("SendText", jidA, "are you there?");
+            a.WaitFor("HasNotice", "are you there?");
+            Assert.Equal(1, a.Call("Unread", jidB));
 
             a.Call("Stop");
             b.Call("Stop");
@@ -238,6 +268,27 @@ namespace Elronia.Tests
             return App.ElroniaDB.GetLatestChatMessageByRoomId(room.id).XmppMessageId;
         }
 
+        /// <summary>Opens the chat page of the room with this JID, as its row on Chats is tapped.</summary>
+        public void OpenChat(string jidBare) => Application.Current.MainPage.Navigation.PushAsync(ChatPageHelper.CreateChatPage(
+            ChatManager.Instance.GetOrCreateChatRoomWithContact(new ElroniaContact { BareJid = jidBare, DisplayName = jidBare }))).Wait();
+
+        /// <summary>Opens a page over the chat page (as its image or group info opens), which disappears under it.</summary>
+        public void OpenPage()
+        {
+            var chat = ((NavigationPage)Application.Current.MainPage).CurrentPage;
+            Application.Current.MainPage.Navigation.PushAsync(new ContentPage()).Wait();
+            chat.SendDisappearing();
+        }
+
+        /// <summary>Back: the page in front goes, and the one under it appears again.</summary>
+        public void Back()
+        {
+            Application.Current.MainPage.Navigation.PopAsync().Wait();
+            ((NavigationPage)Application.Current.MainPage).CurrentPage.SendAppearing();
+        }
+
+        public int Unread(string roomJid) => App.ElroniaDB.GetChatRoomByJidBare(roomJid).UnreadMessageCount;
+
         public bool HasMessage(string xmppMessageId, string roomJid, string text)
         {
             var message = App.ElroniaDB.GetChatMessageByXmppMessageId(xmppMessageId);
@@ -280,6 +331,18 @@ namespace Elronia.Tests
     public class GroupUser : ChatUser
     {
         public void Open(string roomJid) => ChatManager.Instance.CurrentChatRoom = App.ElroniaDB.GetChatRoomByJidBare(roomJid);
+
+        ChatHistoryListViewCell _row;
+
+        /// <summary>The group's row on Chats (kept, as the list keeps its rows) shows this name.</summary>
+        public bool RowShows(string roomJid, string name)
+        {
+            _row ??= ChatManager.Instance.ChatRooms.Where(x => x.FriendJidBare == roomJid).Select(x => new ChatHistoryListViewCell { BindingContext = x }).FirstOrDefault();
+            return _row != null && ((Label)((StackLayout)((Grid)_row.View).Children[1]).Children[0]).Text == name;
+        }
+
+        /// <summary>Taps that row: its room opens as its chat page opens it.</summary>
+        public void TapRow() => ChatManager.Instance.CurrentChatRoom = (ChatRoom)_row.BindingContext;
 
         /// <summary>On the picker, picks the member and taps Invite (a room given) or Create; leaves it once that is done.</summary>
         public void PickMembers(string memberJidBare, string roomJid)

@@ -73,7 +73,7 @@ namespace Elronia.CustomRenderers
             chatHistoryListViewCellGrid.ColumnDefinitions = columnDefinitionCollection;
 
             var roomLabel = new ExtendedLabel {HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center, Margin = (Device.RuntimePlatform == "Android" || (isUwpDesktop) ? 0 : 4),IgnoreCustomEvents=true,LineBreakMode= LineBreakMode.TailTruncation};
-            roomLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new AliasAndDisplayNameConverter()));
+            roomLabel.SetBinding(Label.TextProperty, new MultiBinding { Bindings = { new Binding("."), new Binding("RoomName"), new Binding("AliasName") }, Converter = new AliasAndDisplayNameConverter() });
 
             if (Device.RuntimePlatform == "UWP")
             {

@@ -77,8 +77,8 @@ namespace Elronia.CustomRenderers
                 LineBreakMode = LineBreakMode.TailTruncation
             };
 
-            // The first label really just has a name to display, so just set the binding to the property.
-            nameLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new AliasAndDisplayNameConverter()));
+            // The name is made from the whole contact, and made again when its name or alias changes.
+            nameLabel.SetBinding(Label.TextProperty, new MultiBinding { Bindings = { new Binding("."), new Binding("DisplayName"), new Binding("Alias") }, Converter = new AliasAndDisplayNameConverter() });
 
             var bioLabel = new ExtendedLabel
             {

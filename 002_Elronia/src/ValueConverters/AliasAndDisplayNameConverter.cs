@@ -9,7 +9,7 @@ namespace Elronia.ValueConverters
     /// Builds a contact label as "display name (alias)", falling back to the mobile number when
     /// there is no display name.
     /// </summary>
-    public class AliasAndDisplayNameConverter : IValueConverter
+    public class AliasAndDisplayNameConverter : IValueConverter, IMultiValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -50,5 +50,10 @@ namespace Elronia.ValueConverters
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotImplementedException();
+
+        // A row's label binds the item first, then the properties its text is made of, so that it follows their changes.
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) => Convert(values[0], targetType, parameter, culture);
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotImplementedException();
     }
 }

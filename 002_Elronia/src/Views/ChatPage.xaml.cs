@@ -175,6 +175,12 @@ namespace Elronia.Views
 
             ChatManager.Instance.UpdateDraftTextAndSaveToDatabase();
 
+            // Left by back, no room is open any more; a page pushed over the chat keeps it open.
+            if (!Application.Current.MainPage.Navigation.NavigationStack.Contains(this))
+            {
+                ChatManager.Instance.CurrentChatRoom = null;
+            }
+
             LogManager.Instance.Log("ChatPage - DISAPPEARING");
         }
 
