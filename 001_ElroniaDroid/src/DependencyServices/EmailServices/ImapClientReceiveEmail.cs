@@ -401,11 +401,9 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     if (spamFolderTemp != null)
                                     {
                                         shouldDisconnectImapClientOutsideOfTask = false;
-                                        Task.Run(() =>
-                                        {
-                                            GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                            imapClient.Disconnect(true);
-                                        }).Wait();
+
+                                        GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
+                                        imapClient.Disconnect(true);
                                     }
                                 }
                             }
@@ -450,11 +448,9 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     if (spamFolderTemp != null)
                                     {
                                         shouldDisconnectImapClientOutsideOfTask = false;
-                                        Task.Run(() =>
-                                        {
-                                            GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                            imapClient.Disconnect(true);
-                                        }).Wait();
+
+                                        GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
+                                        imapClient.Disconnect(true);
                                     }
                                 }
                             }
@@ -488,11 +484,9 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     if (spamFolderTemp != null)
                                     {
                                         shouldDisconnectImapClientOutsideOfTask = false;
-                                        Task.Run(() =>
-                                        {
-                                            GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                            imapClient.Disconnect(true);
-                                        }).Wait();
+
+                                        GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
+                                        imapClient.Disconnect(true);
                                     }
                                 }
                             } else {
@@ -505,11 +499,9 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     if (spamFolderTemp != null)
                                     {
                                         shouldDisconnectImapClientOutsideOfTask = false;
-                                        Task.Run(() =>
-                                        {
-                                            GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                            imapClient.Disconnect(true);
-                                        }).Wait();
+
+                                        GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
+                                        imapClient.Disconnect(true);
                                     }
                                 }
                                 }
