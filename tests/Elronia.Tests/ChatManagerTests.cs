@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
@@ -30,10 +29,7 @@ namespace Elronia.Tests
 
         public ChatManagerTests()
         {
-            string home = Path.Combine(Path.GetTempPath(), "elronia-chat-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.User = new User { JidUser = Me.Split('@')[0], JidBare = Me };
             ChatManager.Instance.CurrentChatRoom = null;
             ChatManager.Instance.LoadChatRooms(true);

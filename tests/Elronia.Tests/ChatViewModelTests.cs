@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Elronia.Data;
@@ -37,10 +36,7 @@ namespace Elronia.Tests
         [Fact]
         public void MessagesShowInTimeOrderAPageAtATime()
         {
-            string home = Path.Combine(Path.GetTempPath(), "elronia-chatvm-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.User = new User { JidUser = "15550000001", JidBare = "15550000001@" + Strings.Instance.ElroniaDomainName };
             App.ElroniaDB.AddUser(App.User);
 

@@ -119,10 +119,7 @@ namespace Elronia.Tests
         {
             Forms.Init(new Android.App.Activity(), null);
             DependencyService.Register<ISQLite, SQLite_Droid>();
-            string home = Path.Combine(Path.GetTempPath(), "elronia-search-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.User = new User { JidUser = "15550000001", JidBare = "15550000001@" + Strings.Instance.ElroniaDomainName };
             foreach (var (phone, name) in new[] { ("15550000002", "Anna Lee"), ("15550000003", "Bob Stone") })
                 App.ElroniaDB.AddElroniaContact(new ElroniaContact { MobileNumber = phone, BareJid = phone + "@" + Strings.Instance.ElroniaDomainName, DisplayName = name });
@@ -148,10 +145,7 @@ namespace Elronia.Tests
         {
             Forms.Init(new Android.App.Activity(), null);
             DependencyService.Register<ISQLite, SQLite_Droid>();
-            string home = Path.Combine(Path.GetTempPath(), "elronia-invited-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.ElroniaDB.AddElroniaContact(new ElroniaContact { MobileNumber = "15550000002", DisplayName = "Nina", IsNotElroniaUser = true, HasNotBeenInvited = false });
             FriendManager.Instance.UpdateAndSortContactList(App.ElroniaDB.GetContacts());
             Screen.Show();

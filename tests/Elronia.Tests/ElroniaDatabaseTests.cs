@@ -24,7 +24,8 @@ namespace Elronia.Tests
             DependencyService.Register<ISQLite, SQLite_Droid>();
         }
 
-        static ElroniaDatabase NewDatabase()
+        /// <summary>A fresh phone's database: its own data folder under a new HOME (the tests of the other parts use it too).</summary>
+        internal static ElroniaDatabase NewDatabase()
         {
             string home = Path.Combine(Path.GetTempPath(), "elronia-db-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, "Documents"));

@@ -43,10 +43,7 @@ namespace Elronia.Tests
         // A fresh phone: its own data folder (database, account store), and a signed-in app user.
         static void NewPhone()
         {
-            string home = Path.Combine(Path.GetTempPath(), "elronia-mail-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.User = new User { JidUser = "mailtester", DisplayName = "Mail tester" };
             App.ElroniaDB.AddUser(App.User);
             App.TabbedPageHelper = new MainTabbedPageHelper();

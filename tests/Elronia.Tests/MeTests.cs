@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
@@ -24,11 +23,8 @@ namespace Elronia.Tests
             DependencyService.Register<ISQLite, SQLite_Droid>();
             DependencyService.Register<IToastNotification, ToastNotification_Droid>();
             DependencyService.Register<IDeviceInformation, DeviceInformation_Droid>();
-            string home = Path.Combine(Path.GetTempPath(), "elronia-me-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             Screen.Show();
-            App.ElroniaDB = new ElroniaDatabase();
             App.User = new User { JidUser = ChatTests.NewPhone() };
             App.ElroniaDB.AddUser(App.User);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Elronia.Data;
@@ -34,10 +33,7 @@ namespace Elronia.Tests
         [Fact]
         public async Task ANewUserRegistersWithTheSmsCode()
         {
-            string home = Path.Combine(Path.GetTempPath(), "elronia-reg-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            App.ElroniaDB = new ElroniaDatabase();
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
             App.User = null;
 
             string number = Random.Shared.NextInt64(2_000_000_000, 9_999_999_999).ToString();
