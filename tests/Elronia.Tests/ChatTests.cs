@@ -397,9 +397,14 @@ namespace Elronia.Tests
             var page = new InviteContactsPage(false);
             var list = (ListView)((StackLayout)page.Content).Children[1];
             var cell = (ViewCell)list.TemplatedItems[0];
-            list.NotifyRowTapped(0, cell);
-            list.NotifyRowTapped(0, cell);
-            ((CustomRenderers.CheckBox)((StackLayout)cell.View).Children[0]).Checked = false;
+            var box = (CustomRenderers.CheckBox)((StackLayout)cell.View).Children[0];
+            foreach (var ticked in new[] { false, true })
+            {
+                list.NotifyRowTapped(0, cell);
+                // The tap reaches the box through its binding, which this thread (not the UI thread) has posted.
+                for (var end = DateTime.UtcNow.AddSeconds(5); box.Checked != ticked && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+            }
+            box.Checked = false;
             return ((InviteContactsViewModel)page.BindingContext).InviteButtonEnabled;
         }
 
