@@ -115,15 +115,15 @@ namespace Elronia.Tests
         [Fact]
         public void ThePhoneBooksAppUsersAreMarkedOnRefresh()
         {
-            var a = Started("a", out string jidA);
-            var b = Started("b", out string jidB);
-            var c = Started("c", out _);
+            var a = ContactTests.Registered("a", out string phoneA);
+            var b = ContactTests.Registered("b", out string phoneB);
+            var c = ContactTests.Registered("c", out _);
             string other = ChatTests.NewPhone();
 
-            var contacts = (string[])c.Call("SyncPhoneBook", (object)new[] { "+" + Phone(jidA), "+1 " + Phone(jidB).Substring(1), "+" + other });
+            var contacts = (string[])c.Call("SyncPhoneBook", new[] { "+" + phoneA, "+1 " + phoneB.Substring(1), "+" + other }, true);
             Assert.Equal(3, contacts.Length);
-            Assert.Contains(Phone(jidA) + " app user", contacts);
-            Assert.Contains(Phone(jidB) + " app user", contacts);
+            Assert.Contains(phoneA + " app user", contacts);
+            Assert.Contains(phoneB + " app user", contacts);
             Assert.Contains(other + " invite friend" + other + "@corp-mail.example", contacts);
 
             foreach (var peer in new[] { a, b, c }) peer.Call("Stop");
@@ -263,8 +263,9 @@ namespace Elronia.Tests
         public int AddContact(string phone) => FriendManager.Instance.AddContact(phone, "", "", false, true, "", false);
 
         /// <summary>The phone book holds these numbers, each with an e-mail address; the user allows reading it and taps
-        /// Refresh on the Contacts tab. Returns the contacts as "number app user" or "number invite e-mail".</summary>
-        public string[] SyncPhoneBook(string[] numbers)
+        /// Refresh on the Contacts tab (else the list loads as at the app's start). Returns the contacts as "number app
+        /// user" or "number invite e-mail".</summary>
+        public string[] SyncPhoneBook(string[] numbers, bool isRefresh)
         {
             foreach (var number in numbers)
                 Android.Phone.Contacts.Add(("Friend " + number, new[] { number }, new[] { "friend" + number.TrimStart('+') + "@corp-mail.example" }));
@@ -272,7 +273,7 @@ namespace Elronia.Tests
             PhoneHost.SetPermission("Contacts", true);
             var loaded = new TaskCompletionSource();
             FriendManager.Instance.OnLoadedContactListForInvitePage += (s, e) => loaded.TrySetResult();
-            FriendManager.Instance.LoadContactList(false, true);
+            FriendManager.Instance.LoadContactList(false, isRefresh);
             if (!loaded.Task.Wait(TimeSpan.FromSeconds(30)))
                 throw new TimeoutException("the contact list did not load");
             return FriendManager.Instance.ContactList

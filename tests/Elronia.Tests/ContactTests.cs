@@ -22,7 +22,7 @@ namespace Elronia.Tests
     [Collection(nameof(ElroniaDatabaseTests))]
     public class ContactTests
     {
-        static Peer Registered(string name, out string phone)
+        internal static Peer Registered(string name, out string phone)
         {
             var peer = new Peer(name, typeof(ContactsUser));
             phone = ChatTests.NewPhone();
@@ -111,6 +111,27 @@ namespace Elronia.Tests
             again.WaitFor("HasContact", phoneA, "User " + phoneA + ", user");
             a.Call("Stop");
             again.Call("Stop");
+        }
+
+        // A's phone book holds B, an app user, and a number that is nobody's. With no chat connection (the Contacts tab
+        // loads at the app's start, before it), B is an app user under B's own name and the other number keeps Invite.
+        // B's new name on My Profile reaches A's next load.
+        [Fact]
+        public void ThePhoneBooksAppUsersAndTheirNamesAreKnownBeforeTheChatConnects()
+        {
+            var a = Registered("a", out _);
+            var b = Registered("b", out string phoneB);
+            string other = ChatTests.NewPhone();
+            a.Call("Stop");
+
+            var contacts = (string[])a.Call("SyncPhoneBook", new[] { "+" + phoneB, "+" + other }, false);
+            Assert.Equal(new[] { phoneB + " app user", other + " invite friend" + other + "@corp-mail.example" }, contacts.OrderBy(x => x != phoneB + " app user"));
+            Assert.True((bool)a.Call("HasContact", phoneB, "User " + phoneB + ", user"));
+
+            b.Call("SaveProfile", "Bea " + phoneB, "");
+            a.Call("SyncPhoneBook", new string[0], false);
+            Assert.True((bool)a.Call("HasContact", phoneB, "Bea " + phoneB + ", user"));
+            b.Call("Stop");
         }
 
         // The app's search finds contacts and one-to-one chats whose name (or a word of it) starts with the text typed.

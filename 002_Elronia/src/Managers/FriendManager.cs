@@ -26,7 +26,6 @@ namespace Elronia.Managers
         /// The server answers the app-user check for at most 200 contacts at a time.
         /// </summary>
         private const int MAX_CONTACTS_PER_USER_CHECK = 200;
-        private const int USER_CHECK_TIMEOUT_SECONDS = 15;
 
         public const int ADD_CONTACT_ERROR = -1;
         public const int ADD_CONTACT_INVALID_NUMBER = -2;
@@ -107,7 +106,8 @@ namespace Elronia.Managers
         /// <summary>
         /// Shows the stored contacts at once, then adds the phone book's new numbers and asks the
         /// server which contacts use the app (all of them on a refresh, else the ones never
-        /// asked). On the first load the reason for reading the phone book is shown.
+        /// asked and the app users, for their current names). On the first load the reason for
+        /// reading the phone book is shown.
         /// </summary>
         public void LoadContactList(bool isFirstLoad, bool isRefresh)
         {
@@ -128,7 +128,7 @@ namespace Elronia.Managers
                     AddPhoneBookContacts(phoneBookContacts);
 
                     List<ElroniaContact> contactsToCheck = ContactList
-                        .Where(x => x.BareJid != App.User.JidBare && (isRefresh || !x.HasAlreadyPerformedElroNiaUserCheck))
+                        .Where(x => x.BareJid != App.User.JidBare && (isRefresh || !x.HasAlreadyPerformedElroNiaUserCheck || x.IsElroNiaUser))
                         .ToList();
                     await CheckForElroNiaUsers(contactsToCheck);
 
@@ -566,20 +566,28 @@ namespace Elronia.Managers
         }
 
         /// <summary>
-        /// The jids among the contacts that belong to app users, or null without an answer.
+        /// The jids among the contacts that belong to app users, or null without an answer. The
+        /// app API answers with no chat connection, and each user's contact takes the user's
+        /// current name.
         /// </summary>
         async Task<List<string>> AskWhichAreElroNiaUsers(List<ElroniaContact> contacts)
         {
-            if (App.XmppHelper == null || contacts.Count == 0 || App.XmppHelper.GetXMPPState() != XMPPState.Connected)
+            if (contacts.Count == 0)
             {
-                return contacts.Count == 0 ? new List<string>() : null;
+                return new List<string>();
             }
 
-            var answer = new TaskCompletionSource<List<string>>();
-            App.XmppHelper.CheckForElroNiaUsers(contacts, (s, jids) => answer.TrySetResult(jids ?? new List<string>()));
+            FriendsResult answer = await new ElroniaAPI().CheckForElroNiaUsers(contacts.Select(x => x.MobileNumber).ToArray());
+            if (answer?.friends == null || answer.code != 1)
+            {
+                return null;
+            }
 
-            Task finished = await Task.WhenAny(answer.Task, Task.Delay(TimeSpan.FromSeconds(USER_CHECK_TIMEOUT_SECONDS)));
-            return finished == answer.Task ? answer.Task.Result : null;
+            foreach (PhoneAndNickname user in answer.friends.Where(x => !string.IsNullOrWhiteSpace(x.nickname)))
+            {
+                contacts.Where(x => x.MobileNumber == user.phone).ToList().ForEach(x => x.DisplayName = user.nickname);
+            }
+            return answer.friends.Select(x => x.phone + "@" + Strings.Instance.ElroniaDomainName).ToList();
         }
 
         void MarkElroNiaUserCheck(ElroniaContact contact, bool isElroNiaUser)
@@ -594,9 +602,9 @@ namespace Elronia.Managers
 
         void SubscribeTo(ElroniaContact contact)
         {
-            if (App.XmppHelper == null || contact.HasAlreadySentSubscriptionRequest)
+            if (App.XmppHelper == null || contact.HasAlreadySentSubscriptionRequest || App.XmppHelper.GetXMPPState() != XMPPState.Connected)
             {
-                return;
+                return; // not connected: the roster's load subscribes to the app users
             }
 
             App.XmppHelper.SubscribeToJid(contact.BareJid);

@@ -715,6 +715,7 @@ namespace Elronia.ViewModels
             ChatManager.Instance.CurrentChatRoomMessageAdded += OnCurrentChatRoomMessageAdded;
             ChatManager.Instance.CurrentChatRoomMessageDeleted += OnCurrentChatRoomMessageDeleted;
             ChatManager.Instance.PropertyChanged += OnChatManagerPropertyChanged;
+            ChatRoom.PropertyChanged += OnChatRoomPropertyChanged;
             if (ChatRoom.IsGroupChat)
             {
                 GroupChatManager.Instance.CurrentGroupChatMembers.CollectionChanged += OnGroupChatMembersChanged;
@@ -772,6 +773,14 @@ namespace Elronia.ViewModels
             {
                 string subtitle = ChatManager.Instance.CurrentChatPageSubtitle;
                 Subtitle = string.IsNullOrEmpty(subtitle) ? " " : subtitle;
+            }
+        }
+
+        void OnChatRoomPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ChatRoom.RoomName))
+            {
+                OnUpdatePageTitle(this, EventArgs.Empty);
             }
         }
 
