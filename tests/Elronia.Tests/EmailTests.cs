@@ -13,6 +13,7 @@ using Elronia.Models;
 using Elronia.Models.EmailModels;
 using Elronia.Resx;
 using Elronia.ViewModels.EmailViewModels;
+using Elronia.Views.EmailViews;
 using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Security;
@@ -202,7 +203,10 @@ namespace Elronia.Tests
 
         // Refresh (the mail list's pull, EmailMessageManager.DownloadNewEmail) after the signed-in mailbox's Junk got two mails:
         // the one whose first Received hop is in a trusted range (EmailIPAddress.GetReasonableIP) joins the Inbox's spread
-        // mail, the ordinary one does not. Others use the test mailboxes, so the Junk's mail is first moved to the Trash.
+        // mail, the ordinary one does not; a second spread mail by Refresh adds to the spread mail's unread count, and the
+        // folder menu's Inbox row counts them as the list's title does (the INBOX's count and theirs). A file picked in the
+        // third composer, two left before it, is attached once. Others use the test mailboxes, so the Junk's mail is first
+        // moved to the Trash.
         [Fact]
         public void RefreshTakesASpreadMailFromJunk()
         {
@@ -221,17 +225,40 @@ namespace Elronia.Tests
             EmailCredentialsData.Instance.SaveCredentials(Bob, "bobpass");
 
             string word = Guid.NewGuid().ToString("N");
-            foreach (var (kind, ip) in new[] { ("Spread", "103.71.228.9"), ("Ordinary", "198.51.100.7") })
+            void ToJunk(string kind, string ip)
             {
                 var mail = new MimeMessage(new[] { MailboxAddress.Parse("news@sender.example") }, new[] { MailboxAddress.Parse(Bob) },
                     kind + " " + word, new TextPart("plain") { Text = "News." });
                 mail.Headers.Add(HeaderId.Received, $"from sender.example (sender.example [{ip}]) by mx.corp-mail.example; {DateTimeOffset.Now:r}");
                 junk.Append(mail);
             }
+            ToJunk("Spread", "103.71.228.9");
+            ToJunk("Ordinary", "198.51.100.7");
 
             Assert.Equal(ConnectEmailSeverNote.Success, EmailMessageManager.Instance.DownloadNewEmail(bob, inbox));
             var spread = App.ElroniaDB.GetEmailFolder(bob.id, "SpamSpreadFolder");
             Assert.Equal(new[] { "Spread " + word }, App.ElroniaDB.GetAllEmailsViaFolder(bob.id, spread.id).Select(m => m.Subject));
+            ToJunk("Spread again", "103.71.228.9");
+            Assert.Equal(ConnectEmailSeverNote.Success, EmailMessageManager.Instance.DownloadNewEmail(bob, inbox));
+            Assert.Equal(2, App.ElroniaDB.GetEmailFolder(bob.id, "SpamSpreadFolder").UnreadEmailCount);
+            CredentialViewModel.CurrentMailBoxUser = bob;
+            CredentialViewModel.CurrentFolder = App.ElroniaDB.GetEmailFolder(bob.id, "INBOX");
+            var menu = new EmailFolderViewModel();
+            menu.LoadEmailFolders();
+            Assert.Equal(CredentialViewModel.CurrentFolder.UnreadEmailCount + 2, menu.EmailFoldersList.First().UnreadEmailCount);
+
+            Screen.Show();
+            var navigation = Application.Current.MainPage.Navigation;
+            for (var left = 0; left < 2; left++)
+            {
+                navigation.PushAsync(new SendEmailPage()).Wait();
+                navigation.PopAsync().Wait();
+            }
+            navigation.PushAsync(new SendEmailPage()).Wait();
+            string file = Path.Combine(Path.GetTempPath(), word + ".txt");
+            File.WriteAllText(file, "notes");
+            MessagingCenter.Send<object, string>(this, "AddEmailAttachment", file); // as FilePickerActivity sends the picked file
+            Assert.Equal(new[] { file }, EmailViewModel.Attachments.Select(a => a.FilePath));
         }
 
         // A wrong password: the inbox login gives the app's AuthenFailed (ExecuteAuthoUser's "wrong user or password"

@@ -1487,7 +1487,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log out of the mailbox .
+        ///   Looks up a localized string similar to Log out of the mailbox.
         /// </summary>
         public static string DeleteMailBoxUser {
             get {
@@ -4394,7 +4394,7 @@ namespace Elronia.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to QQ Mail needs an authorization code instead of your password..
+        ///   Looks up a localized string similar to This mailbox needs an authorization code instead of your password..
         /// </summary>
         public static string QQLoginErrorNote {
             get {

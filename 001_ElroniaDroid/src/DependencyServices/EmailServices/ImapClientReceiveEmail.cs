@@ -589,7 +589,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     var unReadMimeEmails = newMimEmailList.Where(x => !x.HasRead);//2
                                     int unReadCount = unReadMimeEmails.Count();
 
-                                    junkSpreadFolder.UnreadEmailCount = unReadCount;
+                                    junkSpreadFolder.UnreadEmailCount += unReadCount;
                                     junkSpreadFolder.TotalEmailCount = junkEmails.Count;
 
                                     int folderId = App.ElroniaDB.AddEmailFolder(junkSpreadFolder);

@@ -102,6 +102,8 @@ namespace Elronia.Helpers.EmailHelpers
                             tempFolder = SetEmailFolderIcon(tempFolder, "images/inbox_blue.png", "images/inbox_black.png");
                         }
                         tempFolder.FolderShowName = AppResources.EmailFolderInbox;
+                        // As in the list's title (EmailListPageTitle), the Inbox counts the unread spread mail too.
+                        tempFolder.UnreadEmailCount += GetSpamFolderUnReadCount();
                         // Inbox and spam are the only folders that show an unread marker; sent,
                         // drafts and trash always have it cleared.
                         if (tempFolder.UnreadEmailCount > 0)

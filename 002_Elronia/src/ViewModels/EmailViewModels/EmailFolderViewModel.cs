@@ -131,7 +131,7 @@ namespace Elronia.ViewModels.EmailViewModels
                 }
                 if (CredentialViewModel.CurrentFolder == null)
                 {
-                    CredentialViewModel.CurrentFolder = folders.Where(x => EmailFolderHelpers.Instance.IsInboxFolder(x.FolderName)).FirstOrDefault()
+                    CredentialViewModel.CurrentFolder = App.ElroniaDB.GetEmailFolders(mailBoxUser.id).Where(x => EmailFolderHelpers.Instance.IsInboxFolder(x.FolderName)).FirstOrDefault()
                                                         ?? folders.FirstOrDefault();
                 }
 

@@ -307,7 +307,8 @@ namespace Elronia.Views.EmailViews
                 {
                     if (CredentialViewModel.CurrentFolder.id != item.id)
                     {
-                        CredentialViewModel.CurrentFolder = item;
+                        // The stored folder: the row's Inbox count holds the spread mail, which the title adds itself.
+                        CredentialViewModel.CurrentFolder = App.ElroniaDB.GetEmailFolder(item.id);
                         // Reloaded after the switch so the rows reflect the new current folder.
                         _emailFolderViewModel.LoadEmailFolders();
                         ChangeEmailListData?.Invoke(this, new EventArgs());

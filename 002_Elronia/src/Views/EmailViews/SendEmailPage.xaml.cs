@@ -43,7 +43,6 @@ namespace Elronia.Views.EmailViews
             EmailViewModel.Attachments = new List<EmailAttachments>();
             CreateLayout();
             CreateToolbarItem();
-            MessagingSubscribeEvent();
         }
 
         public SendEmailPage(CredentialViewModel.OperationSendEmail operation, EmailMessage email)
@@ -84,7 +83,6 @@ namespace Elronia.Views.EmailViews
             // attachment rows and the Forward/Reply section come out right on the first build.
             CreateLayout();
             CreateToolbarItem();
-            MessagingSubscribeEvent();
         }
         private void MessagingSubscribeEvent()
         {
@@ -126,7 +124,8 @@ namespace Elronia.Views.EmailViews
         }
         /// <summary>
         /// On iOS the page is rebuilt whenever it reappears with attachments, so files added while
-        /// another page was on top show up. With no attachments nothing is rebuilt.
+        /// another page was on top show up. With no attachments nothing is rebuilt. On Android the
+        /// page hears the picked files ("AddEmailAttachment") while it is in front.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -135,6 +134,14 @@ namespace Elronia.Views.EmailViews
             {
                 CreateLayout();
             }
+            MessagingSubscribeEvent();
+        }
+
+        // Only the composer in front hears "AddEmailAttachment": one that was left adds no picked file.
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<object, string>(this, "AddEmailAttachment");
         }
         
         /// <summary>
