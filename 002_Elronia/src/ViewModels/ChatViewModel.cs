@@ -780,7 +780,8 @@ namespace Elronia.ViewModels
         {
             if (e.PropertyName == nameof(ChatRoom.RoomName))
             {
-                OnUpdatePageTitle(this, EventArgs.Empty);
+                // A contact's vCard renames its room off the UI thread.
+                Device.BeginInvokeOnMainThread(() => OnUpdatePageTitle(this, EventArgs.Empty));
             }
         }
 

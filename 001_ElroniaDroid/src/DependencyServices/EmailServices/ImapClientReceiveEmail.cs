@@ -365,7 +365,6 @@ namespace Elronia.Droid.DependencyServices.EmailServices
             try
             {
                 ImapClient imapClient = null;
-                bool shouldDisconnectImapClientOutsideOfTask = true;
                 IMailFolder spamFolderTemp = null;
                 List<MimeEmails> listEmails = new List<MimeEmails>();
                 List<Models.EmailModels.EmailMessage> newEmails = new List<Models.EmailModels.EmailMessage>();
@@ -400,17 +399,11 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 {
                                     if (spamFolderTemp != null)
                                     {
-                                        shouldDisconnectImapClientOutsideOfTask = false;
-
                                         GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                        imapClient.Disconnect(true);
                                     }
                                 }
                             }
-                            if (shouldDisconnectImapClientOutsideOfTask)
-                            {
-                                imapClient.Disconnect(true);
-                            }
+                            imapClient.Disconnect(true);
                             return result;
                         }
 
@@ -447,18 +440,12 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 {
                                     if (spamFolderTemp != null)
                                     {
-                                        shouldDisconnectImapClientOutsideOfTask = false;
-
                                         GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                        imapClient.Disconnect(true);
                                     }
                                 }
                             }
 
-                            if (shouldDisconnectImapClientOutsideOfTask)
-                            {
-                                imapClient.Disconnect(true);
-                            }
+                            imapClient.Disconnect(true);
                             return result;
                         }
                         emailFolder.TotalEmailCount = folder.Count;
@@ -483,10 +470,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 {
                                     if (spamFolderTemp != null)
                                     {
-                                        shouldDisconnectImapClientOutsideOfTask = false;
-
                                         GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                        imapClient.Disconnect(true);
                                     }
                                 }
                             } else {
@@ -498,20 +482,14 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 {
                                     if (spamFolderTemp != null)
                                     {
-                                        shouldDisconnectImapClientOutsideOfTask = false;
-
                                         GetSpamSpreadEmail(spamFolderTemp, out junkEmails, out junkReadEmails);
-                                        imapClient.Disconnect(true);
                                     }
                                 }
                                 }
                             }
                         }
 
-                        if (shouldDisconnectImapClientOutsideOfTask)
-                        {
-                            imapClient.Disconnect(true);
-                        }
+                        imapClient.Disconnect(true);
                         result = ConnectEmailSeverNote.Success;
                         return result;
                     }
