@@ -45,18 +45,22 @@ string Save(string relative, byte[] bytes)
     return relative;
 }
 
+// A store of the chat server (prosody, internal storage): <data>/<host>/<store>/<user>.dat, names %-encoded.
+string ProsodyFile(string host, string kind, string user)
+{
+    string Enc(string s) => Regex.Replace(s, "[^A-Za-z0-9]", m => "%" + ((int)m.Value[0]).ToString("x2"));
+    var file = Path.Combine(Environment.GetEnvironmentVariable("APPSERVER_PROSODY_DATA") ?? "/var/lib/prosody", Enc(host), kind, Enc(user) + ".dat");
+    return File.Exists(file) ? File.ReadAllText(file) : "";
+}
+
 // The room's name on the chat server is "<name>;<picture's relative URL>" (XMPPHelper_Droid.6 ChangeRoomName); the
-// chat server keeps it in its room configuration store (prosody, internal storage).
+// chat server keeps it in its room configuration store.
 string RoomFace(string roomJid)
 {
     var parts = Bare(roomJid).Split('@');
     if (parts.Length != 2)
         return "";
-    string Enc(string s) => Regex.Replace(s, "[^A-Za-z0-9]", m => "%" + ((int)m.Value[0]).ToString("x2"));
-    var file = Path.Combine(Environment.GetEnvironmentVariable("APPSERVER_PROSODY_DATA") ?? "/var/lib/prosody", Enc(parts[1]), "config", Enc(parts[0]) + ".dat");
-    if (!File.Exists(file))
-        return "";
-    var m = Regex.Match(File.ReadAllText(file), "(?:\\[\"name\"\\]|\\bname)\\s*=\\s*\"((?:\\\\.|[^\"\\\\])*)\"");
+    var m = Regex.Match(ProsodyFile(parts[1], "config", parts[0]), "(?:\\[\"name\"\\]|\\bname)\\s*=\\s*\"((?:\\\\.|[^\"\\\\])*)\"");
     var name = Regex.Unescape(m.Groups[1].Value);
     int sep = name.IndexOf(';');
     return sep < 0 ? "" : name.Substring(sep + 1);
@@ -69,11 +73,15 @@ string MailOf(string phone, Account a, System.Xml.Linq.XElement card = null)
     return card?.Descendants().FirstOrDefault(e => e.Name.LocalName is "USERID" or "EMAIL" && !e.HasElements)?.Value ?? "";
 }
 
-// Phones with the nickname of each one's profile on the chat server (read as the asking user).
-List<object> WithNicknames(string phone, Account a, List<string> phones)
+// Phones with the nickname of each one's profile, from the chat server's vCard store (mod_vcard), whoever asks: an
+// element is stored as { "<text>"; ["name"] = "<tag>"; ["attr"] = {...}; }.
+List<object> WithNicknames(List<string> phones)
 {
-    var cards = phones.Count == 0 ? null : Xmpp.GetVCards(phone, a.Password, phones.Select(p => p + "@" + Store.Domain));
-    string Nick(string p) { var c = cards?.GetValueOrDefault(p + "@" + Store.Domain); var n = Xmpp.Field(c, "NICKNAME"); return n != "" ? n : Xmpp.Field(c, "FN"); }
+    // The text is a Lua string literal: a byte above 127 or a control is written as \ddd (decimal).
+    string Lua(string s) => Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(Regex.Replace(s, "\\\\(\\d{1,3}|[\\s\\S])",
+        m => char.IsDigit(m.Groups[1].Value[0]) ? ((char)int.Parse(m.Groups[1].Value)).ToString() : m.Groups[1].Value switch { "n" => "\n", "t" => "\t", "r" => "\r", var c => c })));
+    string Field(string card, string tag) => Lua(Regex.Match(card, "\\{\\s*\"((?:\\\\[\\s\\S]|[^\"\\\\])*)\";\\s*(?:\\[\"attr\"\\]\\s*=\\s*\\{[^{}]*\\};\\s*)?\\[\"name\"\\]\\s*=\\s*\"" + tag + "\";").Groups[1].Value);
+    string Nick(string p) { var c = ProsodyFile(Store.Domain, "vcard", p); var n = Field(c, "NICKNAME"); return n != "" ? n : Field(c, "FN"); }
     return phones.Select(p => (object)new { phone = p, nickname = Nick(p) }).ToList();
 }
 
@@ -155,7 +163,7 @@ var methods = new Dictionary<string, Func<JToken, object>>(StringComparer.Ordina
         var account = KeyOk(d) ? store.Authenticate(phone, (string)d["password"]) : null;
         if (account == null)
             return new { friends = new List<object>(), code = 0, msg = "not signed in" };
-        return new { friends = WithNicknames(phone, account, store.Locked(s => account.Friends.ToList())), code = 1, msg = "" };
+        return new { friends = WithNicknames(store.Locked(s => account.Friends.ToList())), code = 1, msg = "" };
     },
     ["AddFriends"] = d => ChangeFriends(d, add: true),
     ["DeleteFriends"] = d => ChangeFriends(d, add: false),
@@ -166,7 +174,7 @@ var methods = new Dictionary<string, Func<JToken, object>>(StringComparer.Ordina
         if (account == null)
             return new { friends = new List<object>(), code = 0, msg = "not signed in" };
         var users = (d["phones"] as JArray ?? new JArray()).Select(p => Clean((string)p)).Where(p => store.Find(p) != null).Distinct().ToList();
-        return new { friends = WithNicknames(phone, account, users), code = 1, msg = "" };
+        return new { friends = WithNicknames(users), code = 1, msg = "" };
     },
 
     // Invitations by SMS (smsinvitation, smsinvitationresult): like the sign-in codes, written to the log.

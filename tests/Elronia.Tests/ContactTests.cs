@@ -127,10 +127,12 @@ namespace Elronia.Tests
             var contacts = (string[])a.Call("SyncPhoneBook", new[] { "+" + phoneB, "+" + other }, false);
             Assert.Equal(new[] { phoneB + " app user", other + " invite friend" + other + "@corp-mail.example" }, contacts.OrderBy(x => x != phoneB + " app user"));
             Assert.True((bool)a.Call("HasContact", phoneB, "User " + phoneB + ", user"));
+            Assert.Equal("User " + phoneB + ", stored User " + phoneB, a.Call("ChatName", phoneB));
 
             b.Call("SaveProfile", "Bea " + phoneB, "");
             a.Call("SyncPhoneBook", new string[0], false);
             Assert.True((bool)a.Call("HasContact", phoneB, "Bea " + phoneB + ", user"));
+            Assert.Equal("Bea " + phoneB + ", stored Bea " + phoneB, a.Call("ChatName", phoneB));
             b.Call("Stop");
         }
 
@@ -180,6 +182,10 @@ namespace Elronia.Tests
     public class ContactsUser : ServicesUser
     {
         static ElroniaContact Listed(string phone) => FriendManager.Instance.ContactList.First(x => x.MobileNumber == phone);
+
+        // The name of the one-to-one chat with the contact, in the chat history and as stored (made on first use).
+        public string ChatName(string phone) => ChatManager.Instance.GetOrCreateChatRoomWithContact(Listed(phone)).RoomName
+            + ", stored " + App.ElroniaDB.GetChatRoomByJidBare(Listed(phone).BareJid).RoomName;
 
         public int AddByNumber(string number, string name) => new AddContactViewModel { PhoneNumber = number, DisplayName = name }.AddContact();
 

@@ -585,7 +585,17 @@ namespace Elronia.Managers
 
             foreach (PhoneAndNickname user in answer.friends.Where(x => !string.IsNullOrWhiteSpace(x.nickname)))
             {
-                contacts.Where(x => x.MobileNumber == user.phone).ToList().ForEach(x => x.DisplayName = user.nickname);
+                foreach (ElroniaContact contact in contacts.Where(x => x.MobileNumber == user.phone && x.DisplayName != user.nickname))
+                {
+                    // The contact's chat takes the new name too, as a vCard's new name does.
+                    contact.DisplayName = user.nickname;
+                    ChatRoom chatRoom = ChatManager.Instance.ChatRooms.Where(x => x.FriendJidBare == contact.BareJid).FirstOrDefault();
+                    if (chatRoom != null)
+                    {
+                        chatRoom.RoomName = user.nickname;
+                        App.ElroniaDB.AddChatRoom(chatRoom);
+                    }
+                }
             }
             return answer.friends.Select(x => x.phone + "@" + Strings.Instance.ElroniaDomainName).ToList();
         }
