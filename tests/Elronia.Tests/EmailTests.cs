@@ -6,6 +6,7 @@ using Elronia.Data;
 using Elronia.Droid.DependencyServices;
 using Elronia.Droid.DependencyServices.EmailServices;
 using Elronia.Helpers;
+using Elronia.Helpers.EmailHelpers;
 using Elronia.Interfaces;
 using Elronia.Interfaces.EmailInterfaces;
 using Elronia.Managers.EmailManagers;
@@ -205,8 +206,9 @@ namespace Elronia.Tests
         // the one whose first Received hop is in a trusted range (EmailIPAddress.GetReasonableIP) joins the Inbox's spread
         // mail, the ordinary one does not; a second spread mail by Refresh adds to the spread mail's unread count, and the
         // folder menu's Inbox row counts them as the list's title does (the INBOX's count and theirs). A file picked in the
-        // third composer, two left before it, is attached once. Others use the test mailboxes, so the Junk's mail is first
-        // moved to the Trash.
+        // third composer, two left before it, is attached once. With all INBOX mail read, the title counts the spread mail,
+        // and opening a spread mail from the list lowers its count, not the INBOX's. Others use the test mailboxes, so the
+        // Junk's mail is first moved to the Trash.
         [Fact]
         public void RefreshTakesASpreadMailFromJunk()
         {
@@ -259,6 +261,24 @@ namespace Elronia.Tests
             File.WriteAllText(file, "notes");
             MessagingCenter.Send<object, string>(this, "AddEmailAttachment", file); // as FilePickerActivity sends the picked file
             Assert.Equal(new[] { file }, EmailViewModel.Attachments.Select(a => a.FilePath));
+
+            // All INBOX mail read: the title counts the two spread mails; each spread mail opened from the list lowers the
+            // spread mail's count, not the INBOX's, down to the bare name.
+            var stored = App.ElroniaDB.GetEmailFolder(bob.id, "INBOX");
+            stored.UnreadEmailCount = 0;
+            App.ElroniaDB.AddEmailFolder(stored);
+            CredentialViewModel.CurrentFolder = App.ElroniaDB.GetEmailFolder(bob.id, "INBOX");
+            Assert.Equal(AppResources.EmailFolderInbox + "(2)", EmailFolderHelpers.Instance.EmailListPageTitle(CredentialViewModel.CurrentFolder));
+            var listPage = new EmailListShowPage();
+            var list = (ListView)((Grid)((AbsoluteLayout)((StackLayout)listPage.Content).Children[3]).Children[0]).Children[0];
+            foreach (var left in new[] { 1, 0 })
+            {
+                int row = list.ItemsSource.Cast<EmailMessage>().ToList().FindIndex(m => m.FolderId == spread.id && !m.HasRead);
+                list.NotifyRowTapped(row, list.TemplatedItems[row]);
+                Assert.Equal(left, App.ElroniaDB.GetEmailFolder(bob.id, "SpamSpreadFolder").UnreadEmailCount);
+                Assert.Equal(0, App.ElroniaDB.GetEmailFolder(bob.id, "INBOX").UnreadEmailCount);
+            }
+            Assert.Equal(AppResources.EmailFolderInbox, EmailFolderHelpers.Instance.EmailListPageTitle(App.ElroniaDB.GetEmailFolder(bob.id, "INBOX")));
         }
 
         // A wrong password: the inbox login gives the app's AuthenFailed (ExecuteAuthoUser's "wrong user or password"

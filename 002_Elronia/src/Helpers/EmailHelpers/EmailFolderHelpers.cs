@@ -426,9 +426,9 @@ namespace Elronia.Helpers.EmailHelpers
                     return "";
                 }
 
-                // A zero unread count shows the bare name; it is compared before the folder type,
-                // so no folder shows "(0)".
-                if (tempFolder.UnreadEmailCount == 0)
+                // A zero unread count (the Inbox's with its spread mail) shows the bare name; it is
+                // compared before the folder type, so no folder shows "(0)".
+                if (tempFolder.UnreadEmailCount + (emailFolder.FolderShowName == AppResources.EmailFolderInbox ? GetSpamFolderUnReadCount() : 0) == 0)
                 {
                     title = emailFolder.FolderShowName;
                 }

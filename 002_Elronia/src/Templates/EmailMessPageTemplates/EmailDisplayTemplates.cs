@@ -144,17 +144,17 @@ namespace Elronia.Templates.EmailMessPageTemplates
                     // Lowers the email tab badge by one.
                     App.TabbedPageHelper.UpdateBadgeCount(new System.Tuple<int, int>((int)TabbedPageIndex.EmailPage, -1));//email未讀數量減少
 
-                    // The in-memory count is lowered only while the current folder is the inbox,
-                    // but the stored inbox count below is lowered in every case.
-                    if (CredentialViewModel.CurrentFolder.FolderName == "INBOX")
+                    // The in-memory count is lowered only when the current folder holds the mail
+                    // (a spread mail shown in the inbox is held by the "SpamSpreadFolder" record).
+                    if (CredentialViewModel.CurrentFolder.id == emailMessage.FolderId)
                     {
                         CredentialViewModel.CurrentFolder.UnreadEmailCount--;
                     }
 
-                    // Reading, decrementing and writing back the stored inbox folder does nothing
-                    // to keep its count from going below zero.
-                    var updateFolder = App.ElroniaDB.GetEmailFolder(CredentialViewModel.CurrentMailBoxUser.id, "INBOX");
-                    updateFolder.UnreadEmailCount--;
+                    // The stored count lowered is that of the folder that holds the mail, never
+                    // below zero.
+                    var updateFolder = App.ElroniaDB.GetEmailFolder(emailMessage.FolderId);
+                    updateFolder.UnreadEmailCount = Math.Max(updateFolder.UnreadEmailCount - 1, 0);
                     App.ElroniaDB.AddEmailFolder(updateFolder);//更新設備資料
                     MessagingCenter.Send<object>(emailMessage, "UpdateEmailFoldersUnReadCount");
                 }

@@ -107,6 +107,17 @@ namespace Elronia.Views.EmailViews
             {
                 CreateMasterDetailPage();
             });
+            // The counts were stored anew (the sign-in's load after the page was made, Refresh, a mail
+            // read): the current folder takes its stored count (Refresh adds to it) and the list's title follows.
+            MessagingCenter.Subscribe<object>(this, "UpdateEmailFoldersUnReadCount", (s) =>
+            {
+                var folder = CredentialViewModel.CurrentFolder == null ? null : App.ElroniaDB.GetEmailFolder(CredentialViewModel.CurrentFolder.id);
+                if (detailpage != null && folder != null)
+                {
+                    CredentialViewModel.CurrentFolder.UnreadEmailCount = folder.UnreadEmailCount;
+                    detailpage.Title = EmailFolderHelpers.Instance.EmailListPageTitle(CredentialViewModel.CurrentFolder);
+                }
+            });
         }
 
         public void ChangeToEmailListShowPage(object sender, EventArgs e)
