@@ -53,6 +53,10 @@ string ProsodyFile(string host, string kind, string user)
     return File.Exists(file) ? File.ReadAllText(file) : "";
 }
 
+// The text of a Lua string literal's body as prosody stores it: a byte above 127 or a control is written as \ddd (decimal).
+string Lua(string s) => Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(Regex.Replace(s, "\\\\(\\d{1,3}|[\\s\\S])",
+    m => char.IsDigit(m.Groups[1].Value[0]) ? ((char)int.Parse(m.Groups[1].Value)).ToString() : m.Groups[1].Value switch { "n" => "\n", "t" => "\t", "r" => "\r", var c => c })));
+
 // The room's name on the chat server is "<name>;<picture's relative URL>" (XMPPHelper_Droid.6 ChangeRoomName); the
 // chat server keeps it in its room configuration store.
 string RoomFace(string roomJid)
@@ -61,7 +65,7 @@ string RoomFace(string roomJid)
     if (parts.Length != 2)
         return "";
     var m = Regex.Match(ProsodyFile(parts[1], "config", parts[0]), "(?:\\[\"name\"\\]|\\bname)\\s*=\\s*\"((?:\\\\.|[^\"\\\\])*)\"");
-    var name = Regex.Unescape(m.Groups[1].Value);
+    var name = Lua(m.Groups[1].Value);
     int sep = name.IndexOf(';');
     return sep < 0 ? "" : name.Substring(sep + 1);
 }
@@ -77,9 +81,6 @@ string MailOf(string phone, Account a, System.Xml.Linq.XElement card = null)
 // element is stored as { "<text>"; ["name"] = "<tag>"; ["attr"] = {...}; }.
 List<object> WithNicknames(List<string> phones)
 {
-    // The text is a Lua string literal: a byte above 127 or a control is written as \ddd (decimal).
-    string Lua(string s) => Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(Regex.Replace(s, "\\\\(\\d{1,3}|[\\s\\S])",
-        m => char.IsDigit(m.Groups[1].Value[0]) ? ((char)int.Parse(m.Groups[1].Value)).ToString() : m.Groups[1].Value switch { "n" => "\n", "t" => "\t", "r" => "\r", var c => c })));
     string Field(string card, string tag) => Lua(Regex.Match(card, "\\{\\s*\"((?:\\\\[\\s\\S]|[^\"\\\\])*)\";\\s*(?:\\[\"attr\"\\]\\s*=\\s*\\{[^{}]*\\};\\s*)?\\[\"name\"\\]\\s*=\\s*\"" + tag + "\";").Groups[1].Value);
     string Nick(string p) { var c = ProsodyFile(Store.Domain, "vcard", p); var n = Field(c, "NICKNAME"); return n != "" ? n : Field(c, "FN"); }
     return phones.Select(p => (object)new { phone = p, nickname = Nick(p) }).ToList();

@@ -426,9 +426,13 @@ namespace Elronia.Helpers.EmailHelpers
                     return "";
                 }
 
+                // The inbox count also includes unread mail from the stored "SpamSpreadFolder"
+                // record. Example: inbox 3 plus that folder's 2 gives "Inbox(5)".
+                int spreadCount = emailFolder.FolderShowName == AppResources.EmailFolderInbox ? GetSpamFolderUnReadCount() : 0;
+
                 // A zero unread count (the Inbox's with its spread mail) shows the bare name; it is
                 // compared before the folder type, so no folder shows "(0)".
-                if (tempFolder.UnreadEmailCount + (emailFolder.FolderShowName == AppResources.EmailFolderInbox ? GetSpamFolderUnReadCount() : 0) == 0)
+                if (tempFolder.UnreadEmailCount + spreadCount == 0)
                 {
                     title = emailFolder.FolderShowName;
                 }
@@ -440,10 +444,8 @@ namespace Elronia.Helpers.EmailHelpers
                 }
                 else if (emailFolder.FolderShowName == AppResources.EmailFolderInbox)
                 {
-                    // The inbox count also includes unread mail from the stored "SpamSpreadFolder"
-                    // record. Example: inbox 3 plus that folder's 2 gives "Inbox(5)".
                     int inboxCount = emailFolder.UnreadEmailCount;
-                    inboxCount = inboxCount + GetSpamFolderUnReadCount();
+                    inboxCount = inboxCount + spreadCount;
                     title = string.Format("{0}({1})", emailFolder.FolderShowName, inboxCount);
                 }
                 else
