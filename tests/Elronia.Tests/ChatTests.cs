@@ -190,6 +190,41 @@ namespace Elronia.Tests
             wrong.WaitFor("HasDisconnected");
             Assert.False((bool)wrong.Call("IsConnected"));
         }
+
+        // A sends a message to B, who is away: its server receipt comes back. B answers at login; then A's connection
+        // ends. The chat server holds the answer as delivered: A's next login (on a fresh install) gets only what came after.
+        [Fact]
+        public void AMessageReceivedBeforeTheConnectionEndedIsNotDeliveredAgain()
+        {
+            string phoneA = NewPhone(), phoneB = NewPhone();
+            var a = new Peer("sender");
+            var b = new Peer("answerer");
+            string jidA = a.Text("Start", phoneA, "pw-a"), jidB = b.Text("Start", phoneB, "pw-b");
+            b.WaitFor("IsConnected");
+            b.Call("Stop");
+            b.WaitFor("HasDisconnected");
+            a.WaitFor("IsConnected");
+
+            string id = a.Text("SendText", jidB, "question");
+            a.WaitFor("HasNetworkState", id, nameof(NetworkState.ReceivedByServer));
+            b.Call("Resume");
+            b.WaitFor("HasMessage", id, jidA, "question");
+            string answer = b.Text("SendText", jidA, "answer");
+            a.WaitFor("HasMessage", answer, jidB, "answer");
+            Thread.Sleep(1000); // the phone answers the server's ack request that follows the answer
+            a.Call("Stop");
+            a.WaitFor("HasDisconnected");
+
+            var again = new Peer("sender-again");
+            again.Text("Start", phoneA, "pw-a");
+            again.WaitFor("IsConnected");
+            string later = b.Text("SendText", jidA, "later");
+            again.WaitFor("HasMessage", later, jidB, "later");
+            Assert.True((bool)again.Call("IsGone", answer));
+
+            again.Call("Stop");
+            b.Call("Stop");
+        }
     }
 
     /// <summary>

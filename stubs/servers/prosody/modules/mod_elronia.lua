@@ -593,7 +593,7 @@ local function accept_message(event)
 		archive:append(sender, nil, sent, when, to_bare);
 		archive:append(recipient, nil, received, when, sender.."@"..host);
 	end
-	if stanza.attr.id then origin.send(st.stanza("serverreceipt", { msgid = stanza.attr.id })); end
+	if stanza.attr.id then origin.send(tostring(st.stanza("serverreceipt", { msgid = stanza.attr.id }))); end -- text, which stream management does not count
 end
 module:hook("pre-message/bare", accept_message, 5);
 module:hook("pre-message/full", accept_message, 5);
