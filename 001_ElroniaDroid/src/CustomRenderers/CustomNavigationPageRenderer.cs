@@ -184,7 +184,7 @@ namespace Elronia.Droid.CustomRenderers
                             }
                         });
                     }
-                    else if (currentPage.Subtitle != null && currentPage.Subtitle == "     "){
+                    else{
                         
                         Device.BeginInvokeOnMainThread(() =>
                         {
