@@ -68,8 +68,14 @@ namespace Elronia.Droid.CustomRenderers
 
                     spinner.Adapter = adapter;
 
+                    bool initialLayoutSelection = true;
                     spinner.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs args) =>
                     {
+                        if (initialLayoutSelection)
+                        {
+                            initialLayoutSelection = false;
+                            return;
+                        }
                         var targetElement = Items[args.Position];
                         // Only one item is marked current. Redrawing the adapter shows the new
                         // mark.
@@ -80,8 +86,8 @@ namespace Elronia.Droid.CustomRenderers
                         Items[args.Position].SetIsCurrent(true);
                         adapter.NotifyDataSetChanged();
                         // The command gets a new view model with just the mailbox user and name.
-                        // Spinner also raises ItemSelected for the first item when it is first
-                        // laid out.
+                        // The ItemSelected that Spinner raises for the first item when it is first
+                        // laid out is skipped above.
                         var emailUser = new EmailUserViewModel()
                         {
                             MailBoxUser = targetElement.GetMailBoxUser(),
