@@ -48,6 +48,8 @@ namespace Elronia.Droid.CustomRenderers
 
             // With IgnoreCustomEvents set, the native button gets no long-press or touch
             // reporting.
+            Control.LongClick -= HandleLongClick;
+            Control.Touch -= HandleTouch;
             if (!element.IgnoreCustomEvents)
             {
                 Control.LongClickable = true;
@@ -223,9 +225,10 @@ namespace Elronia.Droid.CustomRenderers
                 // The image is sized from WidthRequest and HeightRequest, taken as dp.
                 using (var drawable = GetScaleDrawable(rId, (int)element.WidthRequest, (int)element.HeightRequest))
                 {
-                    if (element.ImageTintColor != Color.Default)
+                    var tintColor = element.IsEnabled ? element.ImageTintColor : element.DisabledImageTintColor;
+                    if (tintColor != Color.Default)
                     {
-                        drawable.SetColorFilter(element.ImageTintColor.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcAtop);
+                        drawable.SetColorFilter(tintColor.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcAtop);
                     }
 
                     // Padding is cleared so the image sits flush. This overrides UpdatePadding,

@@ -60,6 +60,7 @@ namespace Elronia.Droid.CustomRenderers
 
             _listener.ZoomableImage = element;
 
+            Control.Touch -= Control_Touch;
             Control.Touch += Control_Touch;
         }
 
