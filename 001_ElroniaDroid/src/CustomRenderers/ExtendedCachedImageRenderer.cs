@@ -28,14 +28,25 @@ namespace Elronia.Droid.CustomRenderers
 
             _listener.ExtendedCachedImage = customControl as ExtendedCachedImage;
 
-            this.GenericMotion += (s, a) => {
-                _detector.OnTouchEvent(a.Event);
-            };
+            this.GenericMotion -= OnGenericMotion;
+            this.Touch -= OnTouch;
 
-            this.Touch += (s, a) => {
-                _detector.OnTouchEvent(a.Event);
-            };
+            if (e.NewElement != null)
+            {
+                this.GenericMotion += OnGenericMotion;
+                this.Touch += OnTouch;
+            }
 
+        }
+
+        private void OnGenericMotion(object s, Android.Views.View.GenericMotionEventArgs a)
+        {
+            _detector.OnTouchEvent(a.Event);
+        }
+
+        private void OnTouch(object s, Android.Views.View.TouchEventArgs a)
+        {
+            _detector.OnTouchEvent(a.Event);
         }
     }
 }
