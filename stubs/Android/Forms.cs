@@ -298,7 +298,7 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>
+    public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>, global::Android.Widget.TextView.IOnEditorActionListener
     {
         public EntryRenderer(Context context) : base(context) { }
 
@@ -318,6 +318,12 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == Entry.TextProperty.PropertyName && Control != null) Control.Text = Element.Text;
+        }
+
+        bool global::Android.Widget.TextView.IOnEditorActionListener.OnEditorAction(global::Android.Widget.TextView v, global::Android.Views.InputMethods.ImeAction actionId, global::Android.Views.KeyEvent e)
+        {
+            Element?.SendCompleted();
+            return true;
         }
     }
 

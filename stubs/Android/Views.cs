@@ -173,6 +173,8 @@ namespace Android.Views
     }
 
     /// <summary>A touch: the action and the position of each pointer (the host makes them).</summary>
+    public class KeyEvent : Java.Lang.Object { }
+
     public class MotionEvent : Java.Lang.Object
     {
         readonly (int Id, float X, float Y)[] _pointers;
@@ -505,9 +507,15 @@ namespace Android.Widget
 
         public class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(bool handled, Views.InputMethods.ImeAction actionId) { Handled = handled; ActionId = actionId; }
+            public EditorActionEventArgs(bool handled, Views.InputMethods.ImeAction actionId, Views.KeyEvent e = null) { Handled = handled; ActionId = actionId; Event = e; }
             public bool Handled { get; set; }
             public Views.InputMethods.ImeAction ActionId { get; }
+            public Views.KeyEvent Event { get; }
+        }
+
+        public interface IOnEditorActionListener
+        {
+            bool OnEditorAction(TextView v, Views.InputMethods.ImeAction actionId, Views.KeyEvent e);
         }
     }
 

@@ -21,6 +21,7 @@ namespace Elronia.Droid.CustomRenderers
             if (e.OldElement != null)
                 Control.AfterTextChanged -= Control_AfterTextChanged;
 
+            Control.EditorAction -= Control_EditorAction;
             Control.EditorAction += Control_EditorAction;
 
 
@@ -29,6 +30,7 @@ namespace Elronia.Droid.CustomRenderers
         private void Control_EditorAction(object sender, TextView.EditorActionEventArgs e)
         {
             KeyDone = true;
+            e.Handled = ((TextView.IOnEditorActionListener)this).OnEditorAction(Control, e.ActionId, e.Event);
         }
 
         private void Control_AfterTextChanged(object sender, global::Android.Text.AfterTextChangedEventArgs e)
