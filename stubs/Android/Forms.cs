@@ -327,6 +327,11 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    public class ScrollViewRenderer : VisualElementRenderer<ScrollView>
+    {
+        public ScrollViewRenderer(Context context) : base(context) { }
+    }
+
     public class ImageRenderer : ViewRenderer<Image, global::Android.Widget.ImageView>
     {
         public ImageRenderer(Context context) : base(context) { }

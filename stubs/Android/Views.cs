@@ -151,6 +151,8 @@ namespace Android.Views
             if (_children.Remove(view)) view.Parent = null;
         }
 
+        public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
+
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;

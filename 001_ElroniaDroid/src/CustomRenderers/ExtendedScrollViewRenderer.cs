@@ -1,4 +1,5 @@
-using System.ComponentModel;
+using Android.Content;
+using Android.Views;
 using Elronia.CustomRenderers;
 using Elronia.Droid.CustomRenderers;
 using Xamarin.Forms;
@@ -7,44 +8,31 @@ using Xamarin.Forms.Platform.Android;
 [assembly: ExportRenderer(typeof(ExtendedScrollView), typeof(ExtendedScrollViewRenderer))]
 namespace Elronia.Droid.CustomRenderers
 {
-    public class ExtendedScrollViewRenderer : ViewRenderer<ExtendedScrollView, ExtendedScrollViewRenderer>
+    public class ExtendedScrollViewRenderer : ScrollViewRenderer
     {
-        public ExtendedScrollViewRenderer()
+        public ExtendedScrollViewRenderer(Context context) : base(context)
         {
            
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<ExtendedScrollView> e)
+        public override bool OnInterceptTouchEvent(MotionEvent ev)
         {
-            base.OnElementChanged(e);
-
-            if (e.OldElement != null || this.Element == null)
+            if (this.Element is ExtendedScrollView scrollView && !scrollView.ScrollingEnabled)
             {
-                return;
+                return false;
             }
 
-            var control = new ExtendedScrollViewRenderer();
-            control.VerticalScrollBarEnabled = true;
-            control.HorizontalScrollBarEnabled = true;
-            SetNativeControl(control);
+            return base.OnInterceptTouchEvent(ev);
         }
 
-        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        public override bool OnTouchEvent(MotionEvent ev)
         {
-            base.OnElementPropertyChanged(sender, e);
-
-            if (this.Element == null || this.Control == null)
+            if (this.Element is ExtendedScrollView scrollView && !scrollView.ScrollingEnabled)
             {
-                return;
+                return false;
             }
 
-            if (e.PropertyName == ExtendedScrollView.ScrollingEnabledProperty.PropertyName)
-            {
-                Control.VerticalScrollBarEnabled = Element.ScrollingEnabled;
-                Control.HorizontalScrollBarEnabled = Element.ScrollingEnabled;
-            }
+            return base.OnTouchEvent(ev);
         }
-
-        
     }
 }
