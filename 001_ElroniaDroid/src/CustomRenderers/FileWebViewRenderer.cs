@@ -21,7 +21,7 @@ namespace Elronia.Droid.CustomRenderers
             {
                 var element =  Element as FileWebView;
                
-                Control.Settings.AllowFileAccessFromFileURLs = true;
+                Control.Settings.AllowFileAccessFromFileURLs = false;
                 Control.LoadUrl(string.Format(element.UriFile, System.Net.WebUtility.UrlDecode(element.UriFile)));
             }
         }
