@@ -57,6 +57,10 @@ namespace Elronia.Droid.CustomRenderers
 			if (e.NewElement != null)
 			{
 				Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
+				if (!string.IsNullOrWhiteSpace(e.NewElement.Source))
+				{
+					Control.LoadDataWithBaseURL(null, e.NewElement.Source, "text/html", "UTF-8", null);
+				}
 			}
 		}
 
