@@ -97,7 +97,13 @@ namespace Elronia.Droid.CustomRenderers
                 if (MainActivity.ToolBar == null || Element == null) return;
 
                 MainActivity.ToolBar.Title = Element.Title;
-                MainActivity.ToolBar.InflateMenu(Resource.Menu.Main);
+                if (MainActivity.ToolBar.Menu?.FindItem(Resource.Id.searchFolders) == null)
+                    MainActivity.ToolBar.InflateMenu(Resource.Menu.Main);
+                if (_searchView != null)
+                {
+                    _searchView.QueryTextChange -= SearchView_QueryTextChange;
+                    _searchView.QueryTextSubmit -= SearchView_QueryTextSubmit;
+                }
                 _searchView = MainActivity.ToolBar.Menu?.FindItem(Resource.Id.searchFolders)?.ActionView?.JavaCast<SearchView>();
                 if (_searchView == null) return;
                 _searchView.OnActionViewExpanded();
@@ -122,7 +128,7 @@ namespace Elronia.Droid.CustomRenderers
                  var t = Element as SearchPage;
                          if (t == null) return;
 
-                t.SearchText = e.NewText;
+                t.SearchText = e.Query;
                 e.Handled = true;
 
             }
