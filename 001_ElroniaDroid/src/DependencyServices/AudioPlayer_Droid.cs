@@ -34,6 +34,7 @@ namespace Elronia.Droid.DependencyServices
                 }
                 else
                 {
+                    _player.Completion -= MediaPlayer_Completion;
                     _player.Reset();
                 }               
                 
@@ -41,8 +42,8 @@ namespace Elronia.Droid.DependencyServices
                 await _player.SetDataSourceAsync(fileInputStream.FD);
                 _player.Prepare();
                 _player.Start();
-                // The completion handler is added after each start; StopPlayer removes it once, so
-                // it must run between plays to avoid duplicate handlers.
+                // The completion handler is added after each start; it is removed before the player
+                // is reused and in StopPlayer, so only one handler is registered at a time.
                 _player.Completion += MediaPlayer_Completion;
             }
             catch(Exception ex)
