@@ -119,6 +119,7 @@ namespace Elronia.Droid.DependencyServices {
 				// This market URI is handled by the store app, and any failure to start it is
 				// swallowed.
 				Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=" + CrossCurrentActivity.Current.Activity.ApplicationContext.PackageName));
+				intent.AddFlags(ActivityFlags.NewTask);
 				CrossCurrentActivity.Current.Activity.ApplicationContext.StartActivity(intent);
 			} catch (Exception) { }
 		}
