@@ -20,7 +20,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
         {
             try
             {
-                Intent filePicker = new Intent(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ApplicationContext, typeof(FilePickerActivity)).SetFlags(ActivityFlags.ClearTop);
+                Intent filePicker = new Intent(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ApplicationContext, typeof(FilePickerActivity)).SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
                 Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ApplicationContext.StartActivity(filePicker);
 
 
