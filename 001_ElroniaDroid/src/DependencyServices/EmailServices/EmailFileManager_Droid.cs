@@ -58,7 +58,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                     return "";
                 }
 
-                System.IO.File.AppendAllText(filePath, base64string);
+                System.IO.File.WriteAllBytes(filePath, Convert.FromBase64String(base64string));
 
                 return filePath;
             }
