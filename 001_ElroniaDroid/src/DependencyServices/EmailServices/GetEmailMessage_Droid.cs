@@ -554,9 +554,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                     catch (Exception ex)
                     {
                         LogManager.Instance.Log("GetEmailMessage_Droid DownloadEmailAttachment task Error:" + ex.ToString());
-                        // The task returns whatever status was last set, so a thrown exception can
-                        // still report an earlier status such as Successful from the connect
-                        // check.
+                        // A thrown exception reports Failed, whatever status was set before it.
+                        result = ConnectEmailSeverNote.Failed;
                         return result;
                     }
 
