@@ -86,6 +86,14 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                         {
                                             GetSpamSpreadEmail(spamFolderTemp, out junkSpreadEmails, out junkSpreadRead);
                                             imapClient.Disconnect(true);
+                                            if (emailFolder.FolderName == "INBOX" && junkSpreadEmails.Count > 0)
+                                            {
+                                                int spamMailBoxUserId = App.ElroniaDB.AddMailBoxUser(mailBoxUser);
+                                                if (spamMailBoxUserId != -1)
+                                                {
+                                                    SaveSpamSpreadEmail(junkSpreadEmails, junkSpreadRead, spamMailBoxUserId);
+                                                }
+                                            }
                                         });
                                     }
                                 }
@@ -199,8 +207,10 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     });
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception e)
                             {
+                                LogManager.Instance.Log(String.Format("ImapClientReceiveEmail GetFolderEmailsVisIMAP load emails Error:{0}", e.ToString()));
+                                loadAndParseEmailsCTS.Cancel();
                             }
 
                             if (!(loadAndParseEmailsCTS.IsCancellationRequested))
