@@ -32,9 +32,9 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 {
                     Intent intent = new Intent(Intent.ActionView);
                     // The extension is read from the file URI. A name without one gives an empty
-                    // extension, so the MIME type can come back null.
-                    var fileExtension = MimeTypeMap.GetFileExtensionFromUrl(Android.Net.Uri.FromFile(file).ToString());
-                    var mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(fileExtension);
+                    // extension, so the supplied extension is used when no MIME type is found.
+                    var fileExtension = MimeTypeMap.GetFileExtensionFromUrl(Android.Net.Uri.FromFile(file).ToString())?.ToLowerInvariant();
+                    var mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(fileExtension) ?? MimeTypeMap.Singleton.GetMimeTypeFromExtension(type?.ToLowerInvariant());
 
 
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
