@@ -137,17 +137,17 @@ namespace Elronia.Droid.DependencyServices.EmailServices
 
                 emailMessage.Subject = message.Subject;
 
-                // When TextBody is null or empty, Body is never set, and the message goes out with
-                // no body and no attachments, even if html or attachments were given.
-                if( !string.IsNullOrEmpty(message.TextBody))
+                // When there is no text, no html and no attachment, Body is never set.
+                if( !string.IsNullOrEmpty(message.TextBody) || !string.IsNullOrEmpty(message.HtmlBody) || message.AttachmentsCount > 0)
                 {
                     // Plain text
-                    var textPart = new TextPart ("plain") { Text = message.TextBody };
+                    var textPart = new TextPart ("plain") { Text = message.TextBody ?? string.Empty };
 
                     // Plain text is added before html, because readers show the last alternative
                     // they support, so html is preferred where it can be shown.
                     var multipartAlternative = new Multipart ("alternative");
-                    multipartAlternative.Add(textPart);
+                    if( !string.IsNullOrEmpty(message.TextBody))
+                        multipartAlternative.Add(textPart);
 
                     // Html
                     if( !string.IsNullOrEmpty(message.HtmlBody))
@@ -157,7 +157,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                     }
 
                     var multiPart = new Multipart ("mixed");
-                    multiPart.Add(multipartAlternative);
+                    if (multipartAlternative.Count > 0)
+                        multiPart.Add(multipartAlternative);
 
                     //Add Attachments to the email message.
                     if (message.AttachmentsCount > 0)
@@ -306,8 +307,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
         }
 
         /// <summary>
-        /// Builds a base64 attachment part from a local file. On any failure it logs and returns an
-        /// empty MimePart, which is still added to the message.
+        /// Builds a base64 attachment part from a local file. On any failure it logs and rethrows,
+        /// so the calling method returns false.
         /// </summary>
         private MimePart CreateAttachment(EmailAttachments attachment)
         {
@@ -345,6 +346,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                 return mimePart;
             }catch(Exception ex){
                 LogManager.Instance.Log("SendEmailMessage_Droid CreateAttachment Error" + ex.ToString());
+                throw;
             }
             return mimePart;
         }
