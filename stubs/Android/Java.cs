@@ -99,6 +99,7 @@ namespace Java.Lang
     public class IllegalAccessException : Exception { public IllegalAccessException(string m) : base(m) { } }
     public class NullPointerException : RuntimeException { public NullPointerException(string m) : base(m) { } }
     public class NumberFormatException : RuntimeException { public NumberFormatException(string m) : base(m) { } }
+    public class IndexOutOfBoundsException : RuntimeException { public IndexOutOfBoundsException(string m) : base(m) { } }
 }
 
 namespace Java.Lang.Reflect

@@ -105,7 +105,7 @@ namespace Elronia.Droid.DependencyServices
 				var invoke = method.Invoke(SystemProperties, "ro.cdma.home.operator.numeric");
 
 				// A value shorter than three characters makes Substring throw; that exception is
-				// not among the ones caught below.
+				// caught below.
 				var ROOperatorMCCMNC = Java.Lang.Integer.ParseInt(((Java.Lang.String)invoke).Substring(0, 3));
 				switch (ROOperatorMCCMNC)
 				{
@@ -162,6 +162,12 @@ namespace Elronia.Droid.DependencyServices
 			{
 			}
 			catch (Java.Lang.NullPointerException)
+			{
+			}
+			catch (Java.Lang.IndexOutOfBoundsException)
+			{
+			}
+			catch (Java.Lang.NumberFormatException)
 			{
 			}
 			return null;
