@@ -55,6 +55,9 @@ namespace Elronia.Droid.DependencyServices
                         else
                         {
                             _mediaRecorder.Reset();
+                            _mediaRecorder.Release();
+                            _mediaRecorder = null;
+                            InitializeMediaRecorderForAudio();
                         }
                         _mediaRecorder.Prepare();
                         _mediaRecorder.Start();
@@ -90,10 +93,16 @@ namespace Elronia.Droid.DependencyServices
                 {
                     filePath = await Task.Run(() =>
                     {
-                        _mediaRecorder.Stop();
-                        _mediaRecorder.Release();
-                        _mediaRecorder = null;
-                        _isCurrentlyRecording = false;
+                        try
+                        {
+                            _mediaRecorder.Stop();
+                        }
+                        finally
+                        {
+                            _mediaRecorder.Release();
+                            _mediaRecorder = null;
+                            _isCurrentlyRecording = false;
+                        }
 
                         return _tempVoiceFilePath;
                     });
