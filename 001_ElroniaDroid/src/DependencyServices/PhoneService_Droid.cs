@@ -43,9 +43,9 @@ namespace Elronia.Droid.DependencyServices
             {
                 try
                 {
-                    // This takes only two digits after the MCC, so a three-digit MNC is truncated,
-                    // as in "310260" giving "26".
-                    return Manager.NetworkOperator.Substring(3, 2);
+                    // This takes every digit after the MCC, so a three-digit MNC is kept whole,
+                    // as in "310260" giving "260".
+                    return Manager.NetworkOperator.Substring(3);
                 }
                 catch (Exception)
                 {
@@ -86,8 +86,9 @@ namespace Elronia.Droid.DependencyServices
         public void DialNumber(string number)
         {
             // ActionDial opens the dialler with the number filled in but does not place the call.
-            Android.App.Application.Context.StartActivity(new Intent(Intent.ActionDial,
-                Android.Net.Uri.Parse("tel:" + number)));
+            var intent = new Intent(Intent.ActionDial, Android.Net.Uri.Parse("tel:" + number));
+            intent.AddFlags(ActivityFlags.NewTask);
+            Android.App.Application.Context.StartActivity(intent);
         }
 
         public void SendSMS(string to, string body)
