@@ -109,7 +109,7 @@ namespace Elronia.Droid.DependencyServices
                     _xmppClient.IqFilter.SendIq(iq, (s, e) =>
                     {
                         int response;
-                        if (int.TryParse(e.Iq.Query?.FirstElement?.Attribute("response")?.Value, out response))
+                        if (int.TryParse(e.Iq?.Query?.FirstElement?.Attribute("response")?.Value, out response))
                         {
                             if (response == 1)
                             {

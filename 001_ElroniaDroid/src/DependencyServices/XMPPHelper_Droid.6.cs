@@ -58,7 +58,7 @@ namespace Elronia.Droid.DependencyServices
                     {
                         Matrix.Xmpp.Client.Iq iq = e.Iq;
 
-                        if (iq.Type.Equals(IqType.Result))
+                        if (iq != null && iq.Type.Equals(IqType.Result))
                         {
                             Data srcFormData = iq.Query.Element<Data>();
 
@@ -117,7 +117,7 @@ namespace Elronia.Droid.DependencyServices
                             }
                             _mucManager.SubmitRoomConfiguration(room, data, (s2, e2) =>
                             {
-                                if (e2.Iq.Type.Equals(IqType.Result))
+                                if (e2.Iq != null && e2.Iq.Type.Equals(IqType.Result))
                                 {
                                     LogManager.Instance.Log("XMPPHelper - Successfully configured the room");
 
@@ -198,7 +198,7 @@ namespace Elronia.Droid.DependencyServices
                     {
                         Matrix.Xmpp.Client.Iq iq = e.Iq;
 
-                        if (iq.Type.Equals(IqType.Result))
+                        if (iq != null && iq.Type.Equals(IqType.Result))
                         {
                             Data srcFormData = iq.Query.Element<Data>();
 
@@ -315,7 +315,7 @@ namespace Elronia.Droid.DependencyServices
                     // without '@' uses the whole string.
                     _mucManager.ChangeAffiliation(MUC_MucAffiliationToXmppAffiliation(newAffiliation), roomJid, bareJid, bareJid.Split('@')[0], "No reason given", (s, e) =>
                     {
-                        callback?.Invoke(this, e.Iq.Type == IqType.Result);
+                        callback?.Invoke(this, e.Iq?.Type == IqType.Result);
                     });
                 }
                 catch (Exception ex)
@@ -368,7 +368,7 @@ namespace Elronia.Droid.DependencyServices
                     // The nickname comes from the JID's user part.
                     _mucManager.ChangeAffiliation(Affiliation.None, roomJid, bareJid, ((Jid)bareJid).User, Strings.Instance.XmppMucRemoved, (s, e) =>
                     {
-                        callback?.Invoke(this, e.Iq.Type == IqType.Result);
+                        callback?.Invoke(this, e.Iq?.Type == IqType.Result);
                     });
 
                     _outboundCount++;
@@ -413,7 +413,7 @@ namespace Elronia.Droid.DependencyServices
                 {
                     _mucManager.DestroyRoom(roomJid, (s, e) =>
                     {
-                        callback?.Invoke(this, e.Iq.Type == IqType.Result);
+                        callback?.Invoke(this, e.Iq?.Type == IqType.Result);
                     });
 
                     _outboundCount++;
@@ -439,7 +439,7 @@ namespace Elronia.Droid.DependencyServices
                     {
                         Matrix.Xmpp.Client.Iq iq = e.Iq;
 
-                        if (iq.Type.Equals(IqType.Result))
+                        if (iq != null && iq.Type.Equals(IqType.Result))
                         {
                             Data srcFormData = iq.Query.Element<Data>();
 
@@ -495,7 +495,7 @@ namespace Elronia.Droid.DependencyServices
                             }
                             _mucManager.SubmitRoomConfiguration(roomJid, data, (s2, e2) =>
                             {
-                                callback?.Invoke(this, e2.Iq.Type == IqType.Result);
+                                callback?.Invoke(this, e2.Iq?.Type == IqType.Result);
                             });
 
                             _outboundCount++;
