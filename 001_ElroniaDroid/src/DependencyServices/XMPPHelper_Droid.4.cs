@@ -741,7 +741,7 @@ namespace Elronia.Droid.DependencyServices
                                     if (messageElement.Name.LocalName.Equals("set"))
                                         continue;
 
-                                    var message_subject = messageElement.Elements().Where(x => x.Name.LocalName == "subject").FirstOrDefault().Value;
+                                    var message_subject = messageElement.Elements().Where(x => x.Name.LocalName == "subject").FirstOrDefault()?.Value;
                                     // Entries whose subject equals the delete marker subject are
                                     // left out of the returned page.
                                     if (message_subject == Elronia.Strings.Instance.XmppSubjectDelete)

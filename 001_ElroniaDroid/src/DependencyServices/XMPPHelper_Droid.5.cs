@@ -298,7 +298,7 @@ namespace Elronia.Droid.DependencyServices
                                         var toJidBare = isSentCarbon ? toAttr : chatWith;
 
                                         string body = childElmntEl.Elements().Where(x => x.Name.LocalName == "body").FirstOrDefault().Value;
-                                        string subject = childElmntEl.Elements().Where(x => x.Name.LocalName == "subject").FirstOrDefault().Value;
+                                        string subject = childElmntEl.Elements().Where(x => x.Name.LocalName == "subject").FirstOrDefault()?.Value;
                                         string timeDecoded = childElmntEl.Elements().Where(x => x.Name.LocalName == "time").FirstOrDefault().Value;
 
                                         //don't download group chat messages
