@@ -114,6 +114,7 @@ namespace Elronia.Droid.DependencyServices
                             if (!anonymityDefined)
                             {
                                 Field f = new Field { Var = "muc#roomconfig_anonymity", Value = "nonanonymous" };
+                                data.AddField(f);
                             }
                             _mucManager.SubmitRoomConfiguration(room, data, (s2, e2) =>
                             {
@@ -248,6 +249,7 @@ namespace Elronia.Droid.DependencyServices
                             if (!anonymityDefined)
                             {
                                 Field f = new Field { Var = "muc#roomconfig_anonymity", Value = "nonanonymous" };
+                                data.AddField(f);
                             }
 
                             _mucManager.SubmitRoomConfiguration(roomJid, data, (s2, e2) =>
@@ -492,6 +494,7 @@ namespace Elronia.Droid.DependencyServices
                             if (!anonymityDefined)
                             {
                                 Field f = new Field { Var = "muc#roomconfig_anonymity", Value = "nonanonymous" };
+                                data.AddField(f);
                             }
                             _mucManager.SubmitRoomConfiguration(roomJid, data, (s2, e2) =>
                             {
@@ -499,6 +502,10 @@ namespace Elronia.Droid.DependencyServices
                             });
 
                             _outboundCount++;
+                        }
+                        else
+                        {
+                            callback?.Invoke(this, false);
                         }
                     });
 
