@@ -30,12 +30,18 @@ namespace Elronia.Droid.EmailNotification
                 // it.
                 Task.Run(() =>
                 {
-                    EmailMessageManager.Instance.DownloadLoggedEmailUsersNewEmail();
+                    try
+                    {
+                        EmailMessageManager.Instance.DownloadLoggedEmailUsersNewEmail();
+                    }
+                    finally
+                    {
+                        // With reference counting off, a single Release frees the lock however many
+                        // Acquire calls came before it.
+                        wakeLock.SetReferenceCounted(false);
+                        wakeLock.Release();
+                    }
                 });
-                // With reference counting off, a single Release frees the lock however many
-                // Acquire calls came before it.
-                wakeLock.SetReferenceCounted(false);
-                wakeLock.Release();
             }
             catch (Exception e)
             {
