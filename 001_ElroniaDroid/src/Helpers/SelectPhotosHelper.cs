@@ -46,14 +46,14 @@ namespace Elronia.Droid.Helpers
                                 if (i > numPhotos) break;
                                 AndroidURI uri = clipData.GetItemAt(i).Uri;
                                 pathToImage = GetPathToImage(uri);
-                                pathsToImages.Add(pathToImage);
+                                if (pathToImage != null) pathsToImages.Add(pathToImage);
                             }
                         }
                         else //Logic for selecting just one image
                         {
                             AndroidURI uri = data.Data;
                             pathToImage = GetPathToImage(uri);
-                            pathsToImages.Add(pathToImage);
+                            if (pathToImage != null) pathsToImages.Add(pathToImage);
                         }
 
                         ChatRoom currentChatRoom = ChatManager.Instance.CurrentChatRoom;
@@ -74,7 +74,7 @@ namespace Elronia.Droid.Helpers
         /// <summary>
         /// Turns a document URI into a file path: takes the id after the last colon, then looks up
         /// the file path column in MediaStore images. Null is returned if the second query gives no
-        /// cursor.
+        /// cursor or no row.
         /// </summary>
         private String GetPathToImage(AndroidURI uri)
         {
@@ -93,7 +93,7 @@ namespace Elronia.Droid.Helpers
                 if (cursor == null) return path;
                 //Grab the column ID
                 var columnIndex = cursor.GetColumnIndexOrThrow(MediaStore.Images.Media.InterfaceConsts.Data);
-                cursor.MoveToFirst();
+                if (!cursor.MoveToFirst()) return path;
                 path = cursor.GetString(columnIndex);
             }
             return path;
