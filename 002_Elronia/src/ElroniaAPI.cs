@@ -102,24 +102,26 @@ namespace Elronia
     	/// </summary>
     	public async Task<string> CallFunction(string functionName, string parameters, int timeoutPerAttemptSeconds = 15)
 		{
+			HttpClient httpClient = null;
 			try
 			{
 				HttpResponseMessage httpResponse;
 				// A new HttpClient is made for each call, so the timeout and Accept header apply
 				// to this request only.
-				using (_httpClient = new HttpClient())
+				using (httpClient = new HttpClient())
 				{
 					string url = _baseAddress + functionName;
-					_httpClient.Timeout = TimeSpan.FromSeconds(timeoutPerAttemptSeconds);
-					_httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-               		httpResponse = await _httpClient.PostAsync(url, new StringContent(parameters, Encoding.UTF8, "application/json"));
+					httpClient.Timeout = TimeSpan.FromSeconds(timeoutPerAttemptSeconds);
+					httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+               		httpResponse = await httpClient.PostAsync(url, new StringContent(parameters, Encoding.UTF8, "application/json"));
 				}
 				return await httpResponse.Content.ReadAsStringAsync();
 			}
 			catch (Exception e)
 			{
 				LogManager.Instance.Log ("ElroniaAPI - CallFunction ERROR: " + e.ToString ());
-				_httpClient.Dispose ();
+				if (httpClient != null)
+					httpClient.Dispose ();
 				return Error;
 			}
 		}
@@ -370,13 +372,14 @@ namespace Elronia
 	            switch (type) {
 				    case ChatFileType.Image: {
 						fileType = (int)AppFileTypes.Image;
-						// Only png, gif, jpg and jpeg images get a content type. Any other image
-						// extension leaves contentType empty.
+						// Only png, gif, jpg and jpeg images get a specific content type. Any other
+						// image extension gets the generic "image/*".
 						switch (Path.GetExtension(filePath).ToLower()) {
 					        case ".png": contentType = "image/png"; break;
 		                    case ".gif": contentType = "image/gif"; break;
 		                    case ".jpg":
 		                    case ".jpeg": contentType = "image/jpeg"; break;
+		                    default: contentType = "image/*"; break;
 						}
 						break;
 				    }
