@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -80,8 +81,8 @@ namespace Elronia.Helpers
                 // its catch and returns null.
                 _httpClient.CancelPendingRequests();
                 // Latitude comes before longitude in the location parameter. The doubles are
-                // formatted with the current culture.
-                var request = string.Format("/geocoder/v2/?ak={0}&location={1},{2}&output=json&pois=1",
+                // formatted with the invariant culture.
+                var request = string.Format(CultureInfo.InvariantCulture, "/geocoder/v2/?ak={0}&location={1},{2}&output=json&pois=1",
                                             Strings.Instance.BaiduMapApiKey, lat, lon);
                 var httpResponse = await _httpClient.GetAsync(new Uri(_baseAddress + request));
                 var responseContent = await httpResponse.Content.ReadAsStringAsync();
@@ -118,14 +119,14 @@ namespace Elronia.Helpers
                 if (lat == 0 && lon == 0)
                 {
                     request = string.Format("/place/v2/suggestion?query={0}&region=全国&ret_coordtype={1}&output=json&ak={2}",
-                                            addressQuery, "gcj02ll", Strings.Instance.BaiduMapApiKey);
+                                            Uri.EscapeDataString(addressQuery), "gcj02ll", Strings.Instance.BaiduMapApiKey);
                 }
                 else
                 {
                     // The input position is sent as WGS84 and results come back as GCJ-02, so
                     // returned coordinates are not in the same system as the input.
-                    request = string.Format("/place/v2/suggestion?query={0}&region=全国&coord_type={1}&ret_coordtype={2}&location={3},{4}&output=json&ak={5}",
-                                            addressQuery, "wgs84ll", "gcj02ll", lat, lon, Strings.Instance.BaiduMapApiKey);
+                    request = string.Format(CultureInfo.InvariantCulture, "/place/v2/suggestion?query={0}&region=全国&coord_type={1}&ret_coordtype={2}&location={3},{4}&output=json&ak={5}",
+                                            Uri.EscapeDataString(addressQuery), "wgs84ll", "gcj02ll", lat, lon, Strings.Instance.BaiduMapApiKey);
                 }
                 
                 var httpResponse = await _httpClient.GetAsync(new Uri(_baseAddress + request));
@@ -156,7 +157,7 @@ namespace Elronia.Helpers
 
                 _httpClient.CancelPendingRequests();
                 var request = string.Format("/place/v2/search?query={0}&region=全国&output=json&ak={1}",
-                                            address, Strings.Instance.BaiduMapApiKey);
+                                            Uri.EscapeDataString(address), Strings.Instance.BaiduMapApiKey);
                 var httpResponse = await _httpClient.GetAsync(new Uri(_baseAddress + request));
                 var responseContent = await httpResponse.Content.ReadAsStringAsync();
                 // Unlike the other queries, the parsed response is returned whatever its HTTP or

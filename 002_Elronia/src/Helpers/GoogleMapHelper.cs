@@ -81,7 +81,7 @@ namespace Elronia.Helpers
 
             using (var httpClient = CreateClient())
 			{
-                var url = $"api/place/autocomplete/json?input={Uri.EscapeUriString(text)}&key={_googleMapsKey}&sessiontoken={_sessionToken}";
+                var url = $"api/place/autocomplete/json?input={Uri.EscapeDataString(text)}&key={_googleMapsKey}&sessiontoken={_sessionToken}";
 				var httpResponse = await httpClient.GetAsync(url);
 				if (httpResponse.IsSuccessStatusCode)
 				{
