@@ -150,7 +150,7 @@ namespace Elronia.Helpers.EmailHelpers
                 // index overflow is caught and the result is false.
                 char[] targetChars = target.ToCharArray();
                 char[] matchChars = match.ToCharArray();
-                bool isEqual = true;
+                bool isEqual = targetChars.Length > 0;
                 for (int i = 0; i < targetChars.Count(); i++)
                 {
                     if (targetChars[i] != matchChars[i])
