@@ -99,7 +99,7 @@ namespace Elronia.Helpers
                     // waits 45 s and attempt 5 waits 60 s, so the HttpClient timeout can end a
                     // request before this wait does.
                     int millisecondsToWait = waitPeriods[numberOfAttempts - 1] * 1000;
-                    if (client.Wait(millisecondsToWait, cts.Token))
+                    if (WaitForAttempt(client, millisecondsToWait, cts.Token))
                     {
                         // Çıkış koşulumuz thread işlemini tamamlaması
                         // Çıkış koşulumuz timeout gerçekleşmesi
@@ -154,6 +154,20 @@ namespace Elronia.Helpers
             }
 
             return imageUrls;
+        }
+
+        // Returns true once the attempt has finished, including when it failed with an exception,
+        // so the loop goes on to the next attempt.
+        private static bool WaitForAttempt(Task attempt, int millisecondsToWait, CancellationToken token)
+        {
+            try
+            {
+                return attempt.Wait(millisecondsToWait, token);
+            }
+            catch (AggregateException)
+            {
+                return true;
+            }
         }
 
         /// <summary>
