@@ -126,7 +126,7 @@ namespace Elronia.Managers
 					{
 						// The current address is lower-cased before comparing, and it is skipped
 						// here.
-						if (mailBoxUser.Username != App.User.Email.ToLower())
+						if (mailBoxUser.Username != (App.User.Email ?? string.Empty).ToLower())
 						{
 							App.XmppHelper.SaveConfirmedEmailAddress(mailBoxUser.Username, null);
 						}
