@@ -180,7 +180,7 @@ namespace Elronia.Models
 
         /// <summary>
         /// Desktop idiom only: returns false elsewhere, when a path already exists, or when a save
-        /// is running. The path and row are written on the worker thread.
+        /// is running. The path and row are written on the main thread.
         /// </summary>
         public async Task<bool> DownloadImageAsync()
         {
@@ -193,21 +193,27 @@ namespace Elronia.Models
             if (string.IsNullOrWhiteSpace(_imageFilePath) && !_isImageBeingDownloaded)
             {
                 _isImageBeingDownloaded = true;
-                return await Task.Run(() =>
+                return await Task.Run(async () =>
                 {
                     string imageFilePath = Xamarin.Forms.DependencyService.Get<IImageManager>().SaveUrlImage(_imageUrl, false);
                     if (!string.IsNullOrWhiteSpace(imageFilePath))
                     {
-                        try
+                        var done = new TaskCompletionSource<bool>();
+                        Device.BeginInvokeOnMainThread(() =>
                         {
-                            ImageFilePath = imageFilePath;
-                            App.ElroniaDB.AddChatImage(this);
-                            success = true;
-                        }
-                        catch (Exception ex)
-                        {
-                            LogManager.Instance.Log("ChatImage - DownloadImage ERROR: " + ex.Message);
-                        }
+                            try
+                            {
+                                ImageFilePath = imageFilePath;
+                                App.ElroniaDB.AddChatImage(this);
+                                success = true;
+                            }
+                            catch (Exception ex)
+                            {
+                                LogManager.Instance.Log("ChatImage - DownloadImage ERROR: " + ex.Message);
+                            }
+                            done.SetResult(true);
+                        });
+                        await done.Task;
                     }
                     _isImageBeingDownloaded = false;
                     return success;
