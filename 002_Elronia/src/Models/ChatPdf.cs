@@ -116,9 +116,10 @@ namespace Elronia.Models
                     {
                         try
                         {
-                            // Unlike DownloadPdf, the property is set and saved on the worker
-                            // thread.
-                            PdfFilePath = filePath;
+                            // Unlike DownloadPdf, the value is set and saved on the worker
+                            // thread; only the change notification is raised on the main thread.
+                            _pdfFilePath = filePath;
+                            Device.BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(PdfFilePath)));
 
                             App.ElroniaDB.AddChatPdf(this);
 
