@@ -285,8 +285,7 @@ namespace Elronia.Models
 			{
 				_displayName = value;
 
-				// The alias setter does not rebuild the keys, so alias words only enter them after
-				// a later DisplayName or MobileNumber assignment.
+				// The alias and number setters rebuild the keys as well.
 				SetDisplayNameSplitByWhiteSpace();
 
 				OnPropertyChanged(nameof(DisplayName));
@@ -306,6 +305,8 @@ namespace Elronia.Models
 			set
 			{
 				_alias = value;
+
+				SetDisplayNameSplitByWhiteSpace();
 
 				OnPropertyChanged(nameof(Alias));
 				OnPropertyChanged(nameof(FullNameWithAlias));
@@ -520,8 +521,7 @@ namespace Elronia.Models
 		{
 			get
 			{
-				// A member with an empty bio reads as the localized placeholder, so copying Bio to
-				// another object stores that placeholder text.
+				// A member with an empty bio reads as the localized placeholder; copies take _bio.
 				if (string.IsNullOrEmpty(_bio) && this.IsElroNiaUser)
 				{
 					return AppResources.BioEmpty; //return default bio message
@@ -614,7 +614,7 @@ namespace Elronia.Models
 				AvatarFilePath = this.AvatarFilePath,
 				AvatarUrl = this.AvatarUrl,
 				BareJid = this.BareJid,
-				Bio = this.Bio,
+				Bio = this._bio,
 				ContactBookEmail = this.ContactBookEmail,
 				ContactId = this.ContactId,
 				DisplayName = this.DisplayName,
@@ -657,7 +657,7 @@ namespace Elronia.Models
     }
 
 	/// <summary>
-	/// Treats two contacts as equal when either the bare JID or the contact id matches.
+	/// Treats two contacts as equal when either a non-empty bare JID or a non-empty contact id matches.
 	/// </summary>
 	public class ElroniaContactComparer : IEqualityComparer<ElroniaContact>
 	{
@@ -673,12 +673,12 @@ namespace Elronia.Models
 
 
 			//Check if barejid are the same
-			if (x.BareJid.Equals(y.BareJid))
+			if (!string.IsNullOrEmpty(x.BareJid) && x.BareJid.Equals(y.BareJid))
 				return true;
 
 
             //Check if contactId are the same
-			if (x.ContactId.Equals(y.ContactId))
+			if (!string.IsNullOrEmpty(x.ContactId) && x.ContactId.Equals(y.ContactId))
 			   return true;
 
 			return false;
@@ -686,12 +686,12 @@ namespace Elronia.Models
 		}
 
 		/// <summary>
-		/// Hashes only BareJid, so contacts matched by ContactId alone can hash apart and be missed
-		/// by hashed collections.
+		/// Returns the same value for every contact, since two contacts can be equal through
+		/// either key.
 		/// </summary>
 		public int GetHashCode(ElroniaContact obj)
 		{
-			return obj.BareJid.GetHashCode();
+			return 0;
 		}
 
 		#endregion

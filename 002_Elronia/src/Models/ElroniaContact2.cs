@@ -479,8 +479,7 @@ namespace Elronia.Models
         {
             get
             {
-                // A member with an empty bio reads as the localized placeholder, which a copy then
-                // stores as real text.
+                // A member with an empty bio reads as the localized placeholder; copies take _bio.
                 if (string.IsNullOrEmpty(_bio) && this.IsElroNiaUser)
                 {
                     return AppResources.BioEmpty; //return default bio message
@@ -555,7 +554,7 @@ namespace Elronia.Models
                 AvatarFilePath = this.AvatarFilePath,
                 AvatarUrl = this.AvatarUrl,
                 BareJid = this.BareJid,
-                Bio = this.Bio,
+                Bio = this._bio,
                 ContactBookEmail = this.ContactBookEmail,
                 ContactId = this.ContactId,
                 DisplayName = this.DisplayName,
