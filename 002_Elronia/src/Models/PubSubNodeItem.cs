@@ -275,6 +275,13 @@ namespace Elronia.Models
                 _thumbnailFilePath = value;
                 OnPropertyChanged("ThumbnailFilePath");
 
+                // An empty or whitespace path clears the source so the placeholder image is shown.
+                if (string.IsNullOrWhiteSpace(value))
+                {
+                    ThumbnailImageSource = null;
+                    return;
+                }
+
                 // On iOS the stored path is turned into a full path before loading; on other
                 // platforms the stored path is loaded as it is. The stored value stays as given in
                 // both cases.
