@@ -10,7 +10,7 @@ namespace Elronia
             // whitespace is ignored.
             string emailPattern = email.Trim();
             //此为验证邮箱的正则表达式
-            Regex regexEmail = new Regex(@"^([a-zA-Z0-9_\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9]{2,5})+$");
+            Regex regexEmail = new Regex(@"^([a-zA-Z0-9_\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9]{2,})$");
             if (regexEmail.IsMatch(emailPattern))
                 return true;
             return false;
