@@ -1581,7 +1581,6 @@ namespace Elronia.Templates
 
             //add the 3 elements to view
             mainStack.Children.Add(topContainer);
-            mainStack.Children.Add(topContainer);
             mainStack.Children.Add(middleContainer);
             mainStack.Children.Add(bottomContainer);
 
