@@ -53,6 +53,7 @@ namespace Elronia.ViewModels.EmailViewModels
         private bool _scrollViewEnabled = true;
 
         private bool _subjectBoxViewIsVisible = true;
+        private bool isSendingEmail;
 
         public bool ToAddressListIsVisible
         {
@@ -675,6 +676,11 @@ namespace Elronia.ViewModels.EmailViewModels
 
         protected async void ExecuteSendEmailCommand()
         {
+            if (isSendingEmail)
+            {
+                return;
+            }
+            isSendingEmail = true;
             try
             {
                 // Empty Cc or Bcc text is allowed and skips the check. Only non-empty text must
@@ -723,6 +729,10 @@ namespace Elronia.ViewModels.EmailViewModels
             catch (Exception ex)
             {
                 LogManager.Instance.Log("WriteEmailViewModel ExecuteSendEmailCommand Error:" + ex.ToString());
+            }
+            finally
+            {
+                isSendingEmail = false;
             }
         }
 
