@@ -483,6 +483,7 @@ namespace Elronia.ViewModels
             }
             catch (Exception ex)
             {
+                _isSearchingForUserSearchLocations = false;
                 LogManager.Instance.Log("GoogleMapSelectLocationPage - _GetLocationFromUserInputWithGoogleMaps[0] ERROR: " + ex.Message);
             }
         }
