@@ -92,6 +92,8 @@ namespace Elronia.ViewModels
         /// </summary>
         public void AttemptToSyncLocations()
         {
+            _didTimeoutSyncingLocations = false;
+            _didSyncLocations = false;
             UserDialogs.Instance.ShowLoading(AppResources.PleaseWaitWithEllipsis, MaskType.Black);
             // Set timer to hide dialog after 10 seconds
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
