@@ -44,6 +44,7 @@ namespace Elronia.ViewModels
         /// </summary>
         bool _didTimeout;
         bool _didReceiveResponse;
+        int _searchGeneration;
 
         SearchType _lastSearchType;
 
@@ -241,10 +242,16 @@ namespace Elronia.ViewModels
         /// </summary>
         private void StartTimeout(int timeoutSeconds, SearchType type)
         {
+            int generation = ++_searchGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(timeoutSeconds), () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (generation != _searchGeneration)
+                    {
+                        return;
+                    }
+
                     _didTimeout = true;
 
                     if (!_didReceiveResponse)
@@ -285,6 +292,7 @@ namespace Elronia.ViewModels
                             }
                             else
                             {
+                                int existingCount = UserList.Count;
                                 foreach (RecommendedUserEventArgs item in list)
                                 {
                                     // Entries without a location are dropped, and if every entry
@@ -323,7 +331,7 @@ namespace Elronia.ViewModels
                                 // that ordering by string follows numeric order, for example "7.5"
                                 // becomes "0007.5". Values that fail to parse count as 0 and are
                                 // left unchanged.
-                                foreach (RecommendedUser user in UserList)
+                                foreach (RecommendedUser user in UserList.Skip(existingCount))
                                 {
                                     double.TryParse(user.Location, out double recommendedUserLocationDouble);
 
