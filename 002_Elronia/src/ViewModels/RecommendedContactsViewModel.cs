@@ -118,6 +118,7 @@ namespace Elronia.ViewModels
                         if (!_didTimeout)
                         {
                             UserDialogs.Instance.HideLoading();
+                            RecommendedContactList.Clear();
 
                             if (list.Count == 0)
                             {
@@ -158,8 +159,8 @@ namespace Elronia.ViewModels
                                             imageSource = AvatarManager.Instance.DefaultAvatarImageSource;
                                         }
 
-                                        // Items are appended without clearing the list, so
-                                        // repeated searches accumulate entries.
+                                        // The list is cleared when a reply arrives, so each
+                                        // search shows only its own entries.
                                         RecommendedContactList.Add(new RecommendedContact
                                         {
                                             DisplayName = item.RecommendedFriendDisplayName,
