@@ -278,6 +278,12 @@ namespace Elronia.ViewModels
             catch (Exception e)
             {
                 LogManager.Instance.Log("SelectGroupMembersViewModel - OnMucCreated ERROR: " + e.Message);
+
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    UserDialogs.Instance.HideLoading();
+                    await Application.Current.MainPage.Navigation.PopAsync();
+                });
             }
         }
 
