@@ -743,6 +743,7 @@ namespace Elronia.Views
             catch (Exception e)
             {
                 LogManager.Instance.Log("ChatPage - HandleChatMessageOptions ERROR: " + e.Message);
+                _isChatMessageLongPressed = false;
             }
         }
 
@@ -897,6 +898,7 @@ namespace Elronia.Views
             catch (Exception e)
             {
                 LogManager.Instance.Log("ChatPage - HandleChatImageOptions ERROR: " + e.Message);
+                _isChatImageLongPressed = false;
             }
         }
 
@@ -1021,6 +1023,7 @@ namespace Elronia.Views
             catch (Exception e)
             {
                 LogManager.Instance.Log("ChatPage - HandleChatFileOptions ERROR: " + e.Message);
+                _isChatFileLongPressed = false;
             }
 
         }
@@ -1119,6 +1122,7 @@ namespace Elronia.Views
             catch (Exception e)
             {
                 LogManager.Instance.Log("ChatPage - HandleChatLocationOptions ERROR: " + e.Message);
+                _isChatLocationLongPressed = false;
             }
 
         }
