@@ -328,7 +328,8 @@ namespace Elronia.Views
                 }
 
                 // Only domain owners get the Add toolbar item.
-                if (_connectWithPeopleViewModel.IsDomainOwner)
+                if (_connectWithPeopleViewModel.IsDomainOwner &&
+                    !ToolbarItems.Any(t => t.Text == AppResources.Add))
                 {
                     CreateToolbarItems();
                 }
