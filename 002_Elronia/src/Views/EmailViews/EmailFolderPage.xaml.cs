@@ -81,9 +81,9 @@ namespace Elronia.Views.EmailViews
                         CreateiOSLayout();
                     }
 
-                    // The bound account list is loaded here only on iOS. The Android header reads
+                    // The bound account list is loaded here on every platform except Android. The Android header reads
                     // mailbox users straight from the database when it is built.
-                    if (Device.RuntimePlatform.Equals("iOS"))
+                    if (!Device.RuntimePlatform.Equals("Android"))
                     {
                         _emailFolderViewModel.LoadEmailAccounts();
                     }
