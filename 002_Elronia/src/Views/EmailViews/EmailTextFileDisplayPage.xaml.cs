@@ -123,6 +123,7 @@ namespace Elronia.Views.EmailViews
                 if (_attachment.id == -1)
                 {
                     LoadTextContent();
+                    return;
                 }
 
 
