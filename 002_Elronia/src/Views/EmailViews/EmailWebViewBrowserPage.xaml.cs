@@ -134,10 +134,10 @@ namespace Elronia.Views.EmailViews
                         _browser.Source = _url;
                     }
                 }
-                else//未连接到互联网
+                else if (_url != null)//未连接到互联网
                 {
                     // When offline, the browser and bar are hidden and only the retry button is
-                    // shown.
+                    // shown. Inline HTML needs no network and stays visible.
                     DeviceControlManager.Instance.ShowToast(AppResources.NoInternetConnection, 2.5);
                     _extendedButton.IsVisible = true;
                     _progressBar.IsVisible = false;
