@@ -106,6 +106,10 @@ namespace Elronia.Views.EmailViews
         {
             // The string form of the source is passed on as a file path for the enlarged view.
             ImageSource imageSource = image.Source;
+            if (imageSource == null)
+            {
+                return;
+            }
             EmailAttachments att = new EmailAttachments
             {
                 FilePath = imageSource.ToString()
