@@ -327,7 +327,7 @@ namespace Elronia.Views.EmailViews
 					{
 						try
 						{
-							if (!IsGestureEnabled)
+							if (!IsGestureEnabled && e.PropertyName != IsGestureEnabledProperty.PropertyName)
 							{
 								if (masterpage.EmailFolderViewModel.EmailFoldersList.Count > 0)
 								{
