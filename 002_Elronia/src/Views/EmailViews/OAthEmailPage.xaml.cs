@@ -53,6 +53,9 @@ namespace Elronia.Views.EmailViews
 			if (e.Url.IndexOf("https://www.baidu.com/?code=") >= 0)
 			{
 				string code = e.Url.Substring(28, e.Url.Length - 28);
+				int ampIndex = code.IndexOf('&');
+				if (ampIndex >= 0)
+					code = code.Substring(0, ampIndex);
 				var http = new System.Net.Http.HttpClient();
 				var url = "https://login.microsoftonline.com/common/oauth2/v2.0/token";
 				var formContent = new System.Net.Http.FormUrlEncodedContent(new[]
@@ -63,10 +66,17 @@ namespace Elronia.Views.EmailViews
                     new System.Collections.Generic.KeyValuePair<string, string>("client_id", "YOUR_CLIENT_ID"),
                     new System.Collections.Generic.KeyValuePair<string, string>("client_secret", "YOUR_CLIENT_SECRET")
    				});
+				try
+				{
 				var response = await http.PostAsync(url, formContent);
 				var result = await response.Content.ReadAsStringAsync();
 				Newtonsoft.Json.Linq.JObject outer = Newtonsoft.Json.Linq.JObject.Parse(result);
 				var accessToken = (string)outer["access_token"];
+				if (!response.IsSuccessStatusCode || string.IsNullOrEmpty(accessToken))
+				{
+					System.Diagnostics.Debug.WriteLine(result);
+					return;
+				}
 				var tokenType = (string)outer["token_type"];
 				var expiresIn = (string)outer["expires_in"];
 				var scope = (string)outer["scope"];
@@ -75,6 +85,11 @@ namespace Elronia.Views.EmailViews
 				var mailBoxUser = new MailBoxUser();
 				var folder = new EmailFolder();
 				DependencyService.Get<IGetEmailMessage>().TestEmailsViaFolder(mailBoxUser, accessToken, folder);
+				}
+				catch (Exception ex)
+				{
+					System.Diagnostics.Debug.WriteLine(ex.Message);
+				}
 			}
 		}
 
