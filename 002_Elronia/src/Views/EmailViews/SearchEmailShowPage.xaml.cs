@@ -116,7 +116,7 @@ namespace Elronia.Views.EmailViews
         {
             var result = await Application.Current.MainPage.DisplayActionSheet("", AppResources.Cancel, null,
                 AppResources.SearchEmailAll, AppResources.SearchEmailRecipient, AppResources.SearchEmailSender,
-                AppResources.SearchEmailSubject);
+                AppResources.SearchEmailSubject) ?? string.Empty;
             if (result.Equals(AppResources.SearchEmailAll) ||
                 result.Equals(AppResources.SearchEmailRecipient) ||
                 result.Equals(AppResources.SearchEmailSender) ||
