@@ -150,7 +150,9 @@ namespace Elronia.Views.EmailViews
                 Padding = new Thickness(10)
             };
 
-            new PinchGestureRecognizer().PinchUpdated += OnPinchUpdated;
+            var pinchGesture = new PinchGestureRecognizer();
+            pinchGesture.PinchUpdated += OnPinchUpdated;
+            layout.GestureRecognizers.Add(pinchGesture);
 
             Image firstImage = GetImage();
             Image secondImage = GetImage();
@@ -432,18 +434,27 @@ namespace Elronia.Views.EmailViews
                 if (isAndroid) firstImageFile = "searchemail1.jpg";
                 if (isIOS) firstImageFile = "images/searchemail1.jpg";
             }
-            // These paths are assigned on every platform rather than behind the Android/iOS flags.
+            // Android takes bare names here, and every other platform gets the "images/" paths.
             if (item == AppResources.HowGetNewEmailNotification)
             {
                 firstLabel.Text = AppResources.HowGetNewEmailMessage1;
-                firstImageFile = "images/getnewemailnotification1.jpg";
-                secondImageFile = "images/getnewemailnotification2.jpg";
-                thirdImageFile = "images/getnewemailnotification3.jpg";
+                if (isAndroid)
+                {
+                    firstImageFile = "getnewemailnotification1.jpg";
+                    secondImageFile = "getnewemailnotification2.jpg";
+                    thirdImageFile = "getnewemailnotification3.jpg";
+                }
+                else
+                {
+                    firstImageFile = "images/getnewemailnotification1.jpg";
+                    secondImageFile = "images/getnewemailnotification2.jpg";
+                    thirdImageFile = "images/getnewemailnotification3.jpg";
+                }
             }
 
             // On-screen order is fixed: label, image, label, image, label, image. A topic that
             // uses only the second pair still has the first label above it.
-            layout.Children.Add(firstLabel);
+            if (!layout.Children.Contains(firstLabel)) layout.Children.Add(firstLabel);
             layout.Children.Add(firstImage);
             layout.Children.Add(secondLabel);
             layout.Children.Add(secondImage);
