@@ -557,7 +557,7 @@ namespace Elronia.Views
                 if (location.Count() > 1) {
                     LogManager.Instance.Log("PeopleNearbyPage - OnItemTapped Location: " + location?.ToString());
                     Location searchAddress = LocationManager.Instance.Locations.Where(x => x.Description == location[1]).FirstOrDefault();
-                    if (searchAddress.IsVerified) {
+                    if (searchAddress != null && searchAddress.IsVerified) {
                         await Application.Current.MainPage.Navigation.PushAsync(new ContactInfoPage(contact, isFriend, false, false, -1, searchAddress.IsVerified));
                         return;
                     }
