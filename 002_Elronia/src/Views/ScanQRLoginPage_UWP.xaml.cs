@@ -205,7 +205,14 @@ namespace Elronia.Views
                         var cts = new CancellationTokenSource();
                         Task.Run(async () =>
                         {
-                            success = await CheckLogin();
+                            try
+                            {
+                                success = await CheckLogin();
+                            }
+                            catch (Exception ex)
+                            {
+                                LogManager.Instance.Log("ScanQRLoginPage_UWP - CheckLogin Error: " + ex.ToString());
+                            }
                         }).Wait(3000, cts.Token);
 
                         Task.Run(() =>
