@@ -1056,7 +1056,7 @@ namespace Elronia.Views
                     // that point at missing files do not throw.
                     if (!string.IsNullOrWhiteSpace(chatImage.SmallImageFilePath))
                     {
-                        if (File.Exists(chatImage.SmallImageFilePath))
+                        if (File.Exists(Device.RuntimePlatform == Device.iOS ? DependencyService.Get<IImageManager>().GetFullImagePath(chatImage.SmallImageFilePath) : chatImage.SmallImageFilePath))
                         {
                             //iOS has an issue with directly accessing an image file
                             if (Device.RuntimePlatform == Device.iOS)
@@ -1072,7 +1072,7 @@ namespace Elronia.Views
 
                     if (!string.IsNullOrWhiteSpace(chatImage.ImageFilePath))
                     {
-                        if (File.Exists(chatImage.ImageFilePath))
+                        if (File.Exists(Device.RuntimePlatform == Device.iOS ? DependencyService.Get<IImageManager>().GetFullImagePath(chatImage.ImageFilePath) : chatImage.ImageFilePath))
                         {
                             //iOS has an issue with directly accessing an image file
                             if (Device.RuntimePlatform == Device.iOS)
