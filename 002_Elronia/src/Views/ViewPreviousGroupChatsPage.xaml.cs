@@ -28,6 +28,10 @@ namespace Elronia.Views
         /// room is joined.
         /// </summary>
         private bool timerElapsed = true;
+        /// <summary>
+        /// Incremented by each rejoin so a timer only acts on the request that started it.
+        /// </summary>
+        private int _rejoinRequestId;
 
         public ViewPreviousGroupChatsPage()
         {
@@ -286,13 +290,19 @@ namespace Elronia.Views
         void HandleRejoin(PreviousGroupChatItem groupChat)
         {
             timerElapsed = false;
+            int requestId = ++_rejoinRequestId;
             if (App.XmppHelper.IsStreamActive())
             {
                 // This timer runs only once because the callback returns false. It always releases
-                // the list after 10 seconds, even if the server never answers. It is not cancelled
+                // the list after 10 seconds, even if the server never answers, unless a newer
+                // rejoin has started. It is not cancelled
                 // when the reply comes first, so it also fires after a successful rejoin.
                 Device.StartTimer(TimeSpan.FromSeconds(10), () =>
                 {
+                    if (requestId != _rejoinRequestId)
+                    {
+                        return false;
+                    }
                     timerElapsed = true;
                     _isListItemActive = false;
                     Device.BeginInvokeOnMainThread(() => { _list.IsEnabled = true; });
