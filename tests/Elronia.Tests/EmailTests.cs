@@ -77,12 +77,13 @@ namespace Elronia.Tests
         }
 
         // Signing in to a mailbox whose INBOX is empty (as the Sign In page does, through ExecuteAuthoUser): it is accepted,
-        // and the account and its INBOX are stored for the mailbox page (MainEmailMasterDetailPage) to open. Others use
-        // the test mailboxes, so the INBOX's mail is first moved to the Trash.
+        // and the account and its INBOX are stored for the mailbox page (MainEmailMasterDetailPage) to open, and so is a
+        // spread mail in its Junk. Others use the test mailboxes, so the INBOX's and Junk's mail is first moved to the Trash.
         [Fact]
         public void AnEmptyMailboxSignsIn()
         {
             NewPhone();
+            string word = Guid.NewGuid().ToString("N");
             using (var imap = new ImapClient())
             {
                 imap.Connect("imap.corp-mail.example", 993, SecureSocketOptions.SslOnConnect);
@@ -90,6 +91,14 @@ namespace Elronia.Tests
                 imap.Inbox.Open(FolderAccess.ReadWrite);
                 if (imap.Inbox.Count > 0)
                     imap.Inbox.MoveTo(UniqueIdRange.All, imap.GetFolder("Trash"));
+                var junk = imap.GetFolder("Junk");
+                junk.Open(FolderAccess.ReadWrite);
+                if (junk.Count > 0)
+                    junk.MoveTo(UniqueIdRange.All, imap.GetFolder("Trash"));
+                var spread = new MimeMessage(new[] { MailboxAddress.Parse("news@sender.example") }, new[] { MailboxAddress.Parse(Alice) },
+                    "Spread " + word, new TextPart("plain") { Text = "News." });
+                spread.Headers.Add(HeaderId.Received, $"from sender.example (sender.example [103.71.228.9]) by mx.corp-mail.example; {DateTimeOffset.Now:r}");
+                junk.Append(spread);
             }
 
             Assert.True(EmailMessageManager.Instance.ExecuteAuthoUser(Alice, "alicepass", null));
@@ -97,6 +106,11 @@ namespace Elronia.Tests
             var alice = App.ElroniaDB.GetMailBoxUser(App.User.id);
             Assert.Equal(Alice, alice?.Username);
             Assert.NotNull(App.ElroniaDB.GetEmailFolder(alice.id, "INBOX"));
+            // The spread mail in Junk is stored, though the INBOX is empty.
+            EmailFolder spreadFolder = null;
+            for (var end = DateTime.UtcNow.AddSeconds(15); spreadFolder == null && DateTime.UtcNow < end; Thread.Sleep(100))
+                spreadFolder = App.ElroniaDB.GetEmailFolder(alice.id, "SpamSpreadFolder");
+            Assert.Equal(new[] { "Spread " + word }, App.ElroniaDB.GetAllEmailsViaFolder(alice.id, spreadFolder?.id ?? -1).Select(m => m.Subject));
         }
 
         // Writing a mail with an attachment (as SendEmailViewModel sends it, over SMTP); it arrives in the other mailbox,
@@ -107,6 +121,25 @@ namespace Elronia.Tests
         {
             NewPhone();
             SendReportAndReadIt(Bob, "bobpass");
+
+            // A mail of an attachment alone arrives with it; once it has left the inbox on the server, its attachment
+            // is not reported downloaded. A mail whose attachment file is gone is not sent.
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "figures");
+            var bare = new EmailMessage { To = Bob, Subject = "Bare " + Guid.NewGuid().ToString("N"), TextBody = "", AttachmentsCount = 1 };
+            bare.ListEmailAttachments.Add(new EmailAttachments { FilePath = file, FileName = "report.txt" });
+            var received = Delivered(bare, "bobpass", out var user, out var inbox);
+            var attachment = App.ElroniaDB.GetEmailAttachments(received.id).Single();
+            using (var imap = new ImapClient())
+            {
+                imap.Connect("imap.corp-mail.example", 993, SecureSocketOptions.SslOnConnect);
+                imap.Authenticate(Bob, "bobpass");
+                imap.Inbox.Open(FolderAccess.ReadWrite);
+                imap.Inbox.MoveTo(new UniqueId(received.UniqueId), imap.GetFolder("Trash"));
+            }
+            Assert.Equal(ConnectEmailSeverNote.Failed, Mail.DownloadEmailAttachment(received, user, inbox, attachment));
+            File.Delete(file);
+            Assert.False(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(bare, Alice, "alicepass"));
         }
 
         // A NetEase mailbox is read over POP3: a wrong password gives AuthenFailed (the app's "login failed" note), the
