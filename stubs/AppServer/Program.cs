@@ -57,7 +57,7 @@ string ProsodyFile(string host, string kind, string user)
 string Lua(string s) => Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(Regex.Replace(s, "\\\\(\\d{1,3}|[\\s\\S])",
     m => char.IsDigit(m.Groups[1].Value[0]) ? ((char)int.Parse(m.Groups[1].Value)).ToString() : m.Groups[1].Value switch { "n" => "\n", "t" => "\t", "r" => "\r", var c => c })));
 
-// The room's name on the chat server is "<name>;<picture's relative URL>" (XMPPHelper_Droid.6 ChangeRoomName); the
+// The room's name on the chat server is "<name>;<picture's relative URL>" (XMPPHelper_Droid MUC_UpdateRoomName); the
 // chat server keeps it in its room configuration store.
 string RoomFace(string roomJid)
 {
