@@ -13,7 +13,7 @@ using Xunit;
 namespace Elronia.Tests
 {
     /// <summary>
-    /// The address form of My Addresses (J19): when the search may start; the search on the map services' stand-in
+    /// The address form of My Addresses: when the search may start; the search on the map services' stand-in
     /// (stubs/Maps, GeoNames' places) and the GPS check. The app's state is static, so the user runs on a Peer.
     /// </summary>
     [Collection("ElroniaDatabaseTests")]

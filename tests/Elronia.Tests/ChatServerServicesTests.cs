@@ -149,7 +149,7 @@ namespace Elronia.Tests
             b.Call("Stop");
         }
 
-        // E-mail verification (J28) and colleagues (J20). A asks for a code for its address: a wrong code is refused, the
+        // E-mail verification and colleagues. A asks for a code for its address: a wrong code is refused, the
         // code mailed to the address verifies it and puts it on the newsletter list. B signs in to a mailbox of the same
         // domain, which verifies that address too: each finds the other among the colleagues.
         [Fact]

@@ -246,7 +246,7 @@ namespace Elronia.Tests
             return password;
         });
 
-        /// <summary>A new install registered as the app does it (J1): the AppServer's SMS code gives the account and its
+        /// <summary>A new install registered as the app does it: the AppServer's SMS code gives the account and its
         /// password, which makes the user verified; then the name is set and the chat connects.</summary>
         public string Register(string phone) => Install(() =>
         {

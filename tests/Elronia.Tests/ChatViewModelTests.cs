@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Elronia.Tests
 {
-    // The rows of the chat page (job J12): a room's messages from the database as ChatPage shows them.
+    // The rows of the chat page: a room's messages from the database as ChatPage shows them.
     [Collection(nameof(ElroniaDatabaseTests))]
     public class ChatViewModelTests
     {

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Elronia.Tests
 {
-    // The contact jobs (J2, J4-J8 and the app search) with users registered at the AppServer and connected to the chat
+    // The contact jobs and the app search, with users registered at the AppServer and connected to the chat
     // server, each on its own Peer as in ChatTests.
     [Collection(nameof(ElroniaDatabaseTests))]
     public class ContactTests

@@ -191,7 +191,7 @@ namespace Elronia.Tests
             return received;
         }
 
-        // Searching the stored mail (J25) from the search page's tabs: the subject tab finds a mail by a word of its
+        // Searching the stored mail from the search page's tabs: the subject tab finds a mail by a word of its
         // subject, the recipient tab does not; the sender tab finds it by its sender.
         [Fact]
         public void TheSearchFindsAStoredMailBySubjectOrSender()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Elronia.Tests
 {
-    // The jobs of the Me tab and its Settings and About pages (J30-J32), on one phone: its own data folder, a user, and
+    // The jobs of the Me tab and its Settings and About pages, on one phone: its own data folder, a user, and
     // the screen of Screen (Peer.cs).
     [Collection(nameof(ElroniaDatabaseTests))]
     public class MeTests

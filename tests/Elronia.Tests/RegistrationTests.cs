@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Elronia.Tests
 {
-    // Registration (job J1) against the AppServer that stubs/servers/start runs: it writes each SMS code to its log
+    // Registration against the AppServer that stubs/servers/start runs: it writes each SMS code to its log
     // (stubs/servers/log/appserver.log, or APPSERVER_LOG), where the person registering would read it.
     [Collection(nameof(ElroniaDatabaseTests))]
     public class RegistrationTests
@@ -57,7 +57,7 @@ namespace Elronia.Tests
             Assert.NotEqual(stored.Password, password);
         }
 
-        // The desktop's login (J3): it shows "token: <id>" from GetUWPLoginBarcode and asks CheckLogin until a phone allows
+        // The desktop's login: it shows "token: <id>" from GetUWPLoginBarcode and asks CheckLogin until a phone allows
         // it. A signed-in phone scans the code with Login UWP and confirms: CheckLogin then answers with that phone's user.
         [Fact]
         public async Task APhoneScanningTheDesktopsCodeSignsTheDesktopIn()
