@@ -45,7 +45,7 @@ namespace Elronia.Managers
 
                             compressedVideoResult =
                                     await DependencyService.Get<IFileManager>().CompressVideo(videoFilePath, destVideoPath,
-                                    (int)Math.Floor(640d / (double)qualityReductionRatio),
+                                    (int)Math.Floor(640d / qualityReductionRatio),
                                     VideoManager.MAX_VIDEO_DURATION_SECONDS);
 
                             // Code -2 or no output path stops the retries, since a smaller width
