@@ -690,8 +690,8 @@ namespace Elronia.Data {
                 {
                     // ImageState = 1 is compared as a raw number, the same way NetworkState is
                     // matched in GetUnsentChatMessages.
-                    IEnumerable<ChatMessage> chatMessagesUnsentByServer = database.Query<Models.ChatMessage>("SELECT * FROM [ChatMessage] WHERE [ImageState] = 1");
-                    return chatMessagesUnsentByServer;
+                    IEnumerable<ChatMessage> messagesStuckUploading = database.Query<Models.ChatMessage>("SELECT * FROM [ChatMessage] WHERE [ImageState] = 1");
+                    return messagesStuckUploading;
                 }
             }
             catch (System.Exception e) {

@@ -64,8 +64,8 @@ namespace Elronia.Data
         {
             try
             {
-                var eee = AccountStore.Create().FindAccountsForService(CredentialViewModel.MailBoxUserAddress);
-                return eee.Any();
+                var accounts = AccountStore.Create().FindAccountsForService(CredentialViewModel.MailBoxUserAddress);
+                return accounts.Any();
             }
             catch (Exception e)
             {

@@ -1246,11 +1246,11 @@ namespace Elronia.Views.EmailViews
                 TapGestureRecognizer removeTap = new TapGestureRecognizer();
                 removeTap.Tapped += (s, e) =>
                 {
-                    // greadFiles is the same list object as EmailViewModel.Attachments, so the
+                    // attachedFiles is the same list object as EmailViewModel.Attachments, so the
                     // removal takes effect directly. Matching is by file name, so if two
                     // attachments share a name, the first one in the list is removed, which may
                     // not be the one tapped.
-                    List<EmailAttachments> greadFiles = EmailViewModel.Attachments;
+                    List<EmailAttachments> attachedFiles = EmailViewModel.Attachments;
                     // Removing inside the foreach is only allowed because of the break that
                     // follows; without it the next step of the loop throws, since the list was
                     // changed during enumeration.
@@ -1258,11 +1258,11 @@ namespace Elronia.Views.EmailViews
                     {
                         if (emailFile.FileName == picName.Text)
                         {
-                            greadFiles.Remove(emailFile);
+                            attachedFiles.Remove(emailFile);
                             break;
                         }
                     }
-                    EmailViewModel.Attachments = greadFiles;
+                    EmailViewModel.Attachments = attachedFiles;
                     CreateLayout();
 
 
