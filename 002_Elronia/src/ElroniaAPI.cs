@@ -181,7 +181,7 @@ namespace Elronia
 			        // Wait returns false when timeoutMs passes first. If the token is cancelled
 			        // during the wait, Wait throws OperationCanceledException instead, which the
 			        // outer catch turns into an empty list.
-			        if (!WaitForAttempt(task, timeoutMs, cts.Token) ) { // Time out occurred, or process was cancelled by user.
+			        if (!Helpers.ShareAPIHelper.WaitForAttempt(task, timeoutMs, cts.Token) ) { // Time out occurred, or process was cancelled by user.
 				        LogManager.Instance.Log ("ELRONIA API UploadImage - THE UPLOAD IMAGE TASK TIMED OUT, OR WAS CANCELLED BY THE USER!");
 			            if (cts.IsCancellationRequested) {
 				            numberOfAttempts = maxAttempts; // Cancelling from within the app itself.  We don't try any more uploads.
@@ -220,17 +220,6 @@ namespace Elronia
 			}
 
 			return imageUrls;
-		}
-
-		// Returns true once the attempt has finished, including when it failed with an exception,
-		// so the loop goes on to the next attempt.
-		static bool WaitForAttempt(Task attempt, int millisecondsToWait, CancellationToken token)
-		{
-			try {
-				return attempt.Wait(millisecondsToWait, token);
-			} catch (AggregateException) {
-				return true;
-			}
 		}
 
 		/// <summary>
@@ -339,7 +328,7 @@ namespace Elronia
 					// For example, attempt 2 waits 90 * 1000 = 90000 ms, and the optional pause
 					// after an HTTP error uses the same value.
 					int timeoutMs = waitPeriods[numberOfAttempts-1] * 1000;
-			        if (!WaitForAttempt(task, timeoutMs, cts.Token) ) { // Time out occurred, or process was cancelled by user.
+			        if (!Helpers.ShareAPIHelper.WaitForAttempt(task, timeoutMs, cts.Token) ) { // Time out occurred, or process was cancelled by user.
 			            if (cts.IsCancellationRequested) {
 				            numberOfAttempts = maxAttempts; // Cancelling from within the app itself.  We don't try any more uploads.
 				            break;

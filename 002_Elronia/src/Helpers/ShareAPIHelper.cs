@@ -158,7 +158,7 @@ namespace Elronia.Helpers
 
         // Returns true once the attempt has finished, including when it failed with an exception,
         // so the loop goes on to the next attempt.
-        private static bool WaitForAttempt(Task attempt, int millisecondsToWait, CancellationToken token)
+        internal static bool WaitForAttempt(Task attempt, int millisecondsToWait, CancellationToken token)
         {
             try
             {
