@@ -174,9 +174,9 @@ namespace Android.Views
         Mask = 0xff, PointerIndexMask = 0xff00, PointerIndexShift = 8,
     }
 
-    /// <summary>A touch: the action and the position of each pointer (the host makes them).</summary>
     public class KeyEvent : Java.Lang.Object { }
 
+    /// <summary>A touch: the action and the position of each pointer (the host makes them).</summary>
     public class MotionEvent : Java.Lang.Object
     {
         readonly (int Id, float X, float Y)[] _pointers;
