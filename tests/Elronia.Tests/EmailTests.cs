@@ -140,6 +140,12 @@ namespace Elronia.Tests
             Assert.Equal(ConnectEmailSeverNote.Failed, Mail.DownloadEmailAttachment(received, user, inbox, attachment));
             File.Delete(file);
             Assert.False(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(bare, Alice, "alicepass"));
+
+            // Mails from other mail programs: each one of a batch is stored, and a quoted-printable attachment reads as sent.
+            var printable = Stored(Bob, "bobpass", PutInInbox("imap.corp-mail.example", Bob, "bobpass")).Last();
+            var notes = App.ElroniaDB.GetEmailAttachments(printable.id).Single();
+            Assert.Equal(ConnectEmailSeverNote.Success, Mail.DownloadEmailAttachment(printable, user, inbox, notes));
+            Assert.Equal("figures = 1 €", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(notes.Base64String)));
         }
 
         // A NetEase mailbox is read over POP3: a wrong password gives AuthenFailed (the app's "login failed" note), the
@@ -151,6 +157,37 @@ namespace Elronia.Tests
             var carol = new MailBoxUser { UserId = App.User.id, Username = Carol };
             Assert.Equal(ConnectEmailSeverNote.AuthenFailed, Mail.GetEmailsViaFolder(carol, "wrongpass", new EmailFolder { FolderName = "INBOX" }));
             SendReportAndReadIt(Carol, "carolpass");
+            Stored(Carol, "carolpass", PutInInbox("imap.163.com", Carol, "carolpass"));
+        }
+
+        // Mails put straight into an inbox (over IMAP), as other mail programs send them: one with no sender, one with an
+        // attachment of no name, one with a quoted-printable attachment; their subjects.
+        static string[] PutInInbox(string host, string address, string password)
+        {
+            string word = Guid.NewGuid().ToString("N");
+            MimeMessage Message(string subject, params MimeEntity[] attachments)
+            {
+                var body = new Multipart("mixed") { new TextPart("plain") { Text = subject + "." } };
+                foreach (var attachment in attachments)
+                    body.Add(attachment);
+                return new MimeMessage(new InternetAddress[0], new[] { MailboxAddress.Parse(address) }, subject + " " + word, body);
+            }
+            var mails = new[]
+            {
+                Message("No sender"),
+                Message("Nameless", new MimePart("application", "octet-stream") { Content = new MimeContent(new MemoryStream(new byte[] { 1, 2, 3 })),
+                    ContentDisposition = new ContentDisposition(ContentDisposition.Attachment), ContentTransferEncoding = ContentEncoding.Base64 }),
+                Message("Printable", new TextPart("plain") { Text = "figures = 1 €", FileName = "notes.txt",
+                    ContentDisposition = new ContentDisposition(ContentDisposition.Attachment) { FileName = "notes.txt" }, ContentTransferEncoding = ContentEncoding.QuotedPrintable })
+            };
+            mails[1].From.Add(MailboxAddress.Parse(Alice));
+            mails[2].From.Add(MailboxAddress.Parse(Alice));
+            using var imap = new ImapClient();
+            imap.Connect(host, 993, SecureSocketOptions.SslOnConnect);
+            imap.Authenticate(address, password);
+            foreach (var mail in mails)
+                imap.Inbox.Append(mail);
+            return mails.Select(m => m.Subject).ToArray();
         }
 
         static void SendReportAndReadIt(string to, string password)
@@ -161,6 +198,8 @@ namespace Elronia.Tests
             var mail = new EmailMessage { To = to, Subject = subject, TextBody = "The report is attached.", AttachmentsCount = 1 };
             mail.ListEmailAttachments.Add(new EmailAttachments { FilePath = file, FileName = "report.txt" });
             var received = Delivered(mail, password, out var user, out var inbox);
+            // The parse measures an attachment of no stated size in a file of its own, which it leaves no more.
+            Assert.Empty(Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "*report.txt"));
 
             Assert.Contains(Alice, received.From);
             Assert.Contains("The report is attached.", received.MainBody);
@@ -177,17 +216,26 @@ namespace Elronia.Tests
         static EmailMessage Delivered(EmailMessage mail, string password, out MailBoxUser user, out EmailFolder inbox)
         {
             Assert.True(DependencyService.Get<ISendEmailMessage>().SendEmailMessage(mail, Alice, "alicepass"));
-            user = new MailBoxUser { UserId = App.User.id, Username = mail.To };
+            return Stored(mail.To, password, new[] { mail.Subject }, out user, out inbox).Single();
+        }
+
+        // The inbox of an address is loaded until a mail of each subject is stored; those mails.
+        static EmailMessage[] Stored(string address, string password, string[] subjects) => Stored(address, password, subjects, out _, out _);
+
+        static EmailMessage[] Stored(string address, string password, string[] subjects, out MailBoxUser user, out EmailFolder inbox)
+        {
+            user = new MailBoxUser { UserId = App.User.id, Username = address };
             inbox = new EmailFolder { FolderName = "INBOX" };
-            EmailMessage received = null;
-            for (var end = DateTime.UtcNow.AddSeconds(30); received == null && DateTime.UtcNow < end; Thread.Sleep(200))
+            EmailMessage[] received = null;
+            for (var end = DateTime.UtcNow.AddSeconds(30); received?.Contains(null) != false && DateTime.UtcNow < end; Thread.Sleep(200))
             {
                 var load = Mail.GetEmailsViaFolder(user, password, inbox);
                 WaitForLoading();
                 Assert.Contains(load, new[] { ConnectEmailSeverNote.Success, ConnectEmailSeverNote.NoEmail });
-                received = App.ElroniaDB.GetAllEmailsViaFolder(user.id, inbox.id).FirstOrDefault(m => m.Subject == mail.Subject);
+                var stored = App.ElroniaDB.GetAllEmailsViaFolder(user.id, inbox.id);
+                received = subjects.Select(subject => stored.FirstOrDefault(m => m.Subject == subject)).ToArray();
             }
-            Assert.NotNull(received);
+            Assert.DoesNotContain(null, received);
             return received;
         }
 

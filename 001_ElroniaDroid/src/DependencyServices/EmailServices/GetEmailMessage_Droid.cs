@@ -614,16 +614,15 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 else
                                 {
                                     var part = (MimeKit.MimePart)attachment;
-                                    // DecodeTo writes the decoded bytes to the file. The next read
-                                    // uses the content's own stream, which holds the data in its
-                                    // transfer encoding, and that text is what gets stored as
-                                    // Base64String.
+                                    // DecodeTo writes the decoded bytes to the file. They are
+                                    // decoded once more to be stored as Base64String, whatever
+                                    // the transfer encoding.
                                     part.Content.DecodeTo(stream);
                                     var encoding = part.ContentTransferEncoding;
 
-                                    System.IO.StreamReader reader = new System.IO.StreamReader(part.Content.Stream);
-
-                                    emailBody = reader.ReadToEnd();
+                                    var decoded = new System.IO.MemoryStream();
+                                    part.Content.DecodeTo(decoded);
+                                    emailBody = Convert.ToBase64String(decoded.ToArray());
                                 }
                                 stream.Close();
                             }

@@ -241,8 +241,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         {
                             var type = "unknow";
                             // Type is everything after the first dot. For example, "a.tar.gz"
-                            // gives "tar.gz", and a name without a dot gives "unknow".
-                            if (item.FileName.Contains("."))
+                            // gives "tar.gz", and a name without a dot, or no name, gives "unknow".
+                            if (item.FileName != null && item.FileName.Contains("."))
                             {
                                 var locationStr = item.FileName.IndexOf(".");
                                 var count = item.FileName.Length - locationStr - 1;
@@ -345,7 +345,7 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         ResentMessageId = email.Email.MessageId,
                         UniqueId = email.UniqueId,
                         HasRead = email.HasRead,
-                        FromFirst = email.Email.From.ToString().Substring(1, 1),
+                        FromFirst = email.Email.From.Count > 0 ? email.Email.From.ToString().Substring(1, 1) : "unknown",
                         Subject = emailSubject,
                         MainBody = emailMainBody,
                         HtmlBody = htmlBody,
@@ -369,8 +369,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         foreach (MimeEntity attachment in email.Email.Attachments)
                         {
                             // The Content-Disposition filename is preferred, with the Content-Type
-                            // name parameter as the fallback. This can be null, and Contains below
-                            // would then throw.
+                            // name parameter as the fallback. This can be null, and the type then
+                            // stays "unknow".
                             var attachmentName = attachment.ContentDisposition?.FileName ?? attachment.ContentType.Name;
 
 
@@ -429,8 +429,8 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                             }
 
                             // When no size was declared, the attachment is written to the
-                            // Documents folder and the file's length is measured. The file is left
-                            // on disk afterwards.
+                            // Documents folder, the file's length is measured, and the file is
+                            // deleted.
                             if (size == 0)
                             {
                                 // A millisecond timestamp prefix keeps names unique across runs.
@@ -459,9 +459,10 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                     stream.Close();
                                 }
                                 size = (int)new FileIO_Droid().GetDatabaseSize(path);
+                                System.IO.File.Delete(path);
                             }
 
-                            if (attachmentName.Contains("."))
+                            if (attachmentName != null && attachmentName.Contains("."))
                             {
                                 var locationStr = attachmentName.IndexOf(".");
                                 var count = attachmentName.Length - locationStr - 1;
@@ -577,9 +578,11 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         var part = (MimePart)attachment;
                         var utils = Utils.Instance;
 
-                        // Reads the part's stream without decoding it, so for base64 transfer
-                        // encoding the stored string is the base64 text.
-                        var fileData = new StreamReader(part.Content.Stream).ReadToEnd();
+                        // The part is decoded, whatever its transfer encoding, and its bytes are
+                        // stored as base64 text.
+                        var decoded = new MemoryStream();
+                        part.Content.DecodeTo(decoded);
+                        var fileData = Convert.ToBase64String(decoded.ToArray());
                         var fileType = utils.GetFileType(attachmentName);
 
                         long size = 0;
@@ -594,6 +597,10 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                         {
                             var filePath = new EmailFileManager_Droid().SaveBase64FileToLocalStorage(fileData, fileType);
                             size = new FileIO_Droid().GetDatabaseSize(filePath);
+                            if (!string.IsNullOrEmpty(filePath))
+                            {
+                                System.IO.File.Delete(filePath);
+                            }
                             
                         }
 
