@@ -195,7 +195,7 @@ namespace Elronia.Tests
 
         // A new user subscribes to the official account's feed: an item the official account publishes reaches its
         // Subscription room. Its address, confirmed as its own, goes on the newsletter list: the campaign the official
-        // account sends reaches its "E-mail" room.
+        // account sends reaches its "E-mail" room. Once the address is taken off the list, no later campaign reaches it.
         [Fact]
         public void TheOfficialAccountsFeedItemAndCampaignReachTheUser()
         {
@@ -209,7 +209,16 @@ namespace Elronia.Tests
             a.WaitFor("IsOnNewsletterList");
             Official("campaign", "from=ElroNia Team", "subject=" + title, "content=Spring news.", "link=https://chat-server.example/news");
             a.WaitFor("HasNewsletter", title, address);
-            a.Call("UnsubscribeFromNewsletters", address); // later runs' campaigns need not reach it
+
+            // Taken off the list, the address gets no later campaign, while one put on the list after it does.
+            a.Call("UnsubscribeFromNewsletters", address);
+            string next = "m" + Phone(jidA) + "@corp-mail.example";
+            a.Call("SubscribeToNewsletters", next);
+            a.WaitFor("IsOnNewsletterList");
+            Official("campaign", "from=ElroNia Team", "subject=" + title + " again", "content=Summer news.", "link=https://chat-server.example/news");
+            a.WaitFor("HasNewsletter", title + " again", next);
+            Assert.False((bool)a.Call("HasNewsletter", title + " again", address));
+            a.Call("UnsubscribeFromNewsletters", next); // later runs' campaigns need not reach it
             a.Call("Stop");
         }
     }
@@ -247,10 +256,11 @@ namespace Elronia.Tests
         public void SubscribeToNewsletters(string address)
         {
             App.XmppHelper.SaveConfirmedEmailAddress(address, null);
+            App.User.IsEmailSyncedWithSpread = false; // until the server's answer
             EmailManager.Instance.SyncEmailWithSpread(address);
         }
 
-        public void UnsubscribeFromNewsletters(string address) => App.XmppHelper.RemoveEmailFromElroNiaSpreadSubscription(address, null);
+        public void UnsubscribeFromNewsletters(string address) => EmailManager.Instance.RemoveEmailFromSpread(address);
 
         /// <summary>The "E-mail" room, as its page lists it, shows this campaign sent to this address.</summary>
         public bool HasNewsletter(string subject, string address)

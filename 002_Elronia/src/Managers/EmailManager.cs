@@ -158,7 +158,7 @@ namespace Elronia.Managers
 
 		public void RemoveEmailFromSpread(string email)
 		{
-			App.XmppHelper.AddEmailToElroNiaSpreadSubscription(email, (s, e) => 
+			App.XmppHelper.RemoveEmailFromElroNiaSpreadSubscription(email, (s, e) => 
 			{
 			});
 		}
