@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Elronia.Data;
 using Elronia.Droid.DependencyServices;
 using Elronia.Interfaces;
 using Elronia.Models;
+using Elronia.Resx;
+using Elronia.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -79,6 +82,50 @@ namespace Elronia.Tests
 
             var stuck = db.GetImagesAndFilesStuckInUploadingState().Select(x => x.id).OrderBy(x => x);
             Assert.Equal(new[] { image.id, file.id }, stuck);
+        }
+
+        // A room's gallery and files are its own: not those of a room whose Jid holds its Jid. Saving from the gallery
+        // an image whose file is not downloaded yet asks to try again, and the try once the file is there saves it.
+        [Fact]
+        public void ARoomsImagesAndFilesAreItsOwn()
+        {
+            var db = NewDatabase();
+            const string anna = "anna@chat-server.example", joanna = "joanna@chat-server.example";
+            int imageId = db.AddChatImage(new ChatImage { FromJidBare = joanna, ToJidBare = "me@chat-server.example" });
+            db.AddChatFile(new ChatFile { FromJidBare = "me@chat-server.example", ToJidBare = joanna });
+
+            Assert.Empty(db.GetChatImagesByRoomJid(anna));
+            Assert.Empty(db.GetChatFilesByRoomJid(anna));
+            Assert.Single(db.GetChatImagesByRoomJid(joanna));
+            Assert.Single(db.GetChatFilesByRoomJid(joanna));
+
+            App.ElroniaDB = db;
+            DependencyService.Register<IImageManager, ImageManager_Droid>();
+            DependencyService.Register<IToastNotification, ToastNotification_Droid>();
+            Screen.Show();
+            var gallery = new ImageGalleryViewModel(joanna, imageId, null);
+            gallery.LoadChatImages();
+            void SavedWithToast(string text)
+            {
+                int before = Screen.Count(text);
+                gallery.SaveImage(0);
+                for (var end = DateTime.UtcNow.AddSeconds(5); Screen.Count(text) == before && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+                Assert.True(Screen.Count(text) > before, text);
+            }
+            SavedWithToast(AppResources.TryAgain);
+            gallery.ChatImages.Single().ImageFilePath = Path.Combine(Path.GetDirectoryName(db.DatabasePath), "a.jpg");
+            File.WriteAllBytes(gallery.ChatImages.Single().ImageFilePath, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            SavedWithToast(AppResources.ImageSaveSuccess);
+        }
+
+        // A member's empty bio is stored empty: the placeholder that it reads as is not.
+        [Fact]
+        public void AMembersEmptyBioIsStoredEmpty()
+        {
+            var db = NewDatabase();
+            db.AddElroniaContact(new ElroniaContact { MobileNumber = "+85255990101", DisplayName = "Anna", IsElroNiaUser = true });
+            using var file = new SQLite.SQLiteConnection(db.DatabasePath);
+            Assert.Equal("", file.ExecuteScalar<string>("SELECT Bio FROM ElroniaContact2"));
         }
 
         // A room keeps its unread count; a second room for the same friend is not made, the

@@ -422,9 +422,7 @@ namespace Elronia.Data {
         public List<ChatFile> GetChatFilesByRoomJid (string roomJid) {
             lock (locker) {
 
-                // Contains is a substring match. A room Jid that is a prefix or part of another
-                // Jid also pulls in the other room's files.
-                List<ChatFile> chatFile = database.Table<Models.ChatFile> ().Where (x => x.ToJidBare.Contains (roomJid) || x.FromJidBare.Contains (roomJid)).ToList ();
+                List<ChatFile> chatFile = database.Table<Models.ChatFile> ().Where (x => x.ToJidBare == roomJid || x.FromJidBare == roomJid).ToList ();
 
                 return chatFile;
             }
@@ -434,7 +432,7 @@ namespace Elronia.Data {
         #region ChatImage
         public List<ChatImage> GetChatImagesByRoomJid (string roomJid) {
             lock (locker) {
-                List<ChatImage> chatImage = database.Table<Models.ChatImage> ().Where (x => x.ToJidBare.Contains (roomJid) || x.FromJidBare.Contains (roomJid)).ToList ();
+                List<ChatImage> chatImage = database.Table<Models.ChatImage> ().Where (x => x.ToJidBare == roomJid || x.FromJidBare == roomJid).ToList ();
 
                 return chatImage;
             }

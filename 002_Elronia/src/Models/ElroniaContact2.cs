@@ -475,11 +475,13 @@ namespace Elronia.Models
             }
         }
 
+        [Ignore]
         public string Bio
         {
             get
             {
-                // A member with an empty bio reads as the localized placeholder; copies take _bio.
+                // A member with an empty bio reads as the localized placeholder; copies and the
+                // stored Bio column (StoredBio) take _bio.
                 if (string.IsNullOrEmpty(_bio) && this.IsElroNiaUser)
                 {
                     return AppResources.BioEmpty; //return default bio message
@@ -495,6 +497,19 @@ namespace Elronia.Models
                 _bio = value;
 
                 OnPropertyChanged(nameof(Bio));
+            }
+        }
+
+        [Column("Bio")]
+        public string StoredBio
+        {
+            get
+            {
+                return _bio;
+            }
+            set
+            {
+                _bio = value;
             }
         }
 

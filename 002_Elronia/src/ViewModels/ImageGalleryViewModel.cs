@@ -175,9 +175,8 @@ namespace Elronia.ViewModels
         }
 
         /// <summary>
-        /// Each index is saved at most once per gallery. The index is recorded before it is
-        /// validated, so an index that failed validation is also treated as already saved on a
-        /// later try.
+        /// Each index is saved at most once per gallery. The index is recorded only when its image
+        /// file is there to be saved, so a later try of one that failed saves it.
         /// </summary>
         public void SaveImage(int index)
         {
@@ -188,7 +187,6 @@ namespace Elronia.ViewModels
                     DeviceControlManager.Instance.ShowToast(AppResources.AlreadySavedThisImage, 2);
                     return;
                 }
-                SavedImageIndices.Add(index);
 
                 if (index < 0 || index >= ChatImages.Count)
                 {
@@ -205,6 +203,7 @@ namespace Elronia.ViewModels
 
                 if (!string.IsNullOrWhiteSpace(chatImage.ImageFilePath))
                 {
+                    SavedImageIndices.Add(index);
                     ChatManager.Instance.SaveChatImage(chatImage);
                 }
                 else
