@@ -74,5 +74,23 @@ namespace Elronia.Tests
             Assert.DoesNotContain("late", Texts(viewModel));
             Assert.Null(App.ElroniaDB.GetChatMessageByXmppMessageId("late" + friendJid));
         }
+
+        // Reaching the top of the stored messages asks the server's archive for those before the oldest one shown, by its
+        // time in UTC, whatever the phone's time zone (ChatViewModel.LoadOlderMessagesFromServer).
+        [Fact]
+        public void TheArchiveIsAskedForOlderMessagesByTheirTimeInUtc()
+        {
+            Environment.SetEnvironmentVariable("TZ", "Asia/Hong_Kong");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal("2023-11-14T22:13:20Z", TimeStampManager.Instance.DataTimeToXmppServerTimeFormat(TimeStampManager.Instance.TimeStampToDateTimeUtc(Time(0))));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
     }
 }
