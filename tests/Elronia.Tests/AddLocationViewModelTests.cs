@@ -41,6 +41,21 @@ namespace Elronia.Tests
             user.Call("Stop");
         }
 
+        // A location is shared from a chat while the phone gives no position (its use refused): the page can still search.
+        [Fact]
+        public void TheChatsLocationPageSearchesWithoutAPosition()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            App.ElroniaDB = ElroniaDatabaseTests.NewDatabase();
+            Screen.Show();
+            App.User = new Models.User { JidUser = "85255990101", CountryCode = "852" };
+            PhoneHost.SetPermission("Location", false);
+            var page = new GoogleMapSelectLocationPage(new Models.ChatRoom { FriendJidBare = "85255990102@chat-server.example" });
+            var viewModel = (GoogleMapSelectLocationViewModel)page.BindingContext;
+            for (var end = DateTime.UtcNow.AddSeconds(10); !viewModel.IsSearchBarEnabled && DateTime.UtcNow < end; System.Threading.Thread.Sleep(50)) { }
+            Assert.True(viewModel.IsSearchBarEnabled);
+        }
+
         [Fact]
         public void MainlandChinaAddressNeedsProvinceCityAndDetail()
         {

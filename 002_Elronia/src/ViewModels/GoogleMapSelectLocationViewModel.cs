@@ -231,10 +231,11 @@ namespace Elronia.ViewModels
             try
             {
                 // (0, 0) is the initial CurrentLocation, so it is read as "no fix yet". The cache
-                // is emptied and no nearby addresses are fetched.
+                // is emptied, no nearby addresses are fetched, and the search bar is enabled.
                 if (CurrentLocation.X == 0 && CurrentLocation.Y == 0)
                 {
                     _cachedLiveLocations = new List<LocationSearchResult>();
+                    IsSearchBarEnabled = true;
                     return;
                 }
 
