@@ -32,7 +32,9 @@ namespace Elronia.Droid.CustomRenderers
                     {
                         if (extendedGoogleMap.BindableMapSpan != null)
                         {
-                            extendedGoogleMap.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Xamarin.Forms.GoogleMaps.Position(extendedGoogleMap.BindableMapSpan.Value.X, extendedGoogleMap.BindableMapSpan.Value.Y), Distance.FromMiles(0.3).Meters);
+                            // The zoom level at which 0.3 miles spans one 256 dp map tile: the equator's
+                            // 40,075,016.686 m span 2^zoom tiles.
+                            extendedGoogleMap.InitialCameraUpdate = CameraUpdateFactory.NewPositionZoom(new Xamarin.Forms.GoogleMaps.Position(extendedGoogleMap.BindableMapSpan.Value.X, extendedGoogleMap.BindableMapSpan.Value.Y), Math.Log(40075016.686 / Distance.FromMiles(0.3).Meters, 2));
 
                             UpdateMapSpan(extendedGoogleMap.BindableMapSpan.Value);
 

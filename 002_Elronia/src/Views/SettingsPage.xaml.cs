@@ -513,6 +513,7 @@ namespace Elronia.Views
                     dataSection.Add(clearDataViewCell);
 
                     tableRoot.Add(helpSection);
+                    tableRoot.Add(chatSection);
                     tableRoot.Add(miscellaneousSection);
                     loggingSection.Add(enableLoggingViewCell);
                     loggingSection.Add(logFileViewCell);
