@@ -614,14 +614,14 @@ namespace Elronia.Droid.DependencyServices.EmailServices
                                 else
                                 {
                                     var part = (MimeKit.MimePart)attachment;
-                                    // DecodeTo writes the decoded bytes to the file. They are
-                                    // decoded once more to be stored as Base64String, whatever
-                                    // the transfer encoding.
-                                    part.Content.DecodeTo(stream);
-                                    var encoding = part.ContentTransferEncoding;
-
+                                    // The part is decoded once, whatever the transfer encoding:
+                                    // its bytes are written to the file and stored as
+                                    // Base64String.
                                     var decoded = new System.IO.MemoryStream();
                                     part.Content.DecodeTo(decoded);
+                                    decoded.WriteTo(stream);
+                                    var encoding = part.ContentTransferEncoding;
+
                                     emailBody = Convert.ToBase64String(decoded.ToArray());
                                 }
                                 stream.Close();
